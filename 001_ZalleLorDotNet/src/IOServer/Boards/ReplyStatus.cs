@@ -1,0 +1,195 @@
+using ZalleLor.Global;
+
+namespace ZalleLor.DotNet.IOServer.Boards
+{
+    /// <summary>
+    /// Reply status codes
+    /// </summary>
+    public enum ReplyStatus : uint
+    {
+        /// <summary>
+        /// Zero is the only success code, so a check against STATUS_SUCCESS is enough to tell
+        /// success from every failure below.
+        /// </summary>
+        STATUS_SUCCESS = 0,
+        /// <summary>
+        /// The numbering has gaps, for example 0x11, 0x12 and 0x1B are not used, so a raw value
+        /// cannot be assumed to map to a named member; Enum.IsDefined is needed before trusting a
+        /// cast.
+        /// </summary>
+        STATUS_UNKNOWN_ERROR = 0x1,
+        STATUS_CANNOT_OPEN_PIPE_HANDLE = 0x2,
+        STATUS_NOT_ENOUGH_MEMORY = 0x3,
+        STATUS_READ_FROM_DEVICE_TIMEOUT = 0x4,
+        STATUS_WRITE_TO_DEVICE_TIMEOUT = 0x5,
+        STATUS_CANNOT_READ_FROM_DEVICE = 0x6,
+        STATUS_CANNOT_WRITE_TO_DEVICE = 0x7,
+        STATUS_READ_CANCELLED = 0x8,
+        STATUS_INCORRECT_COMMAND_REPLY = 0x9,
+        STATUS_DRIVER_NOT_INSTALLED = 0xA,
+        STATUS_USB_REQUEST_TOO_SHORT = 0xB,
+        STATUS_USB_REQUEST_TOO_LONG = 0xC,
+        STATUS_REQUEST_UNKNOWN = 0xD,
+        STATUS_INVALID_REQUEST_LENGTH = 0xE,
+        STATUS_INVALID_CAN_BUS_NUMBER = 0xF,
+        STATUS_INVALID_IOSERVER_ID = 0x10,
+        /// <summary>
+        /// DLC and ID limits follow the CAN frame format, where the data length code allows at most
+        /// 8 bytes.
+        /// </summary>
+        STATUS_DLC_TOO_LARGE = 0x13,
+        STATUS_ID_TOO_LARGE = 0x14,
+        STATUS_CAN_MESSAGE_RESERVED_BITS_NONZERO = 0x15,
+        STATUS_INVALID_BUFFER_SIZE = 0x16,
+        STATUS_TEST_ERROR = 0x17,
+        STATUS_INVALID_CAN_SPEED = 0x18,
+        STATUS_CAN_ALREADY_ENABLED = 0x19,
+        STATUS_CAN_NOT_ENABLED = 0x1A,
+        STATUS_WIN32_ERROR = 0x1D,
+        STATUS_ALREADY_CONNECTED_TO_APP = 0x1E,
+        STATUS_REQUESTED_REPLY_TOO_LONG = 0x20,
+        STATUS_INVALID_REQUEST_CHECKSUM = 0x22,
+        STATUS_NOT_IMPLEMENTED = 0x23,
+        STATUS_INVALID_COMMAND_SEQUENCE_ID = 0x24,
+        STATUS_REPLY_NOT_REQUESTED_FOR_THIS_COMMAND = 0x25,
+        STATUS_USB_REQUEST_TIMEOUT = 0x26,
+        STATUS_BOARD_NOT_CONNECTED = 0x27,
+        STATUS_CAN_ALREADY_DISABLED = 0x2A,
+        STATUS_QUEUE_FULL = 0x2B,
+        STATUS_USB_DEVICE_NOT_CONFIGURED = 0x2C,
+        STATUS_USB_TRANSFER_CANCELLED = 0x2E,
+        STATUS_CAN_WRITE_QUEUE_FULL = 0x2F,
+        STATUS_USB_WRITE_QUEUE_FULL = 0x30,
+        STATUS_USB_PIPE_REINITIALIZED_BY_HOST = 0x31,
+        STATUS_FIRMWARE_VERSION_MISMATCH = 0x32,
+        STATUS_USB_LIBRARY_NOT_INITIALIZED = 0x34,
+        STATUS_DEVICE_IO_CONTROL_ERROR = 0x35,
+        STATUS_COMMUNICATION_NOT_WORKING = 0x36,
+        STATUS_TOO_MANY_ACCEPTANCE_FILTERS = 0x38,
+        STATUS_INVALID_CAN_MODE_FLAGS = 0x3E,
+        STATUS_CAN_MESSAGE_TRANSMISSION_FAILED = 0x3F,
+        STATUS_UNRECOGNIZED_JUMPER_CONFIGURATION = 0x40,
+        STATUS_BOARD_ATTACHED_CALLBACK_THREW_EXCEPTION = 0x41,
+        STATUS_MISSED_KEEP_ALIVE = 0x42,
+        STATUS_OPERATION_TIMEOUT = 0x43,
+        STATUS_BOARD_ATTACHED_CALLBACK_NOT_SPECIFIED = 0x44,
+        STATUS_BOARD_DETACHED_CALLBACK_NOT_SPECIFIED = 0x45,
+        STATUS_INTERNAL_USB_LIBRARY_ERROR = 0x46,
+        /// <summary>
+        /// Codes from 0x61 upward are grouped by subsystem: CAN controller, file transfer, SPI,
+        /// NMEA parsing, board parameters, then touch controller.
+        /// </summary>
+        STATUS_CAN_BUS_OFF = 0x61,
+        STATUS_CAN_TRANSMIT_TIMEOUT = 0x62,
+        STATUS_CAN_CONTROLLER_IS_BEING_DISABLED = 0x63,
+        STATUS_FILE_NOT_FOUND = 0x64,
+        STATUS_INVALID_FILE = 0x65,
+        STATUS_HARDWARE_REVISION_MISMATCH = 0x66,
+        STATUS_FIRMWARE_VERSION_NOT_NEWER = 0x67,
+        STATUS_SPI_NOT_ENABLED = 0x69,
+        STATUS_SPI_IN_USE = 0x6A,
+        STATUS_SPI_IS_BEING_DISABLED = 0x6B,
+        STATUS_PENDING = 0x6C,
+        STATUS_TRANSFER_TOO_LONG = 0x6D,
+        STATUS_NO_MORE_FILES = 0x6E,
+        STATUS_FILE_SYSTEM_ERROR = 0x6F,
+        STATUS_MESSAGE_TYPE_NOT_RECOGNIZED = 0x70,
+        STATUS_IO_POINT_NUMBER_NOT_RECOGNIZED = 0x71,
+        STATUS_PARAMETER_NUMBER_NOT_RECOGNIZED = 0x72,
+        STATUS_VALUE_NOT_RECOGNIZED = 0x73,
+        STATUS_BOARD_ADDRESS_NONZERO_NOT_SUPPORTED = 0x74,
+        STATUS_BOARD_TYPE_NOT_SUPPORTED = 0x75,
+        STATUS_CAN_ACK_TIMEOUT = 0x76,
+        STATUS_CAN_KEEPALIVE_TIMEOUT = 0x77,
+        /// <summary>
+        /// The NMEA codes cover each stage of parsing a sentence, from the start character through
+        /// the 0D 0A terminator and the checksum.
+        /// </summary>
+        STATUS_NMEA_NEED_MORE_CHARS = 0x78,
+        STATUS_NMEA_SENTENCE_TOO_LONG = 0x79,
+        STATUS_NMEA_SENTENCE_TIMEOUT = 0x7A,
+        STATUS_NMEA_PREVIOUS_SENTENCE_NOT_TERMINATED = 0x7B,
+        STATUS_NMEA_EXPECTED_SENTENCE_START_CHAR = 0x7C,
+        STATUS_NMEA_EXPECTED_0D = 0x7D,
+        STATUS_NMEA_EXPECTED_0A = 0x7E,
+        STATUS_NMEA_INVALID_TALKER_ID_CHAR = 0x7F,
+        STATUS_NMEA_INVALID_SENTENCE_ID_CHAR = 0x80,
+        STATUS_NMEA_SENTENCE_ID_NOT_RECOGNIZED = 0x81,
+        STATUS_NMEA_SENTENCE_ERROR = 0x82,
+        STATUS_NMEA_INVALID_CHAR = 0x83,
+        STATUS_NMEA_INVALID_STATUS_FIELD_CHAR = 0x84,
+        STATUS_NMEA_INVALID_FIELD_CHAR = 0x85,
+        STATUS_NMEA_SENTENCE_CHECKSUM_ERROR = 0x86,
+        STATUS_NMEA_INVALID_HOUR_NUMBER = 0x87,
+        STATUS_NMEA_INVALID_MINUTE_NUMBER = 0x88,
+        STATUS_NMEA_INVALID_SECOND_NUMBER = 0x89,
+        STATUS_NMEA_PREVIOUS_SENTENCE_INCOMPLETE = 0x8A,
+        STATUS_24AI_INVALID_VALUE_FOR_IO_POINT_NUMBER_CALIBRATION_MODE = 0x8B,
+        STATUS_24AI_BOARD_IS_NOT_IN_NORMAL_OPERATION_MODE = 0x8C,
+        STATUS_24AI_CALIBRATION_CHANNELS_ARE_NOT_CORRECTLY_DEFINED = 0x8D,
+        STATUS_24MIXED_CHANNEL_IS_NOT_HW_OUTPUT_CHANNEL = 0x8E,
+        STATUS_CHANNEL_TYPE_NOT_DEFINED = 0x8F,
+        STATUS_SENSOR_TYPE_NOT_DEFINED = 0x90,
+        STATUS_CHANNEL_IS_NOT_COMPLETELY_DEFINED = 0x91,
+        STATUS_PMS_CHECK_DEAD_BUS_ALREADY_REQUESTED = 0x92,
+        STATUS_PMS_SYNC_STATE_ALREADY_REQUESTED = 0x93,
+        STATUS_PMS_IS_NOT_IN_CALIBRATION_MODE = 0x94,
+        STATUS_PMS_LEDS_ARE_ALREADY_IN_NORMAL_OPERATION_MODE = 0x95,
+        STATUS_PMS_LEDS_ARE_ALREADY_IN_DEBUG_MODE_1 = 0x96,
+        STATUS_PMS_LEDS_ARE_ALREADY_IN_DEBUG_MODE_2 = 0x97,
+        /// <summary>
+        /// Each IO point payload is exactly 8 bytes, matching one full CAN data frame.
+        /// </summary>
+        STATUS_IO_POINT_PAYLOAD_NOT_8_BYTES = 0x98,
+        STATUS_ALREADY_CANCELED = 0x99,
+        STATUS_BOARD_DOWN = 0x9A,
+        STATUS_CANCEL_ALL_REQUESTS = 0x9B,
+        STATUS_INVALID_INHIBITING_CHANNEL_NUMBER = 0x9C,
+        STATUS_INHIBIT_CHANNEL_NOT_ENABLED = 0x9D,
+        STATUS_CHANNEL_NOT_ENABLED = 0x9E,
+        STATUS_LED_STATE_NOT_RECOGNIZED = 0x9F,
+        STATUS_EXPECTED_CHANNEL_TYPE_DI = 0xA0,
+        STATUS_EXPECTED_SENSOR_TYPE_DI_OR_NONE = 0xA1,
+        STATUS_SCAN_RATE_OUT_OF_RANGE = 0xA2,
+        STATUS_VALUE_NOT_IMPLEMENTED = 0xA3,
+        STATUS_PARAMETER_NOT_IMPLEMENTED = 0xA4,
+        STATUS_TOUCH_TIMEOUT = 0xA5,
+        /// <summary>
+        /// STATUS_TOUCH_TRS_ERR_FIRST opens the touch controller error range up to
+        /// STATUS_TOUCH_TRS_ERR_CFGERR; new touch errors should stay inside that range.
+        /// </summary>
+        STATUS_TOUCH_TRS_ERR_FIRST = 0xA6,
+        STATUS_TOUCH_TRS_ERR_UNDEFINED = 0xA7,
+        STATUS_TOUCH_TRS_ERR_INVALID_CMD = 0xA8,
+        STATUS_TOUCH_TRS_ERR_INVALID_ADDR = 0xA9,
+        STATUS_TOUCH_TRS_ERR_VERIFY_FAILED = 0xAA,
+        STATUS_TOUCH_TRS_ERR_BAD_CRC = 0xAB,
+        STATUS_TOUCH_TRS_ERR_INVALID_ARG = 0xAC,
+        STATUS_TOUCH_TRS_ERR_CFGERR = 0xAD,
+        STATUS_TOUCH_CONTROLLER_NOT_PRESENT = 0xAE,
+        STATUS_ERR_RESPONSE_PACKET = 0xAF,
+        /// <summary>
+        /// I2C codes start at 0x136, well above the rest, and include STATUS_I2C_OK and
+        /// STATUS_I2C_IDLE, which are not failures even though they are not STATUS_SUCCESS.
+        /// </summary>
+        STATUS_I2C_OK = 0x136,
+        STATUS_I2C_IDLE = 0x137,
+        STATUS_I2C_BUSY = 0x138,
+        STATUS_I2C_ERROR = 0x139,
+        STATUS_I2C_NO_DATA = 0x13A,
+        STATUS_I2C_NACK_ON_DATA = 0x13B,
+        STATUS_I2C_NACK_ON_ADDRESS = 0x13C,
+        STATUS_I2C_DEVICE_NOT_PRESENT = 0x13D,
+        STATUS_I2C_ARBITRATION_LOST = 0x13E,
+        STATUS_I2C_TIME_OUT = 0x13F,
+        STATUS_I2C_SLAVE_ERROR = 0x140,
+        STATUS_I2C_INIT_ERROR = 0x141,
+        STATUS_I2C_RETRIES = 0x142,
+        STATUS_I2C_IS_BEING_DISABLED = 0x143,
+        /// <summary>
+        /// STATUS_DUMMY uses the full uint range, which keeps the enum 32 bits wide; no other
+        /// member may take this value.
+        /// </summary>
+        STATUS_DUMMY = 0xFFFFFFFF
+    }
+}

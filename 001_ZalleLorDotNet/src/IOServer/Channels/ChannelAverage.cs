@@ -1,0 +1,21 @@
+using ZalleLor.DotNet.IOServer.Boards;
+using ZalleLor.DotNet.IOServer.Global;
+using ZalleLor.DotNet.IOServer.Hardwares;
+using ZalleLor.DotNet.IOServer.XProcessors;
+using ZalleLor.DotNet.XPSetup;
+
+using Libs.PraxisCAN.Messages;
+
+namespace ZalleLor.DotNet.IOServer.Channels
+{
+    /// <summary>
+    /// Average channel: it only sets its type and takes all behaviour from Channel.
+    /// </summary>
+    public class ChannelAverage : Channel
+    {
+        public ChannelAverage()
+        {
+            m_structChConfig.nChannelType = (byte)CHANNEL_TYPES.CH_TYPE_AVERAGE;
+        }
+    }
+}

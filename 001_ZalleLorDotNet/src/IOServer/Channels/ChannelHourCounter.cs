@@ -1,0 +1,25 @@
+using ZalleLor.DotNet.IOServer.XProcessors;
+using ZalleLor.DotNet.XPSetup;
+using System.ServiceProcess;
+using System.Data.SQLite;
+using ZalleLor.DotNet.IOServer.XPSensor;
+using ZalleLor.Global;
+using ZalleLor.DotNet.IOServer.Global;
+
+namespace ZalleLor.DotNet.IOServer.Channels
+{
+    /// <summary>
+    /// Hour counter channel that adds no behavior over the base Channel.
+    /// </summary>
+    public class ChannelHourCounter : Channel
+    {
+        public ChannelHourCounter()
+        {
+
+        }
+
+    }
+
+
+
+}

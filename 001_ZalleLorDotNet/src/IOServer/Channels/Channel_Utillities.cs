@@ -1,0 +1,5 @@
+using ZalleLor.DotNet.IOServer.Global;
+
+namespace ZalleLor.DotNet.IOServer.Channels
+{
+}

@@ -1,0 +1,98 @@
+using System.Threading;
+using System.Threading.Tasks;
+using ZalleLor.Global;
+
+namespace ZalleLor
+{
+    namespace DotNet
+    {
+        namespace IOServer
+        {
+            namespace Alarms
+            {
+                public partial class AlarmListWarning : AlarmListAdd
+                {
+                    /// <summary>
+                    /// The task runs CheckWarnings once; m_bThreadCheckWarnings is never cleared
+                    /// when that task finishes.
+                    /// </summary>
+                    private Task m_pThreadCheckWarnings;
+                    private CancellationTokenSource m_threadCheckWarningsToken;
+                    private bool m_bThreadCheckWarnings;
+
+                    public AlarmListWarning()
+                    {
+                        /* constructor */
+
+                        m_pThreadCheckWarnings = null;
+                        m_bThreadCheckWarnings = false;
+                    }
+
+                    ~AlarmListWarning()
+                    {
+                        /* destructor */
+
+                        StopCheckWarningsThread();
+                    }
+
+                    /// <summary>
+                    /// Starts a new run only when none is marked running. Since the flag stays set
+                    /// after the run ends, later calls do nothing until StopCheckWarningsThread
+                    /// resets it.
+                    /// </summary>
+                    private void StartCheckWarningsThread()
+                    {
+                        /* start threadfunction */
+
+                        if (m_pThreadCheckWarnings == null || m_bThreadCheckWarnings == false)
+                        {
+                            m_bThreadCheckWarnings = true;
+                            m_threadCheckWarningsToken = new CancellationTokenSource();
+                            m_pThreadCheckWarnings = Task.Run(() => ThreadCheckWarnings(), m_threadCheckWarningsToken.Token);
+                        }
+                        return;
+                    }
+
+                    /// <summary>
+                    /// Cancellation is only checked before CheckWarnings begins, so a check already
+                    /// in progress runs on to its end.
+                    /// </summary>
+                    private void StopCheckWarningsThread()
+                    {
+                        /* stop threadfunction */
+
+                        if (m_bThreadCheckWarnings == true)
+                        {
+                            m_bThreadCheckWarnings = false;
+                            if (m_threadCheckWarningsToken != null) m_threadCheckWarningsToken.Cancel();
+                            m_pThreadCheckWarnings = null;
+                        }
+                        return;
+                    }
+
+                    private uint ThreadCheckWarnings()
+                    {
+                        /* the threadfunction */
+
+                        m_threadCheckWarningsToken.Token.ThrowIfCancellationRequested();
+                        return CheckWarnings();
+                    }
+
+                    /// <summary>
+                    /// A warning check starts only when the base update reports a new entry was
+                    /// inserted.
+                    /// </summary>
+                    public override bool UpdateAlarmList(AlarmEntry io_paeNewAlarm)
+                    {
+                        bool bResult = base.UpdateAlarmList(io_paeNewAlarm);
+                        if (bResult == true)
+                        {
+                            StartCheckWarningsThread();
+                        }
+                        return bResult;
+                    }
+                }
+            }
+        }
+    }
+}
