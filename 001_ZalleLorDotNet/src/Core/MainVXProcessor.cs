@@ -11,7 +11,6 @@ using ZalleLor.DotNet.Services;
 using ZalleLor.DotNet.XPSetup;
 using WinController.Common.Network;
 using WinController.Extension;
-using ZalleLor.DotNet.EventLogger;
 
 namespace ZalleLor.DotNet.Core
 {

@@ -10,7 +10,6 @@ using ZalleLor.DotNet.Services;
 using ZalleLor.DotNet.XPSetup;
 using System.Threading;
 using WinController.Extension;
-using ZalleLor.DotNet.EventLogger;
 
 namespace ZalleLor.DotNet.Core
 {

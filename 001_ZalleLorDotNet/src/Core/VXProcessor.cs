@@ -13,8 +13,6 @@ using ZalleLor.DotNet.Services;
 using ZalleLor.DotNet.XPSetup;
 using WinController.Extension;
 using ProcDCP;
-using WinController.Global;
-using ZalleLor.DotNet.EventLogger;
 
 namespace ZalleLor.DotNet.Core
 {

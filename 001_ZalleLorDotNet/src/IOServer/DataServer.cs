@@ -252,7 +252,7 @@ namespace ZalleLor.DotNet.IOServer
 		/// <param name="i_pRecord">Pointer to data to store</param>
 		/// <param name="i_bUpdateFromClient">True if changes from client, false otherwise</param>
 		/// <returns>True if succesful, false otherwise</returns>
-		public bool SetChannelData(uint i_uiChannelNr, Global.CHANUPDATERECORD i_pRecord, bool i_bUpdateFromClient)
+		public bool SetChannelData(uint i_uiChannelNr, ZalleLor.Global.CHANUPDATERECORD i_pRecord, bool i_bUpdateFromClient)
 		{
 			uint nXProcNr = 0, nBoardNr = 0, nChannelNr = 0;
 			if (Channel.SplitXPChannelNr(i_uiChannelNr, ref nXProcNr, ref nBoardNr, ref nChannelNr))
@@ -321,7 +321,7 @@ namespace ZalleLor.DotNet.IOServer
 		/// <param name="i_uiChannelNr">Number of the channel</param>
 		/// <param name="o_pRecord">Return pointer to data</param>
 		/// <returns>True if query is performed and succssful, false otherwise</returns>
-		public bool GetChannelData(bool i_bUseAltLang, uint i_uiChannelNr, ref Global.CHANTEXTRECORD o_pRecord)
+		public bool GetChannelData(bool i_bUseAltLang, uint i_uiChannelNr, ref ZalleLor.Global.CHANTEXTRECORD o_pRecord)
 		{
 			bool bReturn = false;
 
@@ -361,7 +361,7 @@ namespace ZalleLor.DotNet.IOServer
 		/// <param name="o_pdwLength">Length of the o_pdw.</param>
 		/// <param name="o_arcurData">The o_arcur data.</param>
 		/// <returns>True if at least one channel was updated, false otherwise</returns>
-		public bool UpdateBlockChannelData(uint i_uiLength, uint[] i_aruiAddress, ref uint o_pdwLength, Global.CHANUPDATERECORD[] o_arcurData)
+		public bool UpdateBlockChannelData(uint i_uiLength, uint[] i_aruiAddress, ref uint o_pdwLength, ZalleLor.Global.CHANUPDATERECORD[] o_arcurData)
 		{
 			uint uiProcessedChanCount = 0;
 
@@ -386,7 +386,7 @@ namespace ZalleLor.DotNet.IOServer
 		/// <param name="i_uiChannelNr">The channel number</param>
 		/// <param name="o_pRecord">Return pointer to data</param>
 		/// <returns>True on success and if changed, false otherwise</returns>
-		public bool UpdateChannelData(uint i_uiChannelNr, ref Global.CHANUPDATERECORD o_pRecord)
+		public bool UpdateChannelData(uint i_uiChannelNr, ref ZalleLor.Global.CHANUPDATERECORD o_pRecord)
 		{
 			// Channel number 0 is skipped and reported as a success, and its record is left as it
 			// is.
@@ -422,7 +422,7 @@ namespace ZalleLor.DotNet.IOServer
 		/// <param name="o_pdwLength">Return length of returned channeldata</param>
 		/// <param name="o_arctrData">Return pointer to channel data</param>
 		/// <returns>True if at least one channel was read, false otherwise</returns>
-		public bool GetBlockChannelData(bool i_bUseAltLang, uint i_uiLength, uint[] i_aruiAddress, ref uint o_pdwLength, Global.CHANTEXTRECORD[] o_arctrData)
+		public bool GetBlockChannelData(bool i_bUseAltLang, uint i_uiLength, uint[] i_aruiAddress, ref uint o_pdwLength, ZalleLor.Global.CHANTEXTRECORD[] o_arctrData)
 		{
 			uint uiProcessedChanCount = 0;
 			uint i = 0;
@@ -431,7 +431,7 @@ namespace ZalleLor.DotNet.IOServer
 				// A record left null by the caller is created here, so every slot is valid after
 				// the loop.
 				if (o_arctrData[i] == null)
-					o_arctrData[i] = new Global.CHANTEXTRECORD();
+					o_arctrData[i] = new ZalleLor.Global.CHANTEXTRECORD();
 
 				if (GetChannelData(i_bUseAltLang, i_aruiAddress[i], ref o_arctrData[i]))
 				{
@@ -446,7 +446,7 @@ namespace ZalleLor.DotNet.IOServer
 			return (uiProcessedChanCount > 0);
 		}
 
-		public bool AcknowledgeChannel(uint i_uiChannelNr, uint i_uiAck, ref Global.GROUPS_INUSE i_pgiGroups, bool i_bResetGEA)
+		public bool AcknowledgeChannel(uint i_uiChannelNr, uint i_uiAck, ref ZalleLor.Global.GROUPS_INUSE i_pgiGroups, bool i_bResetGEA)
 		{
 			uint nXProcNr = 0, nBoardNr = 0, nChannelNr = 0;
 			if (Channel.SplitXPChannelNr(i_uiChannelNr, ref nXProcNr, ref nBoardNr, ref nChannelNr))
@@ -503,7 +503,7 @@ namespace ZalleLor.DotNet.IOServer
 			return false;
 		}
 
-		public Channel GetLocationChannel(Global.CHANNEL_TYPE i_ctChannelNr)
+		public Channel GetLocationChannel(ZalleLor.Global.CHANNEL_TYPE i_ctChannelNr)
 		{
 			if(xProcessors.ContainsKey((int)i_ctChannelNr.nXProcNumber))
 				return xProcessors[(int)i_ctChannelNr.nXProcNumber].GetLocationChannel(i_ctChannelNr.nBoardNumber, i_ctChannelNr.nChannelNumber);

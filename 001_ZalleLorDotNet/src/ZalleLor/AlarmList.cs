@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using ZalleLor.Global;
-using ZalleLor.DotNet.FennozaLogger;
 using ZalleLor.DotNet.IOServer.Channels;
 using ZalleLor.DotNet.IOServer.Groups;
 

@@ -42,14 +42,14 @@ namespace ZalleLor.Global
 		public int lEnginLow;					//	engineering low (could be either dint or real)
 		public int lEnginHig;
 
-		public byte nUtype   { get {return (byte)PraxisConverter.ReadBits( _Byte0, 0, 4); } 	set { _Byte0 = (byte)PraxisConverter.SetBits( _Byte0, value, 0, 4); } }
-		public byte nSortLimits   { get {return (byte)PraxisConverter.ReadBits( _Byte0, 4, 3); } 	set { _Byte0 = (byte)PraxisConverter.SetBits( _Byte0, value, 4, 3); } }
-		public byte bSensFailIsStatus   { get {return (byte)PraxisConverter.ReadBits(_Byte0, 7, 1); } 	set { _Byte0 = (byte)PraxisConverter.SetBits(_Byte0,  value, 7,1); } }
-		public byte nuSensorFail { get {return (byte)PraxisConverter.ReadBits(_Byte3, 0, 3); } 	set { _Byte3 = (byte)PraxisConverter.SetBits(_Byte3, value, 0, 3); } }
-		public byte nPrintStatus { get {return (byte)PraxisConverter.ReadBits(_Byte3, 3, 2); } 	set { _Byte3 = (byte)PraxisConverter.SetBits(_Byte3,  value, 3, 2); } }
-		public byte bInhibitOn   { get {return (byte)PraxisConverter.ReadBits(_Byte3, 5, 1); } 	set { _Byte3 = (byte)PraxisConverter.SetBits(_Byte3,  value, 5, 1); } }
-		public bool bScanOn      { get { if ( PraxisConverter.ReadBits( _Byte3, 6, 1) == 1) return true; else return false; } 	set { _Byte3 = (byte)PraxisConverter.SetBits(_Byte3,  (uint)( value ==true ?1:0), 6,1); } }
-		public byte bRetainValue { get {return (byte)PraxisConverter.ReadBits(_Byte3, 7, 1); } 	set { _Byte3 = (byte)PraxisConverter.SetBits(_Byte3,  value, 7, 1); } }
+		public byte nUtype   { get {return (byte)FennozaConverter.ReadBits( _Byte0, 0, 4); } 	set { _Byte0 = (byte)FennozaConverter.SetBits( _Byte0, value, 0, 4); } }
+		public byte nSortLimits   { get {return (byte)FennozaConverter.ReadBits( _Byte0, 4, 3); } 	set { _Byte0 = (byte)FennozaConverter.SetBits( _Byte0, value, 4, 3); } }
+		public byte bSensFailIsStatus   { get {return (byte)FennozaConverter.ReadBits(_Byte0, 7, 1); } 	set { _Byte0 = (byte)FennozaConverter.SetBits(_Byte0,  value, 7,1); } }
+		public byte nuSensorFail { get {return (byte)FennozaConverter.ReadBits(_Byte3, 0, 3); } 	set { _Byte3 = (byte)FennozaConverter.SetBits(_Byte3, value, 0, 3); } }
+		public byte nPrintStatus { get {return (byte)FennozaConverter.ReadBits(_Byte3, 3, 2); } 	set { _Byte3 = (byte)FennozaConverter.SetBits(_Byte3,  value, 3, 2); } }
+		public byte bInhibitOn   { get {return (byte)FennozaConverter.ReadBits(_Byte3, 5, 1); } 	set { _Byte3 = (byte)FennozaConverter.SetBits(_Byte3,  value, 5, 1); } }
+		public bool bScanOn      { get { if ( FennozaConverter.ReadBits( _Byte3, 6, 1) == 1) return true; else return false; } 	set { _Byte3 = (byte)FennozaConverter.SetBits(_Byte3,  (uint)( value ==true ?1:0), 6,1); } }
+		public byte bRetainValue { get {return (byte)FennozaConverter.ReadBits(_Byte3, 7, 1); } 	set { _Byte3 = (byte)FennozaConverter.SetBits(_Byte3,  value, 7, 1); } }
 		public UPOINTDEFS u;
 		}
     

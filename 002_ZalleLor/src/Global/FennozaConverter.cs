@@ -1,4 +1,3 @@
-using ZalleLor.Global.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using ZalleLor.Global.Extensions;
 
 namespace ZalleLor.Global
 {

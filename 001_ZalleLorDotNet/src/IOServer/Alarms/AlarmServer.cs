@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZalleLor.DotNet.IOServer.Common;
 using ZalleLor.Global;
-using ZalleLor.DotNet.Map;
 using ZalleLor.DotNet.IOServer.Channels;
 
 namespace ZalleLor.DotNet.IOServer.Alarms

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ZalleLor.DotNet.IOServer.Common;
 using ZalleLor.Global;
 
 using ZalleLor.DotNet.IOServer.Channels;

@@ -2,11 +2,8 @@ using System;
 using Linq = System.Linq.Enumerable;
 using ZalleLor.Global;
 using Libs.PraxisCAN;
-using Libs.PraxisUDP.Utilities;
 using ZalleLor.DotNet.IOServer.Channels;
 using ZalleLor.DotNet.IOServer.XProcessors;
-using ZalleLor.DotNet.IOServer.Subscription;
-using Libs.PraxisCAN.Utilities;
 using Libs.PraxisCAN.Messages;
 
 namespace ZalleLor.DotNet.IOServer.Boards

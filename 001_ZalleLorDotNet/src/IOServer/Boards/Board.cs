@@ -9,7 +9,6 @@ using ZalleLor.DotNet.IOServer.Alarms;
 using ZalleLor.DotNet.IOServer.Channels;
 using ZalleLor.DotNet.XPSetup;
 using ZalleLor.Global;
-using ZalleLor.Global.Configuration;
 using static ZalleLor.DotNet.IOServer.IOServerApp;
 
 namespace ZalleLor.DotNet.IOServer.Boards

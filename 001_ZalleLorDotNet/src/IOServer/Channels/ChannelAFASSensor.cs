@@ -1,4 +1,3 @@
-using ZalleLor.DotNet.IOServer.Board;
 
 namespace ZalleLor.DotNet.IOServer.Channels {
 	public class ChannelAFASSensor : Channel {

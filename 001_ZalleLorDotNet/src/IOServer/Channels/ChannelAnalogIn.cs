@@ -3,7 +3,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
     using ZalleLor.DotNet.IOServer.Global;
     using ZalleLor.DotNet.IOServer.XProcessors;
     using ZalleLor.Global;
-    using PraxisLogger;
+    using Libs.PraxisLogger;
     using System;
     using System.Diagnostics;
     using System.Runtime.CompilerServices;

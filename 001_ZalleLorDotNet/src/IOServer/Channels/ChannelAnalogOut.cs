@@ -1,12 +1,10 @@
 using System;
 
 using Libs.PraxisCAN.Messages;
-using Libs.PraxisUDP.Packets;
 
 using ZalleLor.DotNet.IOServer.Boards;
 using ZalleLor.DotNet.IOServer.Global;
 using ZalleLor.DotNet.IOServer.XProcessors;
-using ZalleLor.DotNet.IOServer.Hardwares;
 using ZalleLor.DotNet.XPSetup;
 using ZalleLor.Global;
 
@@ -22,7 +20,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
         {
             // The channel type byte is set here so the base class and the data server can tell
             // this channel apart from other types.
-            m_structChConfig.nChannelType = (byte)CHANNEL_TYPES.CH_TYPE_ANALOG_OUT;
+            m_structChConfig.nChannelType = (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT;
         }
 
         public override ENUM_ALARM_TYPE GetAlarmReportType()

@@ -1,6 +1,5 @@
 using ZalleLor.DotNet.IOServer.Boards;
 using ZalleLor.DotNet.IOServer.Global;
-using ZalleLor.DotNet.IOServer.Hardwares;
 using ZalleLor.DotNet.IOServer.XProcessors;
 using ZalleLor.DotNet.XPSetup;
 
@@ -15,7 +14,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
     {
         public ChannelDiagnostic()
         {
-            m_structChConfig.nChannelType = (byte)CHANNEL_TYPES.CH_TYPE_DIAGNOSTIC;
+            m_structChConfig.nChannelType = (byte)ENUM_CHANNEL_TYPES.CHAN_DIAGNOSTIC;
         }
     }
 }

@@ -1,13 +1,9 @@
 using System;
 
 using Libs.PraxisCAN.Messages;
-using Libs.PraxisUDP.Packets;
-using Libs.PraxisUDP.Packets.Base;
-using Libs.PraxisUDP.Packets.Standard;
 
 using ZalleLor.DotNet.IOServer.Boards;
 using ZalleLor.DotNet.IOServer.Global;
-using ZalleLor.DotNet.IOServer.Hardwares;
 using ZalleLor.DotNet.IOServer.XProcessors;
 using ZalleLor.DotNet.XPSetup;
 using ZalleLor.Global;
@@ -38,7 +34,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
         public ChannelDigitalIn()
         {
-            m_structChConfig.nChannelType = (byte)CHANNEL_TYPES.CH_TYPE_DIGITAL_IN;
+            m_structChConfig.nChannelType = (byte)ENUM_CHANNEL_TYPES.CHAN_DIGITALIN;
 
             m_uiInHibChannelNr = 0;
             m_uiSensFailChannelNr = 0;

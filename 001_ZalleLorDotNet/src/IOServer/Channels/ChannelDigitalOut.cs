@@ -1,11 +1,9 @@
 using ZalleLor.DotNet.IOServer.XProcessors;
 using ZalleLor.DotNet.XPSetup;
 using System;
-using System.ServiceProcess;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
-using ZalleLor.DotNet.IOServer.XPSensor;
 using ZalleLor.DotNet.IOServer.Global;
 
 
@@ -21,7 +19,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
     {
         public ChannelDigitalOut()
         {
-            m_structChConfig.nChannelType = (byte)ChannelType.CHANNEL_TYPE_DIGITAL_OUTPUT;
+            m_structChConfig.nChannelType = (byte)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT;
         }
 
 

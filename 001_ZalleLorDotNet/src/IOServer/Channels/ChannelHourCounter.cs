@@ -1,8 +1,6 @@
 using ZalleLor.DotNet.IOServer.XProcessors;
 using ZalleLor.DotNet.XPSetup;
-using System.ServiceProcess;
 using System.Data.SQLite;
-using ZalleLor.DotNet.IOServer.XPSensor;
 using ZalleLor.Global;
 using ZalleLor.DotNet.IOServer.Global;
 

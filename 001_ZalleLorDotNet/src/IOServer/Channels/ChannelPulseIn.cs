@@ -1,11 +1,9 @@
 using ZalleLor.DotNet.IOServer.Global;
-using ZalleLor.DotNet.IOServer.XPSensor;
 using ZalleLor.DotNet.IOServer.XProcessors;
 using ZalleLor.DotNet.XPSetup;
 using ZalleLor.Global;
 using System.Data.SQLite;
 using System.Linq;
-using System.ServiceProcess;
 
 namespace ZalleLor.DotNet.IOServer.Channels
 {
@@ -22,7 +20,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
         public ChannelPulseIn()
         {
             m_iPulsesPerScan = 0;
-            m_structChConfig.nChannelType = (byte)ChannelType.CHANNEL_TYPE_PULSE_INPUT;
+            m_structChConfig.nChannelType = (byte)ENUM_CHANNEL_TYPES.CHAN_PULSEIN;
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using ZalleLor.DotNet.IOServer.Boards;
 using ZalleLor.DotNet.IOServer.Channels;
 using ZalleLor.DotNet.XPSetup;
 using ZalleLor.Global;
+using Board = ZalleLor.DotNet.IOServer.Boards.Board;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -77,7 +77,7 @@ namespace ZalleLor.DotNet.XPSetup
 					return 2;
 				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_I4:
 				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_UI4:
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_PRAXIS_FINT:
+				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_FENNOZA_FINT:
 				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_R4:
 					return 4;
 				default:
@@ -135,7 +135,7 @@ namespace ZalleLor.DotNet.XPSetup
 					value = (float)BitConverter.ToUInt32(data, 0);
 					break;
 					}
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_PRAXIS_FINT:
+				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_FENNOZA_FINT:
 					{
 					value = ((float)BitConverter.ToInt32(data, 0)) / 1000;
 					break;
