@@ -586,6 +586,19 @@ namespace ZalleLor.DotNet.IOServer
 			m_mxAddChannelToChannelHandler.ReleaseMutex();
 		}
 
+		/// <summary>
+		/// The alarm and the sensor fail go to the long-term list of the alarm server.
+		/// </summary>
+		public void SaveLastAlarmChange(Alarms.AlarmEntry i_aeAlarm)
+		{
+			m_pApp.m_pAlarmServer.AddLastAlarm(i_aeAlarm);
+		}
+
+		public void SaveLastSensorFailChange(Alarms.AlarmEntry i_aeAlarm)
+		{
+			m_pApp.m_pAlarmServer.AddLastAlarm(i_aeAlarm);
+		}
+
 		public void SaveRetainValueChange(uint i_uiChannelNr, double value)
 		{
 			// Serializes the database writes that retained values make from different threads.

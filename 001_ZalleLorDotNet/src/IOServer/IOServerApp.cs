@@ -606,7 +606,7 @@ namespace ZalleLor.DotNet.IOServer
             bool bAdd;
             // Each of the MAX_GROUPS client entries maps to the group with the same index. An
             // entry is either a select code or a channel number.
-            for (uint uiIndex = 0; uiIndex < MgEsChannelXpDefines.MAX_GROUPS; uiIndex++)
+            for (uint uiIndex = 0; uiIndex < iGlobal_h.MAX_GROUPS; uiIndex++)
             {
                 bAdd = false;
 

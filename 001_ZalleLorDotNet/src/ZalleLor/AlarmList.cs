@@ -335,15 +335,15 @@ namespace ZalleLor
                         {
                             if ((i_paeNewAlarm.m_usAlarm & wMask) > 0)
                             {
-                                return (uint)ALARM_SORT_TYPE.AST_CH_OK;
+                                return (uint)ALARM_SORT_TYPE.AT_ALARM_ACK;
                             }
-                            return (uint)ALARM_SORT_TYPE.AST_NACK;
+                            return (uint)ALARM_SORT_TYPE.AT_NORMAL_ACK;
                         }
                         if ((i_paeNewAlarm.m_usAlarm & wMask) > 0)
                         {
-                            return (uint)ALARM_SORT_TYPE.AST_ACK_1;
+                            return (uint)ALARM_SORT_TYPE.AT_ALARM_NOACK;
                         }
-                        return (uint)ALARM_SORT_TYPE.AST_ACK_0;
+                        return (uint)ALARM_SORT_TYPE.AT_NORMAL_NOACK;
                     }
 
                     /// <summary>
@@ -497,8 +497,8 @@ namespace ZalleLor
                         var eType = (ALARM_SORT_TYPE)GetAlarmAckState(i_paeNewAlarm);
                         switch (eType)
                         {
-                            case ALARM_SORT_TYPE.AST_ACK_0:
-                            case ALARM_SORT_TYPE.AST_ACK_1:
+                            case ALARM_SORT_TYPE.AT_NORMAL_NOACK:
+                            case ALARM_SORT_TYPE.AT_ALARM_NOACK:
                                 {
                                     return true;
                                 }
@@ -673,7 +673,7 @@ namespace ZalleLor
                         /* sort alarm in list */
 
                         var uiNewCstate = GetAlarmAckState(i_paeNewAlarm);
-                        if (uiNewCstate == (uint)ALARM_SORT_TYPE.AST_NACK)
+                        if (uiNewCstate == (uint)ALARM_SORT_TYPE.AT_NORMAL_ACK)
                         {
                             // A NACK entry, or one that IsAlarmEntryAckedInhibitedOrStatus
                             // rejects, is reported as handled without being inserted.

@@ -105,6 +105,8 @@ namespace ZalleLor.Global
 		CHAN_AFASSENSOR = 6,
 		CHAN_PWMOUT = 7,
 		CHAN_DIAGNOSTIC = 9,
+		// PAL type of an analog output in mA, handled as an analog output
+		IUC_MA = 8,
 	}
 
 	#endregion

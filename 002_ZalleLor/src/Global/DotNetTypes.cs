@@ -10,7 +10,13 @@ namespace ZalleLor.Global
         ENUM_CC_GROUP_UNATT = 0x02,             // show unatt alarms
         ENUM_CC_GROUP_BOTH = 0x03,              // show normal and unatt alarms
         ENUM_CC_GROUP_CHANNEL = 0x04,           // channel selected
-        ENUM_CC_GROUP_ISCHANNEL = 0x03E8        // mask
+        ENUM_CC_GROUP_ISCHANNEL = 0x03E8,       // mask
+
+        // Selection per group of a camera client; any other value is a channel number
+        CAMClient_AlarmsGroupSelect_Empty = 0x00,           // group not selected
+        CAMClient_AlarmsGroupSelect_All = 0x10,             // group always active
+        CAMClient_AlarmsGroupSelect_Group = 0x11,           // group follows its own alarms
+        CAMClient_AlarmsGroupSelect_ConditionGroup = 0x12   // group follows a condition
     }
 
     [StructLayout(LayoutKind.Explicit, Pack = 1)]

@@ -39,6 +39,24 @@ namespace ZalleLor.Global
         ALARMTYPE_CREATEFILE_REPORTNOSENSORFAILS = 26,
         ALARMTYPE_REMOVESEL_REPORTNOSENSORFAILS = 27,
         ALARMTYPE_REMOVEALL_REPORTNOSENSORFAILS = 28,
+        AL_ANALOG = 29,                 // report type of an analog output
+        ALARM_TYPE_DO = 30,             // report type of a digital output
+        ALARM_TYPE_LONG_TERM = 31,      // the last alarm (long term) list
+        ALARM_TYPE_MY_ALARM_LIST_1 = 32,
+        ALARM_TYPE_MY_ALARM_LIST_2 = 33,
+        ALARM_TYPE_MY_ALARM_LIST_3 = 34,
+        ALARM_TYPE_MY_ALARM_LIST_4 = 35,
+        ALARM_TYPE_MY_ALARM_LIST_5 = 36,
+        ALARM_TYPE_MY_ALARM_LIST_6 = 37,
+        ALARM_TYPE_MY_ALARM_LIST_7 = 38,
+        ALARM_TYPE_MY_ALARM_LIST_8 = 39,
+        ALARM_TYPE_MY_ALARM_LIST_9 = 40,
+        ALARM_TYPE_MY_ALARM_LIST_10 = 41,
+        ALARM_TYPE_MY_ALARM_LIST_11 = 42,
+        ALARM_TYPE_MY_ALARM_LIST_12 = 43,
+        ALARM_TYPE_MY_ALARM_LIST_13 = 44,
+        ALARM_TYPE_MY_ALARM_LIST_14 = 45,
+        ALARM_TYPE_MY_ALARM_LIST_15 = 46,
         ALARMTYPE_NOHORN = 0x80
     }
 
@@ -185,6 +203,16 @@ namespace ZalleLor.Global
         EN_IT_LCDOP_4E_PANEL = 0x8D,// LCDOPERATOR new design 4E/DO8
         EN_IT_TFT4_PANEL = 0x8E,    // TFT Drawer with mains switched backlight mapped as if it has 11 DO
         IT_VIRT_BOARD = 0xff,       // Virtual Board
+        IOBOARD_TYPE_ANALOGINPUTBOARDHIGH = 0x10,   // Analog input board, high range
+        IOBOARD_TYPE_ANALOGINPUTBOARDLOW = 0x11,    // Analog input board, low range
+        HW_RACK_IN_USER_5V = 0x12,                  // Rack input board, user defined 0..5 V
+        HW_RACK_LOOP_IN_24V = 0x13,                 // Rack loop input board, 24 V
+        HW_RACK_LOOP_IN_24V_SAFE = 0x14,            // Rack loop input board, 24 V safe
+
+        // Analog input point types (nPointType)
+        HW_RACK_IN_PT100_1000 = 7,                  // First point type without cold junction (PT100 and up)
+        PER_PT100_RTD = 7,                          // PT100 RTD
+        PER_NI1000_RTD = 0x15,                      // NI1000 RTD
 
     }
 

@@ -26,7 +26,32 @@ namespace ZalleLor.Global
         SF_FROM_CHANNEL					   = 3,
         SF_FROM_REMDATA					   = 4,  /* Sets a Remote Data channel to Sensor Fail  */
         SF_FROM_CHANNEL_STATUS			   = 5,
-        SF_FROM_SENSOR_WB_SC			   = 6
+        SF_FROM_SENSOR_WB_SC			   = 6,
+
+        // Per channel kind, as nuSensorFail (3 bits) holds them
+        // Any channel
+        NO_FAULT                           = 0,
+        SENSFAIL_FAIL_IS_DISABLED          = 0,
+        FAIL_CHANNEL                       = 2,  /* Sensor fail from the wire fail channel */
+        FAULT_CHANNEL                      = 3,  /* Sensor fail from the wire fail channel's status */
+        USER_DEFINED_DC                    = 6,
+        // Digital input channel
+        SENSORFAIL_NONE                    = 0,
+        SENSORFAIL_CHANNEL_VALUE           = 1,
+        SENSORFAIL_SEP_CHANNEL_MON         = 2,
+        SENSORFAIL_SEP_CHANNEL_SET         = 3,
+        SENSORFAIL_NOT_OUTSIDE             = 4,
+        SENSORFAIL_NOT_ALARM_NOTACK        = 5,
+        // Digital input on the IO board
+        COM_CIRCUITALARM                   = 1,
+        COM_A_AND_NOT_B_SENS               = 2,
+        COM_FASTCHANGESENS                 = 3,
+        COM_PULSERATIOSENS                 = 4,
+        COM_EQUATIONALARM                  = 5,
+        COM_PROGRAMALARM                   = 6,
+        // Analog input on the IO board
+        AnF_CIRCUITALARM                   = 1,
+        AnF_FCM                            = 2
     }
 
     public enum EN_INTENDEDRESP_TEXT   /* Character positions in statustext-blocks */
@@ -208,7 +233,8 @@ namespace ZalleLor.Global
         MCG58 = 250,
         MCG59 = 251,
         MCG60 = 252,
-        MCG61 = 253
+        MCG61 = 253,
+        BROADCAST = 255
     }
 #pragma warning restore IDE1006
 }

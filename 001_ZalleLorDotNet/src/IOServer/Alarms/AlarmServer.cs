@@ -232,26 +232,26 @@ namespace ZalleLor.DotNet.IOServer.Alarms
             {
                 switch ((ENUM_ALARM_TYPE)i_uiReportType)
                     {
-                        case ENUM_ALARM_TYPE.ALARM_TYPE_DIAGNOSTIC:
+                        case ENUM_ALARM_TYPE.ALARMTYPE_LIST_DIAGNOSTICS:
                             this.m_tpaAlarms[0].GetDiagnAlarmList(i_uiStart, i_uiNumber, i_pgiGroups, ref o_paclrListCount, ref o_aradrAlarm);
                             o_pdwLength = o_paclrListCount.dwValidRecords;
                             return bStatus;
-					case ENUM_ALARM_TYPE.ALARM_TYPE_INHIBIT:
-                        case ENUM_ALARM_TYPE.ALARM_TYPE_INHIBIT_ACTIVE:
+					case ENUM_ALARM_TYPE.ALARMTYPE_LIST_INHIBITS:
+                        case ENUM_ALARM_TYPE.ALARMTYPE_LIST_ACTIVEINHIBITS:
                         // INHIBIT and INHIBIT_ACTIVE share one path; the flag picks the filtered
                         // active view.
-                        this.GetInhibitList((i_uiReportType == (uint)ENUM_ALARM_TYPE.ALARM_TYPE_INHIBIT_ACTIVE ? true : false), i_uiStart, i_uiNumber, ref o_paclrListCount, o_aradrAlarm);
+                        this.GetInhibitList((i_uiReportType == (uint)ENUM_ALARM_TYPE.ALARMTYPE_LIST_ACTIVEINHIBITS ? true : false), i_uiStart, i_uiNumber, ref o_paclrListCount, o_aradrAlarm);
                         o_pdwLength = o_paclrListCount.dwValidRecords;
 						    return bStatus;
-                        case ENUM_ALARM_TYPE.ALARM_TYPE_SKIP:
+                        case ENUM_ALARM_TYPE.ALARMTYPE_LIST_SKIPS:
                             this.m_pslSkips.GetSkipList(i_uiStart, i_uiNumber, ref o_paclrListCount, ref o_aradrAlarm);
                             o_pdwLength = o_paclrListCount.dwValidRecords;
                             return bStatus;
-                        case ENUM_ALARM_TYPE.ALARM_TYPE_UNAVAILABLE:
+                        case ENUM_ALARM_TYPE.ALARMTYPE_LIST_UNAVAILABLE:
                             this.m_pulUnavailableList.GetUnavailableList(i_uiStart, i_uiNumber, ref i_pgiGroups, ref o_paclrListCount, ref o_aradrAlarm);
                             o_pdwLength = o_paclrListCount.dwValidRecords;
                             return bStatus;
-                        case ENUM_ALARM_TYPE.ALARM_TYPE_LAST_ALARM_LIST:
+                        case ENUM_ALARM_TYPE.ALARMTYPE_LIST_LASTALARMS:
                             {
                                 byte nGEA = 0;
                                 byte nDeadman = 0;
@@ -368,6 +368,32 @@ namespace ZalleLor.DotNet.IOServer.Alarms
                 this.m_tpaAlarms[i_uiReportType].GetAlarmList(i_uiStart, i_uiNumber, i_pgiGroups, ref o_paclrListCount, o_aradrAlarm);
             else
                 o_paclrListCount = new ALARM_COUNT_LIST_RECORD();
+        }
+
+        /// <summary>
+        /// Acknowledges the pseudo channels: 999, the GEA, is also reset; 998 is the deadman.
+        /// </summary>
+        public void AcknowledgeChannel(uint i_uiChannelNr, uint i_uiAck)
+        {
+            if (i_uiChannelNr == 999)
+            {
+                this.SetGEA(false);
+            }
+            this.GetLocationChannel(i_uiChannelNr)?.AcknowledgeChannel(i_uiAck);
+        }
+
+        public void SetGEA(bool i_bActive)
+        {
+            this.m_nGEA = (byte)(i_bActive ? 1 : 0);
+        }
+
+        /// <summary>
+        /// Keeps the alarm in the long-term list.
+        /// </summary>
+        public void AddLastAlarm(AlarmEntry i_aeAlarm)
+        {
+            this.CheckLastAlarm();
+            this.m_plaLastAlarm.AddAlarm(i_aeAlarm);
         }
 
         private void CheckLastAlarm()

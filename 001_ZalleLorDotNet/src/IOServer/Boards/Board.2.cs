@@ -8,6 +8,21 @@ using Libs.PraxisCAN.Messages;
 
 namespace ZalleLor.DotNet.IOServer.Boards
 {
+	public partial class Board
+	{
+		/// <summary>
+		/// An IO point message that is no request: a safe IO point is handled as one the board
+		/// sends on its own.
+		/// </summary>
+		private void HandleIOPointReceived(PraxisCANIOPointDataMessage i_iopnMessage)
+		{
+			if (i_iopnMessage is PraxisCANIOPointDataSafeMessage iopn)
+			{
+				HandleIOPointSafeReceived(iopn);
+			}
+		}
+	}
+
 	/// <summary>
 	/// Several names share a value, so conversion from a number to a name is not unique. Examples
 	/// are 1 for HARDWARE_DI_VALUE and STATUS_NACK, and 32768 for ADC_QUANTA and TAUTWIRE_COUNTS.

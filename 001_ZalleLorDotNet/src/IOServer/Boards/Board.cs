@@ -358,7 +358,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
                 //If PALType has not changed, only update the channel with the new setup.
                 if ((l_structConfig.csConfig.nUtype == (byte)i_prstChannelSetup.ChannelType) ||
                     //And check if previous type is a hardware output, because PALtype IUC_MA is handled as a hardware output
-                    (l_structConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.HARDWARE_OUTPUT && (byte)i_prstChannelSetup.ChannelType == (byte)ENUM_CHANNEL_TYPES.IUC_MA))
+                    (l_structConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT && (byte)i_prstChannelSetup.ChannelType == (byte)ENUM_CHANNEL_TYPES.IUC_MA))
                 {
                     pChannel.CheckIfChannelReportTypeIsChanged(i_prstChannelSetup.Report);
                     if (i_prstChannelSetup.RetainValue)
@@ -400,26 +400,26 @@ namespace ZalleLor.DotNet.IOServer.Boards
 
             switch ((ENUM_CHANNEL_TYPES)i_prstChannelSetup.ChannelType)
             {
-                case ENUM_CHANNEL_TYPES.HARDWARE_INPUT:
+                case ENUM_CHANNEL_TYPES.CHAN_DIGITALIN:
                     ChannelCollection[i_uiLocationNr] = new ChannelDigitalIn();
                     break;
-                case ENUM_CHANNEL_TYPES.ANALOG_INPUT:
+                case ENUM_CHANNEL_TYPES.CHAN_ANALOGIN:
                     ChannelCollection[i_uiLocationNr] = new ChannelAnalogIn();
                     break;
-                case ENUM_CHANNEL_TYPES.HARDWARE_OUTPUT:
+                case ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT:
                 case ENUM_CHANNEL_TYPES.IUC_MA:
                     ChannelCollection[i_uiLocationNr] = new ChannelAnalogOut();
                     break;
-                case ENUM_CHANNEL_TYPES.LOGICSTATUS:
+                case ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT:
                     ChannelCollection[i_uiLocationNr] = new ChannelDigitalOut();
                     break;
-                case ENUM_CHANNEL_TYPES.PULSE_INPUT:
+                case ENUM_CHANNEL_TYPES.CHAN_PULSEIN:
                     ChannelCollection[i_uiLocationNr] = new ChannelPulseIn();
                     break;
-                case ENUM_CHANNEL_TYPES.LOGICAL_AVERAGE:
+                case ENUM_CHANNEL_TYPES.CHAN_AVERAGE:
                     ChannelCollection[i_uiLocationNr] = new ChannelAverage();
                     break;
-                case ENUM_CHANNEL_TYPES.AFAS_SENSOR:
+                case ENUM_CHANNEL_TYPES.CHAN_AFASSENSOR:
                     ChannelCollection[i_uiLocationNr] = new ChannelAFASSensor();
                     break;
                 default:
@@ -602,16 +602,16 @@ namespace ZalleLor.DotNet.IOServer.Boards
             {
                 switch ((ENUM_IOBOARD_IOTYPE)BoardConfig.bcpBoardConfig.unHardwareType)
                 {
-                    case ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_36DIDO:
+                    case ENUM_IOBOARD_IOTYPE.EN_IT_18_DI_18_DO:
                         downloadStep = Download_36DIO_IOModule;
                         break;
-                    case ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_36DI:
+                    case ENUM_IOBOARD_IOTYPE.EN_IT_36_DI:
                         downloadStep = Download_36DI_IOModule;
                         break;
                     case ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_ANALOGINPUTBOARDHIGH:
                         downloadStep = Download_24AI_IOModule;
                         break;
-                    case ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_24MIXEDIO:
+                    case ENUM_IOBOARD_IOTYPE.EN_IT_24_MIXED:
                         downloadStep = Download_24MIX_IOModule;
                         break;
                 }
@@ -959,34 +959,34 @@ namespace ZalleLor.DotNet.IOServer.Boards
                 Channel channel = GetLocationChannel((uint)i);
                 switch ((ENUM_CHANNEL_TYPES)channel.m_structChConfig.csConfig.nUtype)
                 {
-                    case ENUM_CHANNEL_TYPES.HARDWARE_INPUT:
-                        if ((channelTypeMask & RANGE_MASK((int)ENUM_CHANNEL_TYPES.HARDWARE_INPUT)) > 0)
+                    case ENUM_CHANNEL_TYPES.CHAN_DIGITALIN:
+                        if ((channelTypeMask & RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_DIGITALIN)) > 0)
                             SendDigitalInputProperties(channel);
                         else
                             SendUninstalledProperties(i);
                         break;
-                    case ENUM_CHANNEL_TYPES.LOGICSTATUS:
-                        if ((channelTypeMask & RANGE_MASK((int)ENUM_CHANNEL_TYPES.LOGICSTATUS)) > 0)
+                    case ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT:
+                        if ((channelTypeMask & RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT)) > 0)
                             SendDigitalOutputProperties(channel);
                         else
                             SendUninstalledProperties(i);
                         break;
-                    case ENUM_CHANNEL_TYPES.ANALOG_INPUT:
-                        if ((channelTypeMask & RANGE_MASK((int)ENUM_CHANNEL_TYPES.ANALOG_INPUT)) > 0)
+                    case ENUM_CHANNEL_TYPES.CHAN_ANALOGIN:
+                        if ((channelTypeMask & RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_ANALOGIN)) > 0)
                             SendAnalogInputProperties(channel);
                         else
                             SendUninstalledProperties(i);
                         break;
-                    case ENUM_CHANNEL_TYPES.HARDWARE_OUTPUT:
-                        if ((channelTypeMask & RANGE_MASK((int)ENUM_CHANNEL_TYPES.HARDWARE_OUTPUT)) > 0)
+                    case ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT:
+                        if ((channelTypeMask & RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT)) > 0)
                             SendAnalogOutputProperties(channel);
                         else
                             SendUninstalledProperties(i);
                         break;
-                    case ENUM_CHANNEL_TYPES.PULSE_INPUT:
+                    case ENUM_CHANNEL_TYPES.CHAN_PULSEIN:
                         // Pulse inputs are sent through SendAllPIProperties.
-                        if ((channelTypeMask & RANGE_MASK((int)ENUM_CHANNEL_TYPES.PULSE_INPUT)) > 0)
-                            SendAllPIProperties(channel);
+                        if ((channelTypeMask & RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_PULSEIN)) > 0)
+                            SendPulseInProperties(channel);
                         else
                             SendUninstalledProperties(i);
                         break;
@@ -1008,13 +1008,13 @@ namespace ZalleLor.DotNet.IOServer.Boards
             CHANNEL_SET csTmpSet = channel.GetConfigChannel().csConfig;
             uint uiChannelNr = channel.m_structChConfig.uiChannel;
 
-            if (channel.IsChannelActiveSetupped() && csTmpSet.nUtype == (byte)ENUM_CHANNEL_TYPES.LOGICSTATUS)
+            if (channel.IsChannelActiveSetupped() && csTmpSet.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT)
             {
                 SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, csTmpSet.nUtype);
                 SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_SENSOR_TYPE, (uint)ENUM_SENSOR.SENSOR_DIGITAL_OUTPUT);     // Hardwarepoint is Digital Output Point
                 SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_LED_STATE, (uint)LedStateType.LED_STATE_OFF);
             }
-            else if (csTmpSet.nUtype != (byte)ENUM_CHANNEL_TYPES.LOGICSTATUS)
+            else if (csTmpSet.nUtype != (byte)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT)
             {
                 SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_LED_STATE, (uint)LedStateType.LED_STATE_YELLOW);    // Channel not configured, give it the not in use status
             }
@@ -1036,7 +1036,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
             CHANNEL_SET channelConfig = channel.GetConfigChannel().csConfig;
             uint uiChannelNr = channel.m_structChConfig.uiChannel;
 
-            if (channel.IsChannelActiveSetupped() && channelConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.HARDWARE_INPUT)
+            if (channel.IsChannelActiveSetupped() && channelConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_DIGITALIN)
             {
                 SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, channelConfig.nUtype);
                 SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_SENSOR_TYPE, channelConfig.nPointType);
@@ -1069,7 +1069,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
                     case ENUM_SENSORFAIL.COM_FASTCHANGESENS:
                         // The scan-fail source is used only for a fast digital input on the 24MIX
                         // module. All other cases fall back to sensor fail.
-                        if (BoardConfig.bcpBoardConfig.unHardwareType == (byte)ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_24MIXEDIO && channelConfig.nPointType == (byte)ENUM_SENSOR.SENSOR_FASTDIGITALINPUT)
+                        if (BoardConfig.bcpBoardConfig.unHardwareType == (byte)ENUM_IOBOARD_IOTYPE.EN_IT_24_MIXED && channelConfig.nPointType == (byte)ENUM_SENSOR.SENSOR_FASTDIGITALINPUT)
                         {
                             SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_SENSOR_FAILURE_SOURCE, (uint)FailSourceType.FAIL_SOURCE_SCANFAIL);
                         }
@@ -1088,7 +1088,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
             }
             else
             {
-                SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.HARDWARE_INPUT);
+                SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.CHAN_DIGITALIN);
                 SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_LED_STATE, (uint)LedStateType.LED_STATE_OFF);
             }
         }
@@ -1102,7 +1102,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
             CHANNEL_SET channelConfig = channel.GetConfigChannel().csConfig;
             uint uiChannelNr = channel.m_structChConfig.uiChannel;
 
-            if (channel.IsChannelActiveSetupped() && channelConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.HARDWARE_OUTPUT)
+            if (channel.IsChannelActiveSetupped() && channelConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT)
             {
                 SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, channelConfig.nUtype);
                 SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_SENSOR_TYPE, channelConfig.u.anoutpoidef.nOutputType);
@@ -1116,20 +1116,20 @@ namespace ZalleLor.DotNet.IOServer.Boards
             {
                 switch (BoardConfig.bcpBoardConfig.unHardwareType)
                 {
-                    case (byte)ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_24MIXEDIO:
+                    case (byte)ENUM_IOBOARD_IOTYPE.EN_IT_24_MIXED:
                         SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_SENSOR_TYPE, (uint)HardwarePointType.HW_TYPE_NOT_INSTALLED);
-                        SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.HARDWARE_OUTPUT);
+                        SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT);
                         break;
                     case (byte)ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_ANALOGINPUTBOARDHIGH:
                         SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_SENSOR_TYPE, (uint)HardwarePointType.HW_TYPE_NOT_INSTALLED);
-                        SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.HARDWARE_OUTPUT);
+                        SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT);
                         break;
                     default:
-                        SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.HARDWARE_OUTPUT);
+                        SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT);
                         break;
                 }
 
-                if (channelConfig.nUtype != (byte)ENUM_CHANNEL_TYPES.HARDWARE_OUTPUT)
+                if (channelConfig.nUtype != (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT)
                 {
                     SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_LED_STATE, (uint)LedStateType.LED_STATE_YELLOW);    // Channel not configured, give it the not in use status
                 }
@@ -1150,7 +1150,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
             CHANNEL_SET channelConfig = channel.m_structChConfig.csConfig;
             uint uiChannelNr = channel.m_structChConfig.uiChannel;
 
-            if (channel.IsChannelActiveSetupped() && channel.m_structChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.ANALOG_INPUT)
+            if (channel.IsChannelActiveSetupped() && channel.m_structChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGIN)
             {
                 LedStateType ledStateType = LedStateType.LED_STATE_OFF;
 
@@ -1158,7 +1158,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
 
                 if ((channelConfig.nPointType >= 1 && channelConfig.nPointType <= 12) || (channelConfig.nPointType >= 254 && channelConfig.nPointType <= 255))
                 {
-                    if (BoardConfig.bcpBoardConfig.unHardwareType != (byte)ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_24MIXEDIO && channelConfig.nPointType == 255)
+                    if (BoardConfig.bcpBoardConfig.unHardwareType != (byte)ENUM_IOBOARD_IOTYPE.EN_IT_24_MIXED && channelConfig.nPointType == 255)
                         SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_SENSOR_TYPE, (uint)HardwarePointType.HW_TYPE_NOT_INSTALLED);// 255 == AI_QUICK is only available on the mixed IO Module
                     else
                         SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_SENSOR_TYPE, channelConfig.nPointType);
@@ -1188,7 +1188,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
                 SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_ROC_CHANNEL_INDEX, channelConfig.u.anpoidef.AnOrPulse.Analog.unROCChannel);
                 SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_LED_STATE, (uint)ledStateType);
             }
-            else if (channel.m_structChConfig.csConfig.nUtype != (byte)ENUM_CHANNEL_TYPES.ANALOG_INPUT)
+            else if (channel.m_structChConfig.csConfig.nUtype != (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGIN)
             {
                 SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_LED_STATE, (uint)LedStateType.LED_STATE_YELLOW);
             }
@@ -1215,17 +1215,17 @@ namespace ZalleLor.DotNet.IOServer.Boards
             //Check if the pointnumbers can be processed for the board
             switch ((ENUM_IOBOARD_IOTYPE)BoardConfig.bcpBoardConfig.unHardwareType)
             {
-                case ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_24MIXEDIO:
+                case ENUM_IOBOARD_IOTYPE.EN_IT_24_MIXED:
                     nNumberOfIOPoints = 24;
                     nSlowRevCounterPointLowLimit = 25;
                     nSlowRevCounterPointHighLimit = 28;
                     break;
-                case ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_36DI:
+                case ENUM_IOBOARD_IOTYPE.EN_IT_36_DI:
                     nNumberOfIOPoints = 36;
                     nSlowRevCounterPointLowLimit = 38;
                     nSlowRevCounterPointHighLimit = 41;
                     break;
-                case ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_36DIDO:
+                case ENUM_IOBOARD_IOTYPE.EN_IT_18_DI_18_DO:
                     nNumberOfIOPoints = 36;
                     nSlowRevCounterPointLowLimit = 38;
                     nSlowRevCounterPointHighLimit = 41;
@@ -1243,7 +1243,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
                 return;
             }
 
-            if (!channel.IsChannelActiveSetupped() || channelConfig.nUtype != (byte)ENUM_CHANNEL_TYPES.PULSE_INPUT)
+            if (!channel.IsChannelActiveSetupped() || channelConfig.nUtype != (byte)ENUM_CHANNEL_TYPES.CHAN_PULSEIN)
             {
                 SendUninstalledPiPropertiesToIoModule(channel);
                 return;
@@ -1406,12 +1406,12 @@ namespace ZalleLor.DotNet.IOServer.Boards
 
             switch ((ENUM_IOBOARD_IOTYPE)BoardConfig.bcpBoardConfig.unHardwareType)
             {
-                case ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_36DI:
+                case ENUM_IOBOARD_IOTYPE.EN_IT_36_DI:
                     if (uiChannelNr <= 36)
                         return (uiChannelNr >= 25 && uiChannelNr <= 26) || (uiChannelNr >= 33 && uiChannelNr <= 34);
                     return (internalChannelNr >= 25 && internalChannelNr <= 26) || (internalChannelNr >= 33 && internalChannelNr <= 34);
 
-                case ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_24MIXEDIO:
+                case ENUM_IOBOARD_IOTYPE.EN_IT_24_MIXED:
                     if (uiChannelNr <= 24)
                         return (uiChannelNr >= 2 && uiChannelNr <= 3) || (uiChannelNr >= 14 && uiChannelNr <= 15);
                     return (internalChannelNr >= 2 && internalChannelNr <= 3) || (internalChannelNr >= 14 && internalChannelNr <= 15);
@@ -1433,20 +1433,20 @@ namespace ZalleLor.DotNet.IOServer.Boards
 
             switch ((ENUM_IOBOARD_IOTYPE)BoardConfig.bcpBoardConfig.unHardwareType)
             {
-                case ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_36DI:
+                case ENUM_IOBOARD_IOTYPE.EN_IT_36_DI:
                     SendPropertyToIOPoint(uChannelNr, ParameterID.PARAMETER_ID_SENSOR_TYPE, (uint)HardwarePointType.HW_TYPE_NOT_INSTALLED);
-                    SendPropertyToIOPoint(uChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.PULSE_INPUT);
+                    SendPropertyToIOPoint(uChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.CHAN_PULSEIN);
                     break;
-                case ENUM_IOBOARD_IOTYPE.IOBOARD_TYPE_24MIXEDIO:
+                case ENUM_IOBOARD_IOTYPE.EN_IT_24_MIXED:
                     SendPropertyToIOPoint(uChannelNr, ParameterID.PARAMETER_ID_SENSOR_TYPE, (uint)HardwarePointType.HW_TYPE_NOT_INSTALLED);
-                    SendPropertyToIOPoint(uChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.PULSE_INPUT);
+                    SendPropertyToIOPoint(uChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.CHAN_PULSEIN);
                     break;
                 default:
-                    SendPropertyToIOPoint(uChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.PULSE_INPUT);
+                    SendPropertyToIOPoint(uChannelNr, ParameterID.PARAMETER_ID_CHANNEL_TYPE, (uint)ENUM_CHANNEL_TYPES.CHAN_PULSEIN);
                     break;
             }
 
-            if (channelConfig.nUtype != (byte)ENUM_CHANNEL_TYPES.PULSE_INPUT)
+            if (channelConfig.nUtype != (byte)ENUM_CHANNEL_TYPES.CHAN_PULSEIN)
             {
                 SendPropertyToIOPoint(uChannelNr, ParameterID.PARAMETER_ID_LED_STATE, (uint)LedStateType.LED_STATE_YELLOW);    // Channel not configured, give it the not in use status
             }
@@ -1485,11 +1485,11 @@ namespace ZalleLor.DotNet.IOServer.Boards
                 {
                     switch ((ENUM_CHANNEL_TYPES)channelConfig.nUtype)
                     {
-                        case ENUM_CHANNEL_TYPES.HARDWARE_INPUT:
-                        case ENUM_CHANNEL_TYPES.ANALOG_INPUT:
+                        case ENUM_CHANNEL_TYPES.CHAN_DIGITALIN:
+                        case ENUM_CHANNEL_TYPES.CHAN_ANALOGIN:
                             continue;
-                        case ENUM_CHANNEL_TYPES.HARDWARE_OUTPUT:
-                        case ENUM_CHANNEL_TYPES.LOGICSTATUS:
+                        case ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT:
+                        case ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT:
                             {
                                 if (channelConfig.u.digoutdef.bSetOutputFailSafe > 0)    //Only if the Failsafe state is set in the BSP
                                 {
@@ -1499,7 +1499,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
 
                                 break;
                             }
-                        case ENUM_CHANNEL_TYPES.PULSE_INPUT:
+                        case ENUM_CHANNEL_TYPES.CHAN_PULSEIN:
                             continue;
                         default:
                             continue;
@@ -1535,22 +1535,22 @@ namespace ZalleLor.DotNet.IOServer.Boards
                     switch (DownloadInfo.FirstChannelFilter)
                     {
                         case 1:
-                            ConfigureBoardChannelRange(1, 9, RANGE_MASK((int)ENUM_CHANNEL_TYPES.HARDWARE_INPUT) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.PULSE_INPUT));
+                            ConfigureBoardChannelRange(1, 9, RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_DIGITALIN) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_PULSEIN));
                             break;
                         case 10:
-                            ConfigureBoardChannelRange(10, 18, RANGE_MASK((int)ENUM_CHANNEL_TYPES.LOGICSTATUS));
+                            ConfigureBoardChannelRange(10, 18, RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT));
                             break;
                         case 19:
-                            ConfigureBoardChannelRange(19, 27, RANGE_MASK((int)ENUM_CHANNEL_TYPES.HARDWARE_INPUT) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.PULSE_INPUT));
+                            ConfigureBoardChannelRange(19, 27, RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_DIGITALIN) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_PULSEIN));
                             break;
                         case 28:
-                            ConfigureBoardChannelRange(28, 36, RANGE_MASK((int)ENUM_CHANNEL_TYPES.LOGICSTATUS));
+                            ConfigureBoardChannelRange(28, 36, RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT));
                             break;
                         case 37:
                             // The key is 37 because the filter advances by nine from 28. The range
                             // actually sent starts at 38, so point 37 is never configured in this
                             // pass.
-                            ConfigureBoardChannelRange(38, 41, RANGE_MASK((int)ENUM_CHANNEL_TYPES.PULSE_INPUT)); // Pulse only
+                            ConfigureBoardChannelRange(38, 41, RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_PULSEIN)); // Pulse only
                             break;
                         default:
                             // No block advance happens here. The SET_OUTPUTS state is reached from
@@ -1579,8 +1579,8 @@ namespace ZalleLor.DotNet.IOServer.Boards
         private void SendAllLogicalOutputs_18DI18DO()
         {
             // Configure outputs at the end
-            SendAllLogicalOutputs(10, 18, (uint)RANGE_MASK((int)ENUM_CHANNEL_TYPES.LOGICSTATUS));
-            SendAllLogicalOutputs(28, 36, (uint)RANGE_MASK((int)ENUM_CHANNEL_TYPES.LOGICSTATUS));
+            SendAllLogicalOutputs(10, 18, (uint)RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT));
+            SendAllLogicalOutputs(28, 36, (uint)RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT));
         }
         #endregion
 
@@ -1604,7 +1604,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
                 /* WARNING: never change the configuration order of IO-Points, if there is a must for this,
                  * then expand the configuration order with a configuration pass (a new switch-case) that must be called last */
                 case BoardDownloadState.DOWNLOAD_IOPOINTS_IN_STAGES:
-                    ConfigureBoardChannelRange(DownloadInfo.FirstChannelFilter, DownloadInfo.LastChannelFilter, RANGE_MASK((int)ENUM_CHANNEL_TYPES.HARDWARE_INPUT) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.ANALOG_INPUT));
+                    ConfigureBoardChannelRange(DownloadInfo.FirstChannelFilter, DownloadInfo.LastChannelFilter, RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_DIGITALIN) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_ANALOGIN));
                     DownloadInfo.FirstChannelFilter = DownloadInfo.LastChannelFilter + 1;
                     DownloadInfo.LastChannelFilter += 6;
                     // The stages run 1–6, 7–12, 13–18 and 19–24. Then First becomes 25 and the
@@ -1652,9 +1652,9 @@ namespace ZalleLor.DotNet.IOServer.Boards
                     // Points above 24 are the extra pulse points 25–28, so only pulse inputs are
                     // configured there. Every other type on those points is sent as uninstalled.
                     if (DownloadInfo.FirstChannelFilter > 24)
-                        channelTypeMask = RANGE_MASK((int)ENUM_CHANNEL_TYPES.PULSE_INPUT);
+                        channelTypeMask = RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_PULSEIN);
                     else
-                        channelTypeMask = RANGE_MASK((int)ENUM_CHANNEL_TYPES.HARDWARE_INPUT) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.LOGICSTATUS) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.ANALOG_INPUT) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.HARDWARE_OUTPUT) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.PULSE_INPUT);
+                        channelTypeMask = RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_DIGITALIN) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_ANALOGIN) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_PULSEIN);
 
                     ConfigureBoardChannelRange(DownloadInfo.FirstChannelFilter, DownloadInfo.LastChannelFilter, channelTypeMask);
 
@@ -1674,7 +1674,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
 
                 // Configure outputs at the end
                 case BoardDownloadState.DOWNLOAD_IOPOINTS_SET_OUTPUTS:
-                    SendAllLogicalOutputs(1, 24, (uint)(RANGE_MASK((int)ENUM_CHANNEL_TYPES.LOGICSTATUS) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.HARDWARE_OUTPUT)));
+                    SendAllLogicalOutputs(1, 24, (uint)(RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT)));
                     return BoardDownloadState.DOWNLOAD_FINISHED;
 
                 case BoardDownloadState.DOWNLOAD_FINISHED: return DownloadIOModule();
@@ -1712,9 +1712,9 @@ namespace ZalleLor.DotNet.IOServer.Boards
                     // Only the last stage limits the mask to pulse inputs, so point 37 is also
                     // handled with that mask.
                     if (DownloadInfo.LastChannelFilter > 36)
-                        channelTypeMask = RANGE_MASK((int)ENUM_CHANNEL_TYPES.PULSE_INPUT);
+                        channelTypeMask = RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_PULSEIN);
                     else
-                        channelTypeMask = RANGE_MASK((int)ENUM_CHANNEL_TYPES.HARDWARE_INPUT) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.PULSE_INPUT);
+                        channelTypeMask = RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_DIGITALIN) | RANGE_MASK((int)ENUM_CHANNEL_TYPES.CHAN_PULSEIN);
 
                     ConfigureBoardChannelRange(DownloadInfo.FirstChannelFilter, DownloadInfo.LastChannelFilter, channelTypeMask);
 

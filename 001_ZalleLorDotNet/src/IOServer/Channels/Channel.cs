@@ -364,14 +364,14 @@ namespace ZalleLor.DotNet.IOServer.Channels
                 case 1:
                     if (m_structChConfig.bNotifyWarningAsAlarm == true)
                     {
-                        eatAlarmType = (ENUM_ALARM_TYPE.AT_ALARM);
+                        eatAlarmType = (ENUM_ALARM_TYPE.ALARMTYPE_ALARM);
                     }
                     break;
                 case 5:
                 case 6:
                     if (IsAlarmChannel(i_uiStatusBitnr))
                     {
-                        eatAlarmType = (ENUM_ALARM_TYPE.AT_ALARM);
+                        eatAlarmType = (ENUM_ALARM_TYPE.ALARMTYPE_ALARM);
                     }
                     break;
             }
@@ -779,19 +779,19 @@ namespace ZalleLor.DotNet.IOServer.Channels
             switch (i_lAlarmPrio)
             {
                 case (byte)ReportType.ALARM_NO_PRINTING:
-                    return (byte)ENUM_ALARM_TYPE.AT_DISABLED;
+                    return (byte)ENUM_ALARM_TYPE.ALARMTYPE_STATUS;
                 case (byte)ReportType.ALARM:
-                    return (byte)ENUM_ALARM_TYPE.AT_ALARM;
+                    return (byte)ENUM_ALARM_TYPE.ALARMTYPE_ALARM;
                 case (byte)ReportType.ALARM_AND_ACK:
-                    return (byte)ENUM_ALARM_TYPE.AT_ALARM;
+                    return (byte)ENUM_ALARM_TYPE.ALARMTYPE_ALARM;
                 case (byte)ReportType.WARNING:
                     return 1;
                 case (byte)ReportType.NO_ALARM:
                     return 3;
                 case (byte)ReportType.CAUTION_ALARM:
-                    return (byte)ENUM_ALARM_TYPE.AT_CAUTION;
+                    return (byte)ENUM_ALARM_TYPE.ALARMTYPE_CAUTION;
                 default:
-                    return (byte)ENUM_ALARM_TYPE.AT_ALARM;
+                    return (byte)ENUM_ALARM_TYPE.ALARMTYPE_ALARM;
             }
         }
 
@@ -918,7 +918,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
         {
             switch ((ENUM_DATASOURCE)i_ivItem.nenumSource)
             {
-                case ENUM_DATASOURCE.SANC_SOURCE_CHANN_BP:
+                case ENUM_DATASOURCE.FROM_CHANNEL:
                     {
                         /* Channel from Board Processor */
                         Channel chan = theApp.m_pDataServer.GetLocationChannel(i_ivItem.uItem.ctItemNr);
@@ -928,7 +928,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         }
                     }
                     break;
-                case ENUM_DATASOURCE.SANC_SOURCE_CHANN_IO:
+                case ENUM_DATASOURCE.FROM_SERVERCHANNEL:
                     {
                         /* Channel from IOSERVER */
                         Channel chan = theApp.m_pDataServer.GetLocationChannel(i_ivItem.uItem.ulItemNr);
@@ -938,7 +938,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         }
                     }
                     break;
-                case ENUM_DATASOURCE.SANC_SOURCE_LITERAL:
+                case ENUM_DATASOURCE.FROM_VALUE:
                     /* Literal of integer values are to be multiplied by 1000 */
                     return ((double)i_ivItem.uItem.lValue / 1000.0);
             }
@@ -953,7 +953,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
         {
             switch ((ENUM_DATASOURCE)i_ivItem.nenumSource)
             {
-                case ENUM_DATASOURCE.SANC_SOURCE_CHANN_BP:
+                case ENUM_DATASOURCE.FROM_CHANNEL:
                     {
                         /* Channel from Board Processor */
                         Channel chan = theApp.m_pDataServer.GetLocationChannel(i_ivItem.uItem.ctItemNr);
@@ -963,7 +963,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                          }
                     }
                     break;
-                case ENUM_DATASOURCE.SANC_SOURCE_CHANN_IO:
+                case ENUM_DATASOURCE.FROM_SERVERCHANNEL:
                     {
                         /* Channel from IOSERVER */
                         Channel chan = theApp.m_pDataServer.GetLocationChannel(i_ivItem.uItem.ulItemNr);
@@ -973,7 +973,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         }
                     }
                     break;
-                case ENUM_DATASOURCE.SANC_SOURCE_LITERAL:
+                case ENUM_DATASOURCE.FROM_VALUE:
                     return ((ushort)(i_ivItem.uItem.lValue));
             }
             return 0;
@@ -983,7 +983,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
         /// </summary>
         public virtual bool IsAlarmChannel()
         {
-            return ((ENUM_ALARM_TYPE)(m_structChConfig.nReportType) != ENUM_ALARM_TYPE.AT_DISABLED);
+            return ((ENUM_ALARM_TYPE)(m_structChConfig.nReportType) != ENUM_ALARM_TYPE.ALARMTYPE_STATUS);
         }
 
         public virtual bool IsMimicPulseChannel()
@@ -1034,7 +1034,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
         public virtual bool IsChannelCautionAlarm()
         {
-            return ((ENUM_ALARM_TYPE)(m_structChConfig.nReportType) == ENUM_ALARM_TYPE.AT_CAUTION);
+            return ((ENUM_ALARM_TYPE)(m_structChConfig.nReportType) == ENUM_ALARM_TYPE.ALARMTYPE_CAUTION);
         }
         public virtual bool IsChannelDelayInMinutes()
         {
@@ -1134,8 +1134,8 @@ namespace ZalleLor.DotNet.IOServer.Channels
         /// </summary>
         public virtual bool IsChannelToBeUnAckedWhenAlarmBecomesActive()
         {
-            return ((m_structChConfig.nReportType != (byte)ENUM_ALARM_TYPE.AT_DISABLED) &&
-                    (m_structChConfig.nReportType != (byte)ENUM_ALARM_TYPE.AT_CAUTION));
+            return ((m_structChConfig.nReportType != (byte)ENUM_ALARM_TYPE.ALARMTYPE_STATUS) &&
+                    (m_structChConfig.nReportType != (byte)ENUM_ALARM_TYPE.ALARMTYPE_CAUTION));
         }
         public virtual bool IsChannelUseDisplayConversion()
         {
@@ -1159,7 +1159,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
         {
             // Only a literal is a fixed value; channel references are resolved each time they are
             // read.
-            return i_ivItem.nenumSource == (short)ENUM_DATASOURCE.SANC_SOURCE_LITERAL;
+            return i_ivItem.nenumSource == (short)ENUM_DATASOURCE.FROM_VALUE;
         }
         /// <summary>
         /// Compares both values as integers with nNrDecs decimals and reports a change once the
@@ -1866,29 +1866,29 @@ namespace ZalleLor.DotNet.IOServer.Channels
             ENUM_DATASOURCE eds = (ENUM_DATASOURCE)i_ulType;
             switch (eds)
             {
-                case ENUM_DATASOURCE.SANC_SOURCE_LITERAL:
-                    o_ivItem.nenumSource = (short)ENUM_DATASOURCE.SANC_SOURCE_LITERAL;
+                case ENUM_DATASOURCE.FROM_VALUE:
+                    o_ivItem.nenumSource = (byte)ENUM_DATASOURCE.FROM_VALUE;
                     o_ivItem.uItem.lValue = (int)i_lOrigValue;
                     break;
-                case ENUM_DATASOURCE.SANC_SOURCE_CHANN_BP:
+                case ENUM_DATASOURCE.FROM_CHANNEL:
                     if (i_bUseIOServerChannels)
                     {
-                        o_ivItem.nenumSource = (Int16)ENUM_DATASOURCE.SANC_SOURCE_CHANN_IO;
+                        o_ivItem.nenumSource = (byte)ENUM_DATASOURCE.FROM_SERVERCHANNEL;
                         o_ivItem.uItem.ulItemNr = i_ulItemNr;
                     }
                     else if (MakeChannelType(i_ulItemNr, ref o_ivItem.uItem.ctItemNr, i_bUseLocalChannelNr))
                     {
-                        o_ivItem.nenumSource = (Int16)ENUM_DATASOURCE.SANC_SOURCE_CHANN_BP;
+                        o_ivItem.nenumSource = (byte)ENUM_DATASOURCE.FROM_CHANNEL;
                     }
                     else
                     {
                         o_ivItem.uItem.lValue = 0;
-                        o_ivItem.nenumSource = (Int16)ENUM_DATASOURCE.SANC_SOURCE_LITERAL;
+                        o_ivItem.nenumSource = (byte)ENUM_DATASOURCE.FROM_VALUE;
                     }
                     break;
                 default:
                     o_ivItem.uItem.lValue = 0;
-                    o_ivItem.nenumSource = (Int16)ENUM_DATASOURCE.SANC_SOURCE_LITERAL;
+                    o_ivItem.nenumSource = (byte)ENUM_DATASOURCE.FROM_VALUE;
                     break;
             }
         }
@@ -2458,7 +2458,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
         {
             switch ((ENUM_DATASOURCE)i_ivItem.nenumSource)
             {
-                case ENUM_DATASOURCE.SANC_SOURCE_CHANN_BP:
+                case ENUM_DATASOURCE.FROM_CHANNEL:
                     {
                         /* Channel from Board Processor */
                         Channel chan = theApp.m_pDataServer.GetLocationChannel(i_ivItem.uItem.ctItemNr);
@@ -2468,7 +2468,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         }
                     }
                     break;
-                case ENUM_DATASOURCE.SANC_SOURCE_CHANN_IO:
+                case ENUM_DATASOURCE.FROM_SERVERCHANNEL:
                     {
                         /* Channel from IOSERVER */
                         Channel chan = theApp.m_pDataServer.GetLocationChannel(i_ivItem.uItem.ulItemNr);
@@ -2478,7 +2478,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         }
                     }
                     break;
-                case ENUM_DATASOURCE.SANC_SOURCE_LITERAL:
+                case ENUM_DATASOURCE.FROM_VALUE:
                     return ScaleValue(i_ivItem.uItem.lValue);
             }
             return 0.0;
@@ -2982,7 +2982,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
         protected void SetItemInfoLocal(int i_lOrigValue, ref ITEM_VALUE o_ivItem)
         {
-            o_ivItem.nenumSource = (short)ENUM_DATASOURCE.SANC_SOURCE_LITERAL;
+            o_ivItem.nenumSource = (byte)ENUM_DATASOURCE.FROM_VALUE;
             o_ivItem.uItem.lValue = i_lOrigValue;
         }
 

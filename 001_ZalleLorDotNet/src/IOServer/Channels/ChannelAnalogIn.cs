@@ -379,7 +379,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
                     case 3:
                         if (this.m_uiSensFailChannelNr != base.m_structChConfig.uiChannelNr) {
-                            Channel locationChannel = base.m_pMyDataServer.GetLocationChannel(this.m_uiSensFailChannelNr);
+                            Channel locationChannel = base.theApp.m_pDataServer.GetLocationChannel(this.m_uiSensFailChannelNr);
                             if ((locationChannel != null) && !locationChannel.IsChannelStatusSensorFailActive()) {
                                 this.m_dwSensorFailDetTimer = 0;
                                 return false;
@@ -399,7 +399,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
                     case 5:
                         if (this.m_uiSensFailChannelNr != base.m_structChConfig.uiChannelNr) {
-                            Channel channel2 = base.m_pMyDataServer.GetLocationChannel(this.m_uiSensFailChannelNr);
+                            Channel channel2 = base.theApp.m_pDataServer.GetLocationChannel(this.m_uiSensFailChannelNr);
                             if ((channel2 != null) && !channel2.IsChannelStatusLimitActiveAndNotInhibited()) {
                                 this.m_dwSensorFailDetTimer = 0;
                                 return false;
@@ -417,7 +417,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     if (num > 0) {
                         if (this.m_dwSensorFailDetTimer == 0) {
                             this.m_dwSensorFailDetTimer = Generic.GetTickCount();
-                            base.m_pMyDataServer.AddToProcessChannelHandler(this);
+                            base.theApp.m_pDataServer.AddToProcessChannelHandler(this);
                         }
                         if (Generic.IsTimerInmSecElapsed(ref this.m_dwSensorFailDetTimer, num)) {
                             this.m_dwSensorFailDetTimer = 0;
@@ -439,7 +439,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
         /// </summary>
         protected override bool IsChannelExternalDriven() {
             ENUM_AI_POINTTYPE nPointType = (ENUM_AI_POINTTYPE) base.m_structChConfig.csConfig.nPointType;
-            if ((nPointType != ENUM_AI_POINTTYPE.AIN_USE_CAN) && (nPointType != ENUM_AI_POINTTYPE.AIN_FROM_MIMICPULSE) && (nPointType != ENUM_AI_POINTTYPE.AIN_FROM_REMOTEDATA)) {
+            if ((nPointType != ENUM_AI_POINTTYPE.AIN_USE_CAN) && (nPointType != ENUM_AI_POINTTYPE.AIN_FROM_MIMIC_PULSE) && (nPointType != ENUM_AI_POINTTYPE.AIN_FROM_REMOTEDATA)) {
                 return false;
             }
             return true;
@@ -567,14 +567,14 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         PraxisLogger.EventLog.WriteEntry(ex.StackTrace + ":\r\nChannel " + i_prstSetup.ToString(), EventLogEntryType.Information);
                     }
                     if ((base.m_structChConfig.csConfig.nPointType >= 1) && (base.m_structChConfig.csConfig.nPointType <= 6)) {
-                        if (!Channel.MakeChannelType((uint)i_prstSetup.ColdJunction, out base.m_structChConfig.csConfig.CjcOrPt100.cuCjcOtherChannel.ctChannel, i_bUseLocalNrs)) {
+                        if (!Channel.MakeChannelType((uint)i_prstSetup.ColdJunction, ref base.m_structChConfig.csConfig.CjcOrPt100.cuCjcOtherChannel.ctChannel, i_bUseLocalNrs)) {
                             string.Format(string.Format("Channel {0} illegal CJC channelnumber : {1}.", i_prstSetup.Number, i_prstSetup.ColdJunction), new object[0]);
                         }
                     } else if ((base.m_structChConfig.csConfig.nPointType == 7) || (base.m_structChConfig.csConfig.nPointType == 8)) {
                         base.m_structChConfig.csConfig.CjcOrPt100.lPt100Offset = IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.OffsetTwoWire, 3);
                     } else if (((base.m_structChConfig.csConfig.nPointType < 9) || (base.m_structChConfig.csConfig.nPointType > 11)) && (base.m_structChConfig.csConfig.nPointType != 0x12)) {
                         if (base.m_structChConfig.csConfig.nPointType == 13) {
-                            if (!Channel.MakeChannelType((uint)i_prstSetup.FromChannel, out base.m_structChConfig.csConfig.CjcOrPt100.cuCjcOtherChannel.ctChannel, i_bUseLocalNrs)) {
+                            if (!Channel.MakeChannelType((uint)i_prstSetup.FromChannel, ref base.m_structChConfig.csConfig.CjcOrPt100.cuCjcOtherChannel.ctChannel, i_bUseLocalNrs)) {
                                 string.Format("Channel {0} illegal channelnumber: {1}.", i_prstSetup.Number, i_prstSetup.FromChannel);
                                 // An invalid source channel turns the point type to 0 so the
                                 // channel no longer reads another channel.

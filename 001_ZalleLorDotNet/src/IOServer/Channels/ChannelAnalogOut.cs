@@ -40,7 +40,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
         protected override Boolean IsChannelExternalDriven()
         {
             ENUM_AO_POINTTYPE ePointType = (ENUM_AO_POINTTYPE)m_structChConfig.csConfig.nPointType;
-            if (ePointType == ENUM_AO_POINTTYPE.AOUT_FROM_MIMIC || ePointType == ENUM_AO_POINTTYPE.AOUT_FROM_REMOTE)
+            if (ePointType == ENUM_AO_POINTTYPE.AOUT_FROM_MIMIC || ePointType == ENUM_AO_POINTTYPE.AOUT_FROM_REMOTEDATA)
             {
                 return true;
             }
@@ -76,12 +76,12 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         if (!Channel.MakeChannelType((uint)i_prstSetup.FromChannel, ref m_structChConfig.csConfig.CjcOrPt100.cuCjcOtherChannel.ctChannel, i_bUseLocalNrs))
                         {
                             string.Format("Channel: {0} illegal From Channel: {1}.", i_prstSetup.Number, i_prstSetup.FromChannel);
-                            m_structChConfig.csConfig.nPointType = (byte)ENUM_AO_POINTTYPE.AOUT_POINT_INPUT_INVALID;
+                            m_structChConfig.csConfig.nPointType = (byte)ENUM_AO_POINTTYPE.AOUT_OUTPUT_INVALID;
                         }
                         break;
                     case ENUM_AO_POINTTYPE.AOUT_FROM_ANALOG_IN:
                     case ENUM_AO_POINTTYPE.AOUT_FROM_MIMIC:
-                    case ENUM_AO_POINTTYPE.AOUT_FROM_REMOTE:
+                    case ENUM_AO_POINTTYPE.AOUT_FROM_REMOTEDATA:
                     case ENUM_AO_POINTTYPE.ANALOG_OUT_FCM_IN:
                         // Only these externally fed point types keep the retain flag from setup;
                         // the other types leave bRetainValue as it was.

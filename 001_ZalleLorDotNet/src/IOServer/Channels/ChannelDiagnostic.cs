@@ -14,7 +14,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
     {
         public ChannelDiagnostic()
         {
-            m_structChConfig.nChannelType = (byte)ENUM_CHANNEL_TYPES.CHAN_DIAGNOSTIC;
+            m_structChConfig.nChannelType = (byte)ZalleLor.Global.ENUM_CHANNEL_TYPES.CHAN_DIAGNOSTIC;
         }
     }
 }

@@ -151,7 +151,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         {
                             String szFmt = String.Format("Channel: {0} illegal From Channel: {1}.",
                                                         i_prstSetup.Number, i_prstSetup.FromChannel);
-                            m_structChConfig.csConfig.nPointType = (byte)ENUM_DI_POINTTYPE.DIN_POINT_INPUT_INVALID;
+                            m_structChConfig.csConfig.nPointType = (byte)ENUM_DI_POINTTYPE.DIN_INPUT_INVALID;
                         }
 
                         // For a copied channel, the retain flag is still applied even when the
@@ -173,7 +173,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         break;
                     default:
                         // Any point type not listed above is forced to invalid.
-                        m_structChConfig.csConfig.nPointType = (byte)ENUM_DI_POINTTYPE.DIN_POINT_INPUT_INVALID;
+                        m_structChConfig.csConfig.nPointType = (byte)ENUM_DI_POINTTYPE.DIN_INPUT_INVALID;
                         break;
                 }
 
@@ -730,8 +730,8 @@ namespace ZalleLor.DotNet.IOServer.Channels
         {
             switch ((ParameterID)iopoint.ParameterID)
             {
-                case ParameterID.PARAM_VALUE:
-                case ParameterID.PARAM_VALUE_COM: // Fieldbus Value
+                case ParameterID.PARAMETER_ID_HARDWARE_CHANNEL_VALUE:
+                case ParameterID.PARAMETER_ID_HARDWARE_DI_VALUE: // Fieldbus Value
                     // The fieldbus value is scaled, then processed with a forced send so clients
                     // see it even when the status has not changed.
                     this.m_structVirtualChannelItems.dblValueIn = this.ScaleValue((Int32)iopoint.Value);

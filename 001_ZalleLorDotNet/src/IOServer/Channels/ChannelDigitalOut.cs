@@ -64,7 +64,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
         public override bool IsMimicPulseChannel()
         {
-            if ((byte)ENUM_DO_POINTTYPE.DOUT_PULSE == m_structChConfig.csConfig.nPointType)
+            if ((byte)ENUM_DO_POINTTYPE.DOUT_FROM_MIMIC_PULSE == m_structChConfig.csConfig.nPointType)
             {
                 return true;
             }

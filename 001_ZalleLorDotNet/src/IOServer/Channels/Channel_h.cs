@@ -77,7 +77,9 @@ namespace ZalleLor.DotNet.IOServer.Channels
         AIN_MIN10V_10V = 254,
 
         /* New Potpmeter     */
-        AIN_POTMETER = 0xFF
+        AIN_POTMETER = 0xFF,
+
+        AIN_USE_CAN = 21    /* from the IO board over CAN */
     }
 
     /* AO*/
@@ -89,7 +91,10 @@ namespace ZalleLor.DotNet.IOServer.Channels
         AOUT_FROM_REMOTEDATA = 3,
         AOUT_FROM_1131 = 4,
         AOUT_IOB_DRIVEN = 5,   /*output driven by IOB (ENUM_IOB_GROUPTYPE Mimic send to Channel) */
-        AOUT_OUTPUT_INVALID = 6
+        AOUT_OUTPUT_INVALID = 6,
+        AOUT_FROM_ANALOG_IN = 7,   /* from an analog input */
+        ANALOG_OUT_FCM_IN = 8,     /* FCM input */
+        AOUT_SWITCH_HIGHLOW = 9    /* follows the high/low state of another channel */
     }
 
     /* DOut*/
@@ -109,7 +114,19 @@ namespace ZalleLor.DotNet.IOServer.Channels
         /// </summary>
         DOUT_FROM_REMOTEDATA = 11,
         DOUT_FROM_1131 = 12,
-        DOUT_IOB_DRIVEN = 13    /*output driven by IOB (ENUM_IOB_GROUPTYPE Mimic send to Channel) */
+        DOUT_IOB_DRIVEN = 13,    /*output driven by IOB (ENUM_IOB_GROUPTYPE Mimic send to Channel) */
+
+        /// <summary>
+        /// Action conditions from 0x20 up, clear of the PTYPE_* codes (13 to 19) that
+        /// XProcessor.ConvertChannelSetup writes.
+        /// </summary>
+        DOUT_EXTERNAL_DRIVEN = 0x20,
+        DOUT_CERTIFIED_ENERG = 0x21,
+        DOUT_TIME_PULSE = 0x22,
+        DOUT_ALL_SENS_FAILED = 0x23,
+        DOUT_REVERSE_DIRECTION = 0x24,
+        DOUT_FCM_INITIALIZED_OK = 0x25,
+        DOUT_GAS_MODULE_TRIGGERED = 0x26
 
     }
 
@@ -130,6 +147,8 @@ namespace ZalleLor.DotNet.IOServer.Channels
         DIN_HW_NPN_INPUT = 8,   /* EC2 015 new type for Hardware NPN and PNP Digital Channels */
         DIN_HW_PNP_INPUT = 9,   /* EC2 015  */
         DIN_INPUT_INVALID = 10,
+        DIN_CONST_0 = 11,       /* constant 0 */
+        DIN_CONST_1 = 12,       /* constant 1 */
 
     }
     /* AFS*/
@@ -255,8 +274,9 @@ namespace ZalleLor.DotNet.IOServer.Channels
         LED_STATE_OFF = 0,
         LED_STATE_ON = 1,
         LED_STATE_BLINKING = 2,
+        LED_STATE_YELLOW = 3,   /* channel not configured: not in use */
         /// <summary>
-        /// Value 3 is not used, and the follow states start at 4.
+        /// The follow states start at 4.
         /// </summary>
         LED_STATE_FOLLOW_CHANNEL = 4,   /* EC number 2345 additional led following states*/
         LED_STATE_FOLLOW_INVERSE_CHANNEL = 5,  /* EC number 2345 additional led following states*/

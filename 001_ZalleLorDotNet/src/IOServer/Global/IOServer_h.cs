@@ -12,4 +12,12 @@ namespace ZalleLor.DotNet.IOServer.Global
         public const int PRIO_STATUSON = 254;        /* Status ON handler must be the 3.lowest (EC1293) */
         public const int PRIO_ALARM = 0;             /*Sirene handler shoud be the highest */
     }
+
+    /// <summary>
+    /// How a channel's signal is shown against its limits (CHANNEL_SET.nSortLimits).
+    /// </summary>
+    public enum ChannelSignalConfigType
+    {
+        CHANNEL_SIGNAL_CONFIG_AS_IS = 0
+    }
 }

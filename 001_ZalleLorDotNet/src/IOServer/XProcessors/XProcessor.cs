@@ -270,7 +270,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                  uProtocol < 1;
                  uProtocol++)
             {
-                PluginSetting cProtocolList = xpSetting.m_ProtocolList;
+                var cProtocolList = xpSetting.m_ProtocolList;
 
                 // At most 4 protocols are accepted. A larger count is clamped to 4 and logged; for
                 // example, 6 becomes 4 with an error entry.
@@ -340,17 +340,17 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
             switch ((ENUM_DATASOURCE)io_pivItem.nenumSource)
             {
                 // Constants need no index and always succeed.
-                case ENUM_DATASOURCE.XDDATA_CONST_VALUE :
+                case ENUM_DATASOURCE.FROM_VALUE :
                     bIsIndexSet = true;
                     break;
-                case ENUM_DATASOURCE.XDDATA_CHANNEL :      
+                case ENUM_DATASOURCE.FROM_CHANNEL :      
                     // Unlike MakeChannelIndex, a unit number of 0 is not treated as this unit
                     // here. Such an item is searched in the receive pool instead.
                     if(io_pivItem.uItem.ctItemNr.nXProcNumber == m_xpcConfig.uiXProcessor)
                     {
                         if (io_pivItem.uItem.ctItemNr.nBoardNumber < Boards.Count)
                         {
-                            io_pivItem.uItem.ulItemNr = io_pivItem.uItem.ctItemNr.nBoardNumber * 100 + io_pivItem.uItem.ctItemNr.nChannelNumber;
+                            io_pivItem.uItem.ulItemNr = (uint)(io_pivItem.uItem.ctItemNr.nBoardNumber * 100 + io_pivItem.uItem.ctItemNr.nChannelNumber);
                             bIsIndexSet = true;
                         }
                     }
@@ -394,7 +394,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                                                        io_pivItem.uItem.ctItemNr.nChannelNumber);
                 // The original source and reference are lost once the item is overwritten, so the
                 // log text must be built before this step.
-                io_pivItem.nenumSource = (int)ENUM_DATASOURCE.XDDATA_CONST_VALUE;
+                io_pivItem.nenumSource = (int)ENUM_DATASOURCE.FROM_VALUE;
                 io_pivItem.uItem.lValue = 0;
             }
             return bIsIndexSet;
@@ -481,7 +481,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                         // falls back to FAULT_CHANNEL.
                         case ENUM_SENSORFAIL.USER_DEFINED_DC:
                         {
-                            if (cscCurChannel.nUtype != (byte)ENUM_CHANNEL_TYPES.CH_IS_DIDI      ||
+                            if (cscCurChannel.nUtype != (byte)ENUM_CHANNEL_TYPES.CHAN_DIGITALIN      ||
                                 cscCurChannel.nPointType != (byte)ENUM_IOBOARD_ANTYPE.UIN_U_0_5  ||
                                 i_pcbBoard.BoardConfig.bcpBoardConfig.unHardwareType != (byte)ENUM_IOBOARD_IOTYPE.HW_RACK_IN_USER_5V)
                             {
@@ -495,7 +495,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                     // PTYPE_* codes, and resolves any source channels the type refers to.
                     switch ((ENUM_CHANNEL_TYPES)cscCurChannel.nUtype)
                     {
-                        case ENUM_CHANNEL_TYPES.CH_IS_PULSE :
+                        case ENUM_CHANNEL_TYPES.CHAN_PULSEIN :
                             switch ((ENUM_PULSE_TYPE)cscCurChannel.nPointType)
                             {
                                 case ENUM_PULSE_TYPE.PULSE_PULSE_COUNTER :
@@ -627,7 +627,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                             }
                             break;
 
-                        case ENUM_CHANNEL_TYPES.CH_IS_INPUT :
+                        case ENUM_CHANNEL_TYPES.CHAN_ANALOGIN :
 
                             if (!SetItemIndex(ref cscCurChannel.u.anpoidef.ivLimitLow,
                                               ref strOriginalChannelNr))
@@ -727,7 +727,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                                 }
                             }
                             break;
-                        case ENUM_CHANNEL_TYPES.CH_IS_FAS_DETECTOR :
+                        case ENUM_CHANNEL_TYPES.CHAN_AFASSENSOR :
                             if (!SetItemIndex(ref cscCurChannel.u.anpoidef.ivLimitLow,
                                               ref strOriginalChannelNr))
                             {
@@ -764,7 +764,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                                
                             }
                             break;
-                        case ENUM_CHANNEL_TYPES.CH_IS_DIDI :
+                        case ENUM_CHANNEL_TYPES.CHAN_DIGITALIN :
                             // Display Threshold
                             cscCurChannel.usShowThreshold = 1000;
 
@@ -852,7 +852,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                             }
                             break;
 
-                        case ENUM_CHANNEL_TYPES.CH_IS_DIDO :
+                        case ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT :
                             // Display Threshold
                             cscCurChannel.usShowThreshold = 1000;
 
@@ -886,7 +886,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                             }
                             break;
 
-                        case ENUM_CHANNEL_TYPES.CH_IS_ANALOG_OUTPUT :
+                        case ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT :
                             switch ((ENUM_AO_POINTTYPE)cscCurChannel.nPointType)
                             {
                                 // A channel that is not installed keeps its point type.
