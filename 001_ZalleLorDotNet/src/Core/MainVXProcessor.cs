@@ -96,7 +96,7 @@ namespace ZalleLor.DotNet.Core
 
                     // Messages from the backup are filtered by type; only life checks and channel
                     // data are acted on, others are dropped.
-                    if (BackupXPNumber == sender)
+                    if (BackupXPNumber != 0 && BackupXPNumber == sender)
                     {
                         HandlerMessageFromBackupProcessor(praxisMsg);
                         continue;

@@ -166,15 +166,15 @@ namespace ZalleLor.DotNet.Core
             // One timer per priority entry, first firing at once and then at the entry's interval.
             foreach (var i in Config.MulticastTXPriority)
             {
+                // Flag list index follows configuration order, as TickTimer looks it up; the flag
+                // is there before the timer first fires.
+                TXTimerPassed.Add(false);
                 Timer timer = new Timer(
                     new TimerCallback(TickTimer),
                     new TXTimerStruct { vxprocessor = this, TXGrp = i },
                     0,
                     i.IntervalTime);
                 TXTimer.Add(timer);
-                // Flag list index follows configuration order, while TickTimer indexes by priority
-                // number.
-                TXTimerPassed.Add(false);
             }
         }
 
@@ -211,7 +211,7 @@ namespace ZalleLor.DotNet.Core
         private static void TickTimer(Object state)
         {
             TXTimerStruct s = (TXTimerStruct)state;
-            s.vxprocessor.TXTimerPassed[s.TXGrp.Priority]
+            s.vxprocessor.TXTimerPassed[s.vxprocessor.Config.MulticastTXPriority.IndexOf(s.TXGrp)]
                 = true;
         }
 

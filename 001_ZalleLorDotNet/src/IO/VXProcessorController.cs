@@ -106,12 +106,13 @@ namespace ZalleLor.DotNet.IO
                 Processors[config.Address] = new MainVXProcessor(config, xpUdpClient, praxisCANChannel, ioServer, iceService, praxisLogger);
                 Processors[config.Address].mDataAccessor = dataAccessor;
             }
+            Processors[config.Address].IsLocalXP = isLocalXP;
                        
             foreach(var i in config.MulticastTXPriority)
             {
                 // Priorities with no channel records for this address get no timer, so nothing is
                 // scanned for them in the send loop.
-                if(ioServer.ChannelRecordMessages((uint)config.Address, i.Priority).Count()>0 && !multicastTXPriority.ContainsKey(i.Priority))
+                if(ioServer.ChannelRecordMessages((uint)Processors[config.Address].XPNumber, i.Priority).Count()>0 && !multicastTXPriority.ContainsKey(i.Priority))
                 {
                     multicastTXPriority.Add(i.Priority, new TxPriorityTime(i.IntervalTime));
                 }

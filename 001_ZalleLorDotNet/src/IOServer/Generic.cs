@@ -37,7 +37,7 @@ namespace ZalleLor.DotNet.IOServer
 			var startOfTimeUTC = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 			// Milliseconds since 1970 are truncated to 32 bits, so the counter wraps about every
 			// 49.7 days.
-			return (UInt32)(DateTime.UtcNow - startOfTimeUTC).TotalMilliseconds;
+			return (UInt32)(UInt64)(DateTime.UtcNow - startOfTimeUTC).TotalMilliseconds;
 		}
 
         /// <summary>

@@ -81,9 +81,9 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                 Channel channel = m_theApp.m_pDataServer.GetLocationChannel((uint)pool.m_ChannelNumber);
                 Channel sensorChannel = m_theApp.m_pDataServer.GetLocationChannel((uint)pool.m_Channel);
 
-                // Only pools whose target channel has point type 13 are linked. All other pools
-                // are skipped.
-                if (channel.m_structChConfig.csConfig.nPointType != 13)
+                // Only pools whose target channel is here and has point type 13 are linked. All
+                // other pools are skipped.
+                if (channel == null || channel.m_structChConfig.csConfig.nPointType != 13)
                     continue;
 
                 if (sensorChannel == null)

@@ -1032,7 +1032,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
 
             foreach(var pair in Boards)
             {
-                channels.AddRange(pair.Value.GetChannels());
+                channels.AddRange(pair.Value.GetChannels().Where(c => c != null));
             }
 
             return channels;

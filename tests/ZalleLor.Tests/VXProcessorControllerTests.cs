@@ -1,0 +1,45 @@
+using System.Linq;
+using Xunit;
+using ZalleLor.DotNet.Core;
+using ZalleLor.DotNet.IO;
+using ZalleLor.DotNet.IOServer;
+using ZalleLor.DotNet.IOServer.Channels;
+using ZalleLor.Global;
+
+namespace ZalleLor.Tests
+{
+    [Collection(IOServerAppCollection.Name)]
+    public class VXProcessorControllerTests
+    {
+        [Fact]
+        public void MainProcessorOfTheSampleIsAddedWithItsChannels()
+        {
+            var controller = new VXProcessorController();
+            controller.AddProcessor(IOServerAppCollection.SampleConfig("XP01.json"), null, true);
+
+            var processor = controller.Processors[MGAddress.XP01];
+            Assert.IsType<MainVXProcessor>(processor);
+            Assert.True(processor.IsLocalXP);
+            Assert.Equal(MGAddress.XP01, IOServerApp.Instance.GetProcessor(1).GetVXPConfig().Address);
+            Assert.IsType<ChannelAnalogIn>(IOServerApp.Instance.GetChannel(1001));
+            Assert.IsType<ChannelDigitalIn>(IOServerApp.Instance.GetChannel(1003));
+            Assert.IsType<ChannelDigitalOut>(IOServerApp.Instance.GetChannel(1004));
+            Assert.Equal("PUMP1_SETPOINT", IOServerApp.Instance.GetChannel(1005).m_structChConfig.szTag);
+            Assert.Null(IOServerApp.Instance.GetChannel(1006));
+        }
+
+        [Fact]
+        public void StandbyRegistersItsProcessorUnderTheMainsNumber()
+        {
+            var controller = new VXProcessorController();
+            controller.AddProcessor(IOServerAppCollection.SampleConfig("XP02.json"), null);
+
+            var processor = controller.Processors[MGAddress.XP02];
+            Assert.IsType<RedundantVXProcessor>(processor);
+            Assert.Equal(MGAddress.XP01, processor.XPNumber);
+            Assert.Equal(MGAddress.XP02, IOServerApp.Instance.GetProcessor(1).GetVXPConfig().Address);
+            Assert.Equal("FIRE_DOOR1", IOServerApp.Instance.GetChannel(1003).m_structChConfig.szTag);
+            Assert.Equal(3, IOServerApp.Instance.ChannelRecordMessages(1, 1).Count());
+        }
+    }
+}
