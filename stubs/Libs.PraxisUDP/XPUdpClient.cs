@@ -180,7 +180,7 @@ namespace Libs.PraxisUDP
                 try
                 {
                     var datagram = JsonConvert.DeserializeObject<Datagram>(Encoding.UTF8.GetString(bytes), serializerSettings);
-                    if (IsForMe(datagram))
+                    if (datagram != null && IsForMe(datagram))
                     {
                         OnMessageReceived?.Invoke((TAddress)Enum.ToObject(typeof(TAddress), datagram.Sender), datagram.Message);
                     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 using ZalleLor.DotNet.XPSetup;
 
@@ -7,7 +8,7 @@ namespace ZalleLor.Tests
 {
     /// <summary>
     /// IOServerApp is one per process: every test that adds processors shares this collection.
-    /// The bus runs on its own port range, apart from hosts that may run on this machine.
+    /// The bus runs on this machine's loopback, on port ranges apart from those of hosts.
     /// </summary>
     [CollectionDefinition(Name)]
     public class IOServerAppCollection : ICollectionFixture<IOServerAppCollection.BusFixture>
@@ -19,7 +20,8 @@ namespace ZalleLor.Tests
             public BusFixture()
             {
                 Environment.SetEnvironmentVariable("PRAXIS_UDP_HOST", "127.0.0.1");
-                Environment.SetEnvironmentVariable("PRAXIS_UDP_PORT_BASE", "46000");
+                // The processors run their loops as long-lived tasks, as in the host.
+                ThreadPool.SetMinThreads(64, 64);
             }
         }
 

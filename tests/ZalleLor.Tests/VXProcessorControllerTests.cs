@@ -14,6 +14,7 @@ namespace ZalleLor.Tests
         [Fact]
         public void MainProcessorOfTheSampleIsAddedWithItsChannels()
         {
+            BusPeer.UseBus(46000);
             var controller = new VXProcessorController();
             controller.AddProcessor(IOServerAppCollection.SampleConfig("XP01.json"), null, true);
 
@@ -31,6 +32,7 @@ namespace ZalleLor.Tests
         [Fact]
         public void StandbyRegistersItsProcessorUnderTheMainsNumber()
         {
+            BusPeer.UseBus(46000);
             var controller = new VXProcessorController();
             controller.AddProcessor(IOServerAppCollection.SampleConfig("XP02.json"), null);
 

@@ -351,7 +351,7 @@ namespace ZalleLor.DotNet.IOServer
                     if (channel != null && (casm.SetType & 4) > 0)
                     {
                         // Mask to unAck.
-                        var usCurAck = channel.fAcknowledgeReverseTranslate(channel.m_structChConfig.cvrChannelValue.usAck);
+                        var usCurAck = (byte)(Channel.NOACK_BOARD_ALL & ~channel.fAcknowledgeReverseTranslate(channel.m_structChConfig.cvrChannelValue.usAck));
                         // Ack bits named in the message are cleared from the current ack. Example:
                         // a current ack of 0x05 with AckStatus 0x01 leaves 0x04.
                         usCurAck &= (byte)~casm.AckStatus; // No current acks also for diag and other states
@@ -748,8 +748,8 @@ namespace ZalleLor.DotNet.IOServer
         public ChannelDataMessage ChannelRecordMessage(uint i_uiChannelNr)
         {
             var channel = m_pDataServer.GetLocationChannel(i_uiChannelNr);
-            // A channel for which IsChannelActiveSetupped is true yields null here.
-            if (channel == null || channel.IsChannelActiveSetupped())
+            // A channel that is missing or not active and set up yields null here.
+            if (channel == null || !channel.IsChannelActiveSetupped())
             {
                 return null;
             }
@@ -760,7 +760,7 @@ namespace ZalleLor.DotNet.IOServer
         public ChannelDataMessage ChannelRecordMessage(uint i_uiChannelNr, int txPriority)
         {
             var channel = m_pDataServer.GetLocationChannel(i_uiChannelNr);
-            if (channel == null || channel.IsChannelActiveSetupped() || channel.m_structChConfig.txPriority != txPriority)
+            if (channel == null || !channel.IsChannelActiveSetupped() || channel.m_structChConfig.txPriority != txPriority)
             {
                 return null;
             }

@@ -27,23 +27,23 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
         /// <summary>
         /// Returns early when value, ack and status all match the stored copy, so a repeated record
         /// does not trigger dependent processing. Otherwise it stores the value divided by 1000 and
-        /// re-runs virtual-channel processing.
+        /// tells the subscribers that the channel was updated.
         /// </summary>
         public void UpdateChannelRecord(MG_ES_CHANNEL_RECORD i_prChanData)
         {
-            if (m_structChConfig.cvrChannelValue.dblValue == i_prChanData.lValue 
+            if (m_structChConfig.cvrChannelValue.dblValue == i_prChanData.lValue / 1000.0
                 && m_structChConfig.cvrChannelValue.usAck == i_prChanData.unAckStatus 
                 && m_structChConfig.cvrChannelValue.usStatus == i_prChanData.unStatus
                 )
                 return;
 
-            this.m_structChConfig.cvrChannelValue.dblValue = i_prChanData.lValue / 1000;
+            this.m_structChConfig.cvrChannelValue.dblValue = i_prChanData.lValue / 1000.0;
             this.m_structChConfig.cvrChannelValue.usAck = i_prChanData.unAckStatus;
             this.m_structChConfig.cvrChannelValue.usStatus = i_prChanData.unStatus;
 
-            // Runs the dependent-channel processing so subscribers to PropertyChanged see the new
+            // Subscribers to PropertyChanged, the channels that depend on this one, see the new
             // value.
-            ProcessVirtualChannel(true);
+            OnPropertyChanged("ChannelUpdated");
         }
     }
 
