@@ -20,6 +20,8 @@ namespace ZalleLor.Tests
             public BusFixture()
             {
                 Environment.SetEnvironmentVariable("PRAXIS_UDP_HOST", "127.0.0.1");
+                // Retain values start from an empty store.
+                File.Delete("VXP.db");
                 // The processors run their loops as long-lived tasks, as in the host.
                 ThreadPool.SetMinThreads(64, 64);
             }

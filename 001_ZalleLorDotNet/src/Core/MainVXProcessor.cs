@@ -140,10 +140,15 @@ namespace ZalleLor.DotNet.Core
             }
         }
 
+        /// <summary>
+        /// The backup has come up: it gets this processor's retain channels and PAL1131 retain
+        /// variables.
+        /// </summary>
         private void OnRedundantXPActive()
         {
             praxisLogger.Info("OnMainXPActive");
-           
+            SendRetainChannels(BackupXPNumber);
+            SendRetainPAL1131Variables(BackupXPNumber);
         }
 
         private void RedNetwork_OnRedNetworkChanged(object sender, RedNetworkChangedEventArgs e)

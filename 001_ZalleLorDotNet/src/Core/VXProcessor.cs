@@ -277,7 +277,7 @@ namespace ZalleLor.DotNet.Core
 
         public void UpdateDataAccessor(IControllerDataAccessor dataAccessor)
         {
-            if(retainPAL1131Variables == null)
+            if(RequiredRetainVariables)
             {
                 List <ProcDCP.Variable> variables = dataAccessor.GetVariableInfo("{.*}");
 
@@ -285,7 +285,7 @@ namespace ZalleLor.DotNet.Core
                 {
                     if ((variable.VFlags & 0x01 ) == 1)
                     {
-                        retainPAL1131Variables.Add(variable.Address, dataAccessor.GetData(variable.Address, (uint)variable.Size));
+                        retainPAL1131Variables[variable.Address] = dataAccessor.GetData(variable.Address, (uint)variable.Size);
                     }
                 }
             }

@@ -1,3 +1,4 @@
+using System;
 using System.Data.SQLite;
 
 namespace ZalleLor.DotNet.Services
@@ -7,8 +8,18 @@ namespace ZalleLor.DotNet.Services
         private static SQLiteConnection dbConnection;
         private static string dataSource;
 
+        /// <summary>
+        /// Opens the database file, creating it and its table when they are missing.
+        /// </summary>
         public static void Initialize(string _dataSource)
         {
+            dataSource = _dataSource;
+            dbConnection = new SQLiteConnection("Data Source=" + dataSource);
+            dbConnection.Open();
+
+            string query = "CREATE TABLE IF NOT EXISTS ChannelValues (ChannelNumber INTEGER PRIMARY KEY, ChannelValue REAL)";
+            SQLiteCommand cmd = new SQLiteCommand(query, dbConnection);
+            cmd.ExecuteNonQuery();
         }
 
         /// <summary>
@@ -36,8 +47,23 @@ namespace ZalleLor.DotNet.Services
             cmd.ExecuteNonQuery();
         }
 
+        /// <summary>
+        /// Updates the channel's row, or adds it when the channel has none yet.
+        /// </summary>
         public static void SaveChannelValue(uint channelNumber, double channelValue)
         {
+            lock (dbConnection)
+            {
+                double storedValue = 0.0;
+                if (GetChannelValue(channelNumber, ref storedValue))
+                {
+                    UpdateChannelValue(channelNumber, channelValue);
+                }
+                else
+                {
+                    InsertChannelValue(channelNumber, channelValue);
+                }
+            }
         }
 
         /// <summary>
@@ -46,7 +72,20 @@ namespace ZalleLor.DotNet.Services
         /// </summary>
         public static bool GetChannelValue(uint channelNumber, ref double value)
         {
-            return false;
+            lock (dbConnection)
+            {
+                string query = "SELECT ChannelValue FROM ChannelValues WHERE ChannelNumber = @channelNumber";
+                SQLiteCommand cmd = new SQLiteCommand(query, dbConnection);
+                cmd.Parameters.AddWithValue("@channelNumber", channelNumber);
+                object result = cmd.ExecuteScalar();
+                if (result == null || result is DBNull)
+                {
+                    return false;
+                }
+
+                value = Convert.ToDouble(result);
+                return true;
+            }
         }
     }
 }
