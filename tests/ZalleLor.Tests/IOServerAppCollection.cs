@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
+using ZalleLor.DotNet.IO;
 using ZalleLor.DotNet.XPSetup;
 
 namespace ZalleLor.Tests
@@ -38,6 +40,25 @@ namespace ZalleLor.Tests
                 directory = directory.Parent;
             }
             return VxpConfiguration.GetVxpConfigurationFromJsonFile(Path.Combine(directory.FullName, "config", name));
+        }
+
+        /// <summary>
+        /// Adds the sample main XP01 (without backup, changed as the test asks) on a bus of its
+        /// own, as the host does.
+        /// </summary>
+        public static VxpConfiguration AddSample(int portBase, Action<VxpConfiguration> change = null)
+        {
+            BusPeer.UseBus(portBase);
+            VxpConfiguration config = SampleConfig("XP01.json");
+            config.XProcessor.m_BackupProc = 0;
+            change?.Invoke(config);
+            new VXProcessorController().AddProcessor(config, null, true);
+            return config;
+        }
+
+        public static ChannelSetting Setting(VxpConfiguration config, int number)
+        {
+            return config.Channels.First(c => c.Number == number);
         }
     }
 }

@@ -72,6 +72,9 @@ namespace ZalleLor.DotNet.IOServer
 			// Status texts
 			m_pStatusText = new StatusText();
 
+			// Channel utillities
+			m_pcuChannelUtillities = new ChannelUtillities();
+
 			m_paruiDigAckChannelList = new List<uint>();
 
 			xProcessors = new Dictionary<int, XProcessor>();
@@ -297,10 +300,21 @@ namespace ZalleLor.DotNet.IOServer
 							pChan.SetChannelData(true, i_bUpdateFromClient, ref dblValue, ref nSetRecursiveChannelResult, ref curStatus, ref uiSetRecursiveChannelProperties);
 
 							// Bit 0 of the returned properties means the value handed back by
-							// SetChannelData must be written to the channel.
+							// SetChannelData must be written to the channel, bit 1 that the status
+							// changed. The channel is then processed again, and the client's flags
+							// (0x10 and up pass ConvertDisplayToBoardStatus unchanged) are taken on
+							// top of the limit bits that the processing gives.
 							if (uiSetRecursiveChannelProperties != 0 && (uiSetRecursiveChannelProperties & 1u) > 0)
 							{
 								pChan.SetChannelValue(dblValue);
+							}
+							if (uiSetRecursiveChannelProperties != 0)
+							{
+								pChan.ProcessVirtualChannel(true);
+							}
+							if ((uiSetRecursiveChannelProperties & 2u) > 0)
+							{
+								pChan.SetChannelStatus(i_pRecord.cvrChannelValue.usStatus & ~0x0Fu);
 							}
 
 							return true;

@@ -725,8 +725,13 @@ namespace ZalleLor.DotNet.IOServer
             {
                 double tempValue = 0;
                 chChannel.GetChannelValue(ref tempValue);
-                // An equal value is not reapplied, which avoids needless virtual channel
-                // processing.
+                // A value equal to the last input is not reapplied, which avoids needless virtual
+                // channel processing. Inputs keep their last input apart from their processed
+                // value (for a DI, its alarm state).
+                if (chChannel.GetChannelItems() is VIRTUAL_CHANN_ITEMS vciItems)
+                {
+                    tempValue = vciItems.dblValueIn;
+                }
                 if (tempValue != value)
                 {
                     chChannel.SetChannelValue(value);

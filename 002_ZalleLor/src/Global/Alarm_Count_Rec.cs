@@ -30,7 +30,7 @@ namespace ZalleLor.Global
 
 		public STATUSTEXTCLRECORD()
 			{
-			szStatus = new string[2];
+			szStatus = new string[4];
 			arunStatusColorIndex = new byte[4];
 			}
         }

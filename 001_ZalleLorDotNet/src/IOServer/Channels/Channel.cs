@@ -885,7 +885,8 @@ namespace ZalleLor.DotNet.IOServer.Channels
                 if ((i_pcrctrData.szValue.ToString() == "%4.0f") || (i_pcrctrData.szValue.ToString() == "%4.1f") ||
                         (i_pcrctrData.szValue.ToString() == "%4.2f") || (i_pcrctrData.szValue.ToString() == "%4.3f"))
                 {
-                    o_strChannelValue = String.Format(i_pcrctrData.szValue.ToString(), i_pcrcurData.cvrChannelValue.dblValue);
+                    // The C pattern "%4.Nf": N decimals, at least 4 characters wide.
+                    o_strChannelValue = i_pcrcurData.cvrChannelValue.dblValue.ToString("F" + i_pcrctrData.szValue.ToString()[3], System.Globalization.CultureInfo.InvariantCulture).PadLeft(4);
                 }
                 else
                 {

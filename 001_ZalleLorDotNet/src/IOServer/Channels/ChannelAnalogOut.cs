@@ -162,8 +162,8 @@ namespace ZalleLor.DotNet.IOServer.Channels
                 else if (IsChannelUseSpecialFormat())
                 {
                     String szSpecialVal = GetSpecialValue(ref m_structChConfig.szValueFormat, ref m_structChConfig.cvrChannelValue.dblValue);
-                    // Substring(0, 17) throws unless the special value has at least 17 characters.
-                    o_pRecord.szSpecialValue = szSpecialVal.Substring(0, 17);
+                    // At most 17 characters of the special value are kept.
+                    o_pRecord.szSpecialValue = szSpecialVal.Substring(0, Math.Min(17, szSpecialVal.Length));
                 }
 
                 return true;
