@@ -49,6 +49,9 @@ namespace ZalleLor.Tests
             Assert.Equal("FIRE_DOOR1", texts[0].szTag);
             Assert.NotNull(texts[1].szTag);
             Assert.Equal(1, texts[1].bChannelHandle);
+
+            // Back to normal: the delay stops.
+            App.SetChannelValue(1001, 50);
         }
 
         [Fact]

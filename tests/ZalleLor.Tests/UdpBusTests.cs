@@ -162,6 +162,10 @@ namespace ZalleLor.Tests
             BusPeer.WaitUntil(() => (analogIn.cvrChannelValue.usStatus & 0x200) != 0);
             Assert.Equal(1.5, IOServerApp.Instance.GetChannel(3001).m_structChConfig.cvrChannelValue.dblValue);
             Assert.Equal(0x200, analogIn.cvrChannelValue.usStatus & 0x200);
+
+            // The remote channel lives on in the process: back to normal for later tests.
+            peer.Client.Send(MGAddress.MCG05, new ChannelDataMessage { ProcessorNumber = 3, BoardNumber = 0, ChannelNumber = 1, Value = 1500, Status = 0x00, AckStatus = 0 }, 502);
+            BusPeer.WaitUntil(() => IOServerApp.Instance.GetChannel(3001).m_structChConfig.cvrChannelValue.usStatus == 0);
         }
     }
 }

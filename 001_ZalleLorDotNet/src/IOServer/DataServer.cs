@@ -499,7 +499,7 @@ namespace ZalleLor.DotNet.IOServer
 							if (GroupServer.IsAnyGroupInBothRequests(ref i_pgiGroups, ref stChanConfig.giGroups))
 							{
 								// Send ack to the channel
-								pChan.AcknowledgeChannel(i_uiAck);
+								AcknowledgeChannel(pChan, i_uiAck);
 								bReturn = true;
 							}
 						}
@@ -508,13 +508,32 @@ namespace ZalleLor.DotNet.IOServer
 				else
 				{
 					XProcessor pLocationXProcessor = GetLocationXProcessor(nXProcNr);
-					// Acknowledgements sent to an X-processor leave bReturn false, whatever
-					// happens to the channel.
-					pLocationXProcessor?.GetLocationChannel(nBoardNr, nChannelNr)?.AcknowledgeChannel(i_uiAck);
+					Channel pChan = pLocationXProcessor?.GetLocationChannel(nBoardNr, nChannelNr);
+					if (pChan != null)
+					{
+						AcknowledgeChannel(pChan, i_uiAck);
+						bReturn = true;
+					}
 				}
 				return bReturn;
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// Hands the interface's ack code to the channel as display ack bits (bit 0 low, bit 1
+		/// high): 1 acknowledges every alarm, 2 clears the acknowledges, 0 changes no ack bit.
+		/// </summary>
+		private static void AcknowledgeChannel(Channel i_pChan, uint i_uiAck)
+		{
+			if (i_uiAck == 2)
+			{
+				i_pChan.UnAcknowledgeChannel(0x03);
+			}
+			else
+			{
+				i_pChan.AcknowledgeChannel(i_uiAck == 1 ? 0x03u : 0u);
+			}
 		}
 
 		public Channel GetLocationChannel(ZalleLor.Global.CHANNEL_TYPE i_ctChannelNr)

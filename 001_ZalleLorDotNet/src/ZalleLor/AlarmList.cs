@@ -31,6 +31,11 @@ namespace ZalleLor
                     /// </summary>
                     protected List<AlarmEntry> m_tpaAlarm;
                     protected IOServerApp m_pApp;
+                    /// <summary>
+                    /// Channels whose entries RemoveChannelFromList removed; their warning state is
+                    /// updated once the walk over the list has ended (UpdateWarningChannels).
+                    /// </summary>
+                    private List<Channel> m_tpcWarningChannels = new List<Channel>();
 
                     public AlarmList()
                     {
@@ -510,7 +515,7 @@ namespace ZalleLor
                     /// Reads the entry's previous alarm state before marking its channel as a
                     /// warning channel, then removes the entry and steps the index back.
                     /// </summary>
-                    private void RemoveChannelFromList(ref int io_iAlarmIndex)
+                    protected virtual void RemoveChannelFromList(ref int io_iAlarmIndex)
                     {
                         /* remove alarm from list */
 
@@ -532,10 +537,24 @@ namespace ZalleLor
                                     bOldState = false;
                                 }
 
-                                pcChannel.WarningChannelIsWarningChannel(true);
+                                m_tpcWarningChannels.Add(pcChannel);
                             }
                         }
                         RemoveAlarmEntryFromList(ref io_iAlarmIndex);
+                    }
+
+                    /// <summary>
+                    /// Called after a walk, with the list held: a four-limit channel's update
+                    /// rechecks every list (CheckForDeletedChannelsInAlarmList), this one included.
+                    /// </summary>
+                    private void UpdateWarningChannels()
+                    {
+                        List<Channel> tpcChannels = m_tpcWarningChannels;
+                        m_tpcWarningChannels = new List<Channel>();
+                        foreach (Channel pcChannel in tpcChannels)
+                        {
+                            pcChannel.WarningChannelIsWarningChannel(true);
+                        }
                     }
 
                     /// <summary>
@@ -559,6 +578,7 @@ namespace ZalleLor
                                 RemoveAlarmEntryFromList(ref i);
                             }
                         }
+                        UpdateWarningChannels();
                         m_mxAlarm.ReleaseMutex();
                     }
 
@@ -590,6 +610,7 @@ namespace ZalleLor
                                 RemoveChannelFromList(ref i);
                             }
                         }
+                        UpdateWarningChannels();
                         m_mxAlarm.ReleaseMutex();
                     }
 
@@ -625,6 +646,7 @@ namespace ZalleLor
                                 }
                             }
                         }
+                        UpdateWarningChannels();
                         m_mxAlarm.ReleaseMutex();
                     }
 
@@ -660,6 +682,7 @@ namespace ZalleLor
                                 }
                             }
                         }
+                        UpdateWarningChannels();
                         m_mxAlarm.ReleaseMutex();
                     }
 
@@ -772,6 +795,7 @@ namespace ZalleLor
                                 RemoveChannelFromList(ref i);
                             }
                         }
+                        UpdateWarningChannels();
 
                         // Alarm bit clear and ack bit set means the alarm is over, so the entry is
                         // not re-inserted. The mutex is released before calling into the channel.

@@ -9,8 +9,8 @@ namespace ZalleLor
             namespace Alarms
             {
                 /// <summary>
-                /// Hides RemoveChannelFromList with a version that skips the channel warning
-                /// update, but the base class calls still bind to the base method.
+                /// Overrides RemoveChannelFromList with a version that skips the channel warning
+                /// update.
                 /// </summary>
                 public class AlarmListAdd : AlarmList
                 {
@@ -19,7 +19,7 @@ namespace ZalleLor
                         /* constructor */
                     }
 
-                    private void RemoveChannelFromList(ref int io_iAlarmIndex)
+                    protected override void RemoveChannelFromList(ref int io_iAlarmIndex)
                     {
                         /* remove alarm from list */
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using ZalleLor.DotNet.IOServer.Channels;
 
 namespace ZalleLor
 {
@@ -29,8 +30,27 @@ namespace ZalleLor
 
                         foreach (uint uiChannel in aruiChannels)
                         {
-                            m_pApp.m_pDataServer.GetLocationChannel(uiChannel)?.WarningChannelIsAlarmChannel();
+                            Channel pChannel = m_pApp.m_pDataServer.GetLocationChannel(uiChannel);
+                            if (pChannel == null)
+                            {
+                                continue;
+                            }
+                            pChannel.WarningChannelIsAlarmChannel();
+
+                            // Its entries are alarms now: they enter the lists anew under their
+                            // new report type, and this list drops them as mismatched.
+                            m_mxAlarm.WaitOne();
+                            List<AlarmEntry> tpaEntries = m_tpaAlarm.Where(a => a != null && a.m_uiChannel == uiChannel)
+                                                                    .Select(a => { AlarmEntry aeCopy = new AlarmEntry(); aeCopy.Copy(a); return aeCopy; })
+                                                                    .ToList();
+                            m_mxAlarm.ReleaseMutex();
+                            foreach (AlarmEntry aeAlarm in tpaEntries)
+                            {
+                                aeAlarm.m_usAlarmReportType = pChannel.GetAlarmReportType(aeAlarm.m_usAlarmType);
+                                m_pApp.m_pAlarmServer.UpdateAlarmList(aeAlarm);
+                            }
                         }
+                        CheckForDeletedChannelsInList();
                         return (uint)aruiChannels.Count;
                     }
                 }

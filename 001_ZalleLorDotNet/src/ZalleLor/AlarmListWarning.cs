@@ -13,8 +13,8 @@ namespace ZalleLor
                 public partial class AlarmListWarning : AlarmListAdd
                 {
                     /// <summary>
-                    /// The task runs CheckWarnings once; m_bThreadCheckWarnings is never cleared
-                    /// when that task finishes.
+                    /// The task runs CheckWarnings once and clears m_bThreadCheckWarnings when it
+                    /// ends.
                     /// </summary>
                     private Task m_pThreadCheckWarnings;
                     private CancellationTokenSource m_threadCheckWarningsToken;
@@ -36,9 +36,7 @@ namespace ZalleLor
                     }
 
                     /// <summary>
-                    /// Starts a new run only when none is marked running. Since the flag stays set
-                    /// after the run ends, later calls do nothing until StopCheckWarningsThread
-                    /// resets it.
+                    /// Starts a new run only when none is marked running.
                     /// </summary>
                     private void StartCheckWarningsThread()
                     {
@@ -75,7 +73,14 @@ namespace ZalleLor
                         /* the threadfunction */
 
                         m_threadCheckWarningsToken.Token.ThrowIfCancellationRequested();
-                        return CheckWarnings();
+                        try
+                        {
+                            return CheckWarnings();
+                        }
+                        finally
+                        {
+                            m_bThreadCheckWarnings = false;
+                        }
                     }
 
                     /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZalleLor.Global;
 using ZalleLor.DotNet.IOServer.Channels;
+using Libs.PraxisLogger;
 
 namespace ZalleLor.DotNet.IOServer.Alarms
 {
@@ -210,8 +211,16 @@ namespace ZalleLor.DotNet.IOServer.Alarms
             return (this.m_tpaAlarms[0].FindChannelInAlarmList(i_uiChannelNr, ref o_usAlarmType));
         }
 
+        /// <summary>
+        /// Writes the alarm change to the program's log. There are no printers here.
+        /// </summary>
         public void AddAlarmToLog(AlarmEntry i_aeNewAlarm, bool i_bReportToAlarm, ref GROUPS_INUSE i_pgiGroups, bool i_bAddAlarmToPrinter)
         {
+            Channel pChannel = IOServerApp.Instance.m_pDataServer.GetLocationChannel(i_aeNewAlarm.m_uiChannel);
+            bool bOn = (i_aeNewAlarm.m_usAlarm & (1 << i_aeNewAlarm.m_usAlarmType)) > 0;
+            PraxisLogger.Instance.Info(string.Format("Alarm {0:yyyy-MM-dd HH:mm:ss} channel {1} {2} report type {3} {4}",
+                DateTimeOffset.FromUnixTimeSeconds((long)i_aeNewAlarm.m_ullTimeStamp).UtcDateTime, i_aeNewAlarm.m_uiChannel,
+                pChannel?.m_structChConfig.szTag, i_aeNewAlarm.m_usAlarmReportType, bOn ? "on" : "off"));
         }
 
         /// <summary>
@@ -283,7 +292,7 @@ namespace ZalleLor.DotNet.IOServer.Alarms
                             break;
 
                         case ENUM_ALARM_TYPE.ALARM_TYPE_MY_ALARM_LIST_4:
-                            return bStatus;
+                            break;
                         case ENUM_ALARM_TYPE.ALARM_TYPE_MY_ALARM_LIST_5:
                             break;
                         case ENUM_ALARM_TYPE.ALARM_TYPE_MY_ALARM_LIST_6:

@@ -212,7 +212,8 @@ namespace ZalleLor.DotNet.IOServer.Alarms
         }
 
         /// <summary>
-        /// Only leaf channels are checked against the data server; inhibitor nodes are kept.
+        /// The whole tree is walked: leaf channels are checked against the data server, and a
+        /// channel that is missing or not active is removed; inhibitor nodes are kept.
         /// </summary>
         public void CheckForDeletedChannelsInList()
         {
@@ -231,7 +232,7 @@ namespace ZalleLor.DotNet.IOServer.Alarms
                 {
                     Channel rChannel = pDataServer.GetLocationChannel(pilList.m_uiChannel);
 
-                    if ((rChannel != null) &&
+                    if ((rChannel == null) ||
                         (rChannel.IsChannelActiveSetupped() == false))
                     {
                         InhibitList newInhit = null;
@@ -247,6 +248,10 @@ namespace ZalleLor.DotNet.IOServer.Alarms
                         // the next entry.
                         i--;
                     }
+                }
+                else
+                {
+                    pilList.CheckForDeletedChannelsInList();
                 }
             }
         }
