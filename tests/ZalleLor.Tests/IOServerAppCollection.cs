@@ -25,7 +25,7 @@ namespace ZalleLor.Tests
                 // Retain values start from an empty store.
                 File.Delete("VXP.db");
                 // The processors run their loops as long-lived tasks, as in the host.
-                ThreadPool.SetMinThreads(64, 64);
+                ThreadPool.SetMinThreads(256, 256);
             }
         }
 

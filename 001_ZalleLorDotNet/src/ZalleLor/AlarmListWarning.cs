@@ -36,7 +36,8 @@ namespace ZalleLor
                     }
 
                     /// <summary>
-                    /// Starts a new run only when none is marked running.
+                    /// Starts a new run when none is marked running; otherwise the check runs once
+                    /// more after the running one, so that it sees the new entry.
                     /// </summary>
                     private void StartCheckWarningsThread()
                     {
@@ -47,6 +48,10 @@ namespace ZalleLor
                             m_bThreadCheckWarnings = true;
                             m_threadCheckWarningsToken = new CancellationTokenSource();
                             m_pThreadCheckWarnings = Task.Run(() => ThreadCheckWarnings(), m_threadCheckWarningsToken.Token);
+                        }
+                        else
+                        {
+                            m_pThreadCheckWarnings = m_pThreadCheckWarnings.ContinueWith(t => ThreadCheckWarnings(), m_threadCheckWarningsToken.Token);
                         }
                         return;
                     }

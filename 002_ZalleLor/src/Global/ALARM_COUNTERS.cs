@@ -51,6 +51,14 @@ namespace ZalleLor.Global
 		public bool bScanOn      { get { if ( FennozaConverter.ReadBits( _Byte3, 6, 1) == 1) return true; else return false; } 	set { _Byte3 = (byte)FennozaConverter.SetBits(_Byte3,  (uint)( value ==true ?1:0), 6,1); } }
 		public byte bRetainValue { get {return (byte)FennozaConverter.ReadBits(_Byte3, 7, 1); } 	set { _Byte3 = (byte)FennozaConverter.SetBits(_Byte3,  value, 7, 1); } }
 		public UPOINTDEFS u;
+
+		/// <summary>
+		/// A copy of the whole setup: every member is a value.
+		/// </summary>
+		public CHANNEL_SET Copy()
+			{
+			return (CHANNEL_SET)MemberwiseClone();
+			}
 		}
     
 	

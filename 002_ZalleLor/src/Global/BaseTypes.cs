@@ -14,7 +14,7 @@ namespace ZalleLor.Global
 
 			if (strFields.Length > 0)
 			{
-				io_strSource.Remove(0, strFields[0].Length);
+				io_strSource = io_strSource.Remove(0, System.Math.Min(io_strSource.Length, strFields[0].Length + 1));
 			}
 			else
 			{
@@ -41,7 +41,7 @@ namespace ZalleLor.Global
 
 			if (strFields.Length > 0)
 			{
-				io_strSource.Remove(0, strFields[0].Length);
+				io_strSource = io_strSource.Remove(0, System.Math.Min(io_strSource.Length, strFields[0].Length + 1));
 			}
 			else
 			{
@@ -68,7 +68,7 @@ namespace ZalleLor.Global
 
 			if (strFields.Length > 0)
 			{
-				io_strSource.Remove(0, strFields[0].Length);
+				io_strSource = io_strSource.Remove(0, System.Math.Min(io_strSource.Length, strFields[0].Length + i_strUserItem.Length));
 			}
 			else
 			{

@@ -83,12 +83,12 @@ namespace ZalleLor.Global
 					return (MGAddress)addressBytes[3];
 				}
 
-				return (MGAddress)(100 + addressBytes[3]);
+				return (MGAddress)(addressBytes[3] - 100);
 			}
 
 			if (addressBytes[0] == 239 && addressBytes[1] == 255 && addressBytes[2] == 239)
 			{
-				return (MGAddress)(MCG_IP_START + addressBytes[3]);
+				return (MGAddress)addressBytes[3];
 			}
 
 			return MGAddress.LOCALHOST;

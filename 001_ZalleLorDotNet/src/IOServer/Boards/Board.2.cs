@@ -11,6 +11,20 @@ namespace ZalleLor.DotNet.IOServer.Boards
 	public partial class Board
 	{
 		/// <summary>
+		/// The setups of the channels as XProcessor.ConvertChannelSetup converts them for the
+		/// board (point types in the board's codes), by location; the channels keep their own.
+		/// </summary>
+		public CHANNEL_SET[] m_arcsConvertedSetup = new CHANNEL_SET[100];
+
+		/// <summary>
+		/// The converted setup of the channel, or its own setup where none was converted.
+		/// </summary>
+		public CHANNEL_SET GetConvertedSetup(Channel i_pChannel)
+		{
+			return m_arcsConvertedSetup[i_pChannel.m_structChConfig.uiChannel] ?? i_pChannel.m_structChConfig.csConfig;
+		}
+
+		/// <summary>
 		/// An IO point message that is no request: a safe IO point is handled as one the board
 		/// sends on its own.
 		/// </summary>

@@ -1005,7 +1005,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
         /// </summary>
         private void SendDigitalOutputProperties(Channel channel)
         {
-            CHANNEL_SET csTmpSet = channel.GetConfigChannel().csConfig;
+            CHANNEL_SET csTmpSet = GetConvertedSetup(channel);
             uint uiChannelNr = channel.m_structChConfig.uiChannel;
 
             if (channel.IsChannelActiveSetupped() && csTmpSet.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT)
@@ -1033,7 +1033,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
         /// </summary>
         private void SendDigitalInputProperties(Channel channel)
         {
-            CHANNEL_SET channelConfig = channel.GetConfigChannel().csConfig;
+            CHANNEL_SET channelConfig = GetConvertedSetup(channel);
             uint uiChannelNr = channel.m_structChConfig.uiChannel;
 
             if (channel.IsChannelActiveSetupped() && channelConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_DIGITALIN)
@@ -1099,7 +1099,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
         /// </summary>
         private void SendAnalogOutputProperties(Channel channel)
         {
-            CHANNEL_SET channelConfig = channel.GetConfigChannel().csConfig;
+            CHANNEL_SET channelConfig = GetConvertedSetup(channel);
             uint uiChannelNr = channel.m_structChConfig.uiChannel;
 
             if (channel.IsChannelActiveSetupped() && channelConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT)
@@ -1147,7 +1147,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
         /// </summary>
         private void SendAnalogInputProperties(Channel channel)
         {
-            CHANNEL_SET channelConfig = channel.m_structChConfig.csConfig;
+            CHANNEL_SET channelConfig = GetConvertedSetup(channel);
             uint uiChannelNr = channel.m_structChConfig.uiChannel;
 
             if (channel.IsChannelActiveSetupped() && channel.m_structChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGIN)
@@ -1206,7 +1206,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
         /// </summary>
         private void SendPulseInProperties(Channel channel)
         {
-            CHANNEL_SET channelConfig = channel.m_structChConfig.csConfig;
+            CHANNEL_SET channelConfig = GetConvertedSetup(channel);
             uint uiChannelNr = channel.m_structChConfig.uiChannel;
             uint nNumberOfIOPoints = 0;
             int nSlowRevCounterPointLowLimit = 0xFFFF;
@@ -1429,7 +1429,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
         private void SendUninstalledPiPropertiesToIoModule(Channel channel)
         {
             uint uChannelNr = channel.m_structChConfig.uiChannel;
-            CHANNEL_SET channelConfig = channel.m_structChConfig.csConfig;
+            CHANNEL_SET channelConfig = GetConvertedSetup(channel);
 
             switch ((ENUM_IOBOARD_IOTYPE)BoardConfig.bcpBoardConfig.unHardwareType)
             {

@@ -345,15 +345,19 @@ namespace ZalleLor.DotNet.IOServer.Channels
                 }
                 if (this.IsChannelStatusInhibitActive()) {
                     uint num = (uint)IOServer_cpp.Round_Value_MplBy_N(base.GetValueFromItem(ref base.m_structChConfig.csConfig.ivAfterInhDelay), 3);
+                    if (base.IsChannelDelayAfterInhibInMinutes()) {
+                        num *= 60;
+                    }
                     if (num > 0) {
                         if (this.m_dwInHibitionTimer == 0) {
                             this.m_dwInHibitionTimer = Generic.GetTickCount();
                             theApp.m_pDataServer.AddToProcessChannelHandler(this);
                         }
                         if (!Generic.IsTimerInmSecElapsed(ref this.m_dwInHibitionTimer, num)) {
-                            this.m_dwInHibitionTimer = 0;
                             return true;
                         }
+                        // Elapsed: the timer is idle again, so the channel leaves the handler.
+                        this.m_dwInHibitionTimer = 0;
                     }
                 }
             }
@@ -691,8 +695,8 @@ namespace ZalleLor.DotNet.IOServer.Channels
             if (!base.UpdateChannelData(ref o_pRecord)) {
                 return false;
             }
-            o_pRecord.dblLimitHigh = base.GetValueFromItem(ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitHig);
-            o_pRecord.dblLimitLow = base.GetValueFromItem(ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitLow);
+            o_pRecord.dblLimitHigh = this.GetValueFromItemI(ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitHig);
+            o_pRecord.dblLimitLow = this.GetValueFromItemI(ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitLow);
             base.GetChannelDisplayData(ref o_pRecord.cvrChannelValue);
             if (base.m_structChConfig.uiAvChannel > 0) {
                 channel = theApp.m_pDataServer.GetLocationChannel(base.m_structChConfig.uiAvChannel);

@@ -22,12 +22,20 @@ namespace ZalleLor.DotNet.IOServer.Channels
         /// <summary>
         /// Each timer is 0 when idle, holds a tick count while running, and holds 0xFFFFFFFF once
         /// it has elapsed. The process-handler registration is removed only when the other timers
-        /// are also at 0xFFFFFFFF.
+        /// are not running either (IsTimerIdle).
         /// </summary>
         private UInt32 m_dwInHibitionTimer;
         private UInt32 m_dwSensorFailDetTimer;
         private UInt32 m_dwTimeToAlarm;        
         private UInt32 m_dwTimeToNormal;
+
+        /// <summary>
+        /// A timer that is idle (0) or has elapsed (0xFFFFFFFF) is not running.
+        /// </summary>
+        private static bool IsTimerIdle(UInt32 i_dwTimer)
+        {
+            return i_dwTimer == 0 || i_dwTimer == 0xFFFFFFFF;
+        }
 
         private ChannelUtillities m_pDisplayFlags;
         
@@ -337,6 +345,10 @@ namespace ZalleLor.DotNet.IOServer.Channels
                 {
                     UInt32 uiDelayTime = (UInt32)IOServer_cpp.Round_Value_MplBy_N(
                                             GetValueFromItem(ref m_structChConfig.csConfig.ivAfterInhDelay), 3);
+                    if (IsChannelDelayAfterInhibInMinutes())
+                    {
+                        uiDelayTime *= TIMER_CONSTANTS.SECONDS_PER_MINUTE;
+                    }
 
                     if (uiDelayTime > 0)
                     {
@@ -351,7 +363,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         }
                         else //timer elapsed.
                         {
-                            if (m_dwTimeToAlarm == 0xFFFFFFFF && m_dwSensorFailDetTimer == 0xFFFFFFFF)
+                            if (IsTimerIdle(m_dwTimeToAlarm) && IsTimerIdle(m_dwSensorFailDetTimer))
                             {
                                 theApp.m_pDataServer.RemoveFromProcessChannelHandler(this);
                             }
@@ -442,7 +454,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         }
                         if (Generic.IsTimerInmSecElapsed(ref m_dwSensorFailDetTimer, uiDelayTime))
                         {
-                            if (m_dwTimeToAlarm == 0xFFFFFFFF && m_dwInHibitionTimer == 0xFFFFFFFF)
+                            if (IsTimerIdle(m_dwTimeToAlarm) && IsTimerIdle(m_dwInHibitionTimer))
                             {
                                 theApp.m_pDataServer.RemoveFromProcessChannelHandler(this);
                             }
@@ -575,7 +587,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                             if (Generic.IsTimerInmSecElapsed(ref m_dwTimeToAlarm, uiDelayTime))
                             {
                                 bFinal = true;
-                                if (m_dwSensorFailDetTimer == 0xFFFFFFFF && m_dwInHibitionTimer == 0xFFFFFFFF)
+                                if (IsTimerIdle(m_dwSensorFailDetTimer) && IsTimerIdle(m_dwInHibitionTimer))
                                 {
                                     theApp.m_pDataServer.RemoveFromProcessChannelHandler(this);
                                 }
@@ -685,9 +697,9 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     m_structChConfig.usAlarmStatus |= (ushort)i_uiStatusFlags;
                 }
 
-                // This assignment also cuts usAlarmStatus down to bit 0. Since only bit 0 is left,
-                // the 0x0020 test always finds 0, so an alarm gives the value 1000.
-                UInt16 uiStatus = (m_structChConfig.usAlarmStatus &= (0x0001));
+                // The alarm bit and the 1131 inhibit bit decide the value: an alarm that 1131 does
+                // not inhibit gives 1000.
+                UInt16 uiStatus = (UInt16)(m_structChConfig.usAlarmStatus & (0x0001 | 0x0020));
                 double dblValue = 0;
 
                 if (uiStatus > 0)

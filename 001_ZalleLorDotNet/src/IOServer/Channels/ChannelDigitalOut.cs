@@ -237,8 +237,9 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     switch ((ALARM_TYPE_DO)m_structChConfig.csConfig.u.digoutdef.nAlarmType)
                     {
                         case ZalleLor.DotNet.XPSetup.ALARM_TYPE_DO.ALARM_DO_LIMIT:
-                            // iPoolOffset starts at 0, not at usDoIndex, so the limit check always
-                            // reads the first usDoNumber pool table entries.
+                            // The limit check reads the usDoNumber pool table entries from
+                            // usDoIndex on.
+                            iPoolOffset = pool_entry;
                             while (!bAlarm && c < m_structChConfig.csConfig.u.digoutdef.usDoNumber)
                             {
                                 bAlarm = LimitRangeCheck(iPoolOffset);
@@ -251,9 +252,8 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         case ZalleLor.DotNet.XPSetup.ALARM_TYPE_DO.ALARM_DO_LSDETECT:
                             while (!bAlarm && c < m_structChConfig.csConfig.u.digoutdef.usDoNumber)
                             {
-                                // pool_entry is never advanced, so every pass reads the same
-                                // reference.
-                                ushort usStatus = theApp.GetProcessStatusForReference(m_structChConfig.uiXProcessor, pool_entry);
+                                // Each pass reads the next reference of the pool.
+                                ushort usStatus = theApp.GetProcessStatusForReference(m_structChConfig.uiXProcessor, pool_entry + iPoolOffset);
                                 // && binds tighter than ||, so bit 8 alarms by itself, while bit
                                 // 64 alarms only with bEnOnSensfail set.
                                 bAlarm = ((usStatus & 8) > 0 || (usStatus & 64) > 0 && m_structChConfig.csConfig.u.digoutdef.bEnOnSensfail > 0);
@@ -276,8 +276,10 @@ namespace ZalleLor.DotNet.IOServer.Channels
                             break;
 
                     }
+                    // The pool's alarm drives the output; its status follows below.
+                    m_structChConfig.cvrChannelValue.dblValue = bAlarm ? 1 : 0;
                 }
-                else
+
                 {
                     // 65529 clears bits 2 and 4; exactly one of them is then set, 2 for a positive
                     // value and 4 otherwise.
@@ -309,9 +311,9 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
             //access status and bias
             //all necessary references to other channels etc. have already been resolved
-            ushort usStatus = theApp.GetProcessStatusForReference(m_structChConfig.uiXProcessor, m_ulDOPoolIndex);
-            // usBias can only be 0 or 1, so the 3 and 5 cases below are never reached.
-            ushort usBias = (ushort)(t.ElementAt((int)m_ulDOPoolIndex).m_Bias == true ? 1 : 0);
+            // The check reads the board status byte: the limit level in the low three bits.
+            ushort usStatus = fStatusReverseTranslate(theApp.GetProcessStatusForReference(m_structChConfig.uiXProcessor, m_ulDOPoolIndex));
+            ushort usBias = (ushort)t.ElementAt((int)m_ulDOPoolIndex).m_Limit_Bias;
 
             // Bits 32 or 64 take precedence over the bias logic; only bit 64 with bEnOnSensfail
             // set alarms.

@@ -81,9 +81,9 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                 Channel channel = m_theApp.m_pDataServer.GetLocationChannel((uint)pool.m_ChannelNumber);
                 Channel sensorChannel = m_theApp.m_pDataServer.GetLocationChannel((uint)pool.m_Channel);
 
-                // Only pools whose target channel is here and has point type 13 are linked. All
-                // other pools are skipped.
-                if (channel == null || channel.m_structChConfig.csConfig.nPointType != 13)
+                // Only pools whose target channel is here and has point type 13, as its board's
+                // converted setup gives it, are linked. All other pools are skipped.
+                if (channel == null || m_theApp.m_pDataServer.GetLocationXProcessor(channel.m_structChConfig.uiXProcessor)?.GetLocationBoard(channel.m_structChConfig.uiBoard)?.GetConvertedSetup(channel).nPointType != 13)
                     continue;
 
                 if (sensorChannel == null)
@@ -126,7 +126,8 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                 if (channel is ChannelDigitalOut)
                     continue;
 
-                if (channel.m_structChConfig.csConfig.nPointType == 13)
+                // Point type 13 (from another channel) as the board's converted setup gives it.
+                if (card.GetLocationBoard(channel.m_structChConfig.uiBoard)?.GetConvertedSetup(channel).nPointType == 13)
                 {
                     // A null result means the CJC channel is not local. A remote copy is then
                     // created or reused, keyed by the combined channel number.

@@ -401,13 +401,14 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
         }
 
         /// <summary>
-        /// Converts the channel setup of every board in dictionary order.
+        /// Converts the channel setup of every board in dictionary order, into the board's copy;
+        /// the channels keep their own setup.
         /// </summary>
         public void          ConvertChannelSetup()
         {
             foreach (var pair in Boards)
             {
-                ConvertChannelSetup(pair.Value, null);
+                ConvertChannelSetup(pair.Value, pair.Value.m_arcsConvertedSetup);
             }
         }
 
@@ -433,7 +434,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                 // locations are skipped.
                 if (ch != null && ch.IsChannelActiveSetupped())
                 {
-                    CHANNEL_SET cscCurChannel = i_pcbBoard.GetLocationChannel(uiChannel).GetConfigChannel().csConfig;
+                    CHANNEL_SET cscCurChannel = io_arcsChannelSetup[uiChannel] = i_pcbBoard.GetLocationChannel(uiChannel).GetConfigChannel().csConfig.Copy();
 
                     // This prefix identifies the channel as unit, board and channel digits written
                     // one after another, and each failure message below builds on it.
