@@ -1,6 +1,6 @@
-// Stand-in for the maker's Libs.PraxisCAN, which cannot be had. IO boards on a CAN bus are
-// devices: the program passes no CAN channel, so only the channel's interface and the messages'
-// fields are here.
+// Stand-in for the maker's Libs.PraxisCAN, which cannot be had: the CAN channel's interface and
+// the messages. The channel itself is PraxisCANChannel, on this machine's loopback; the IO boards
+// are devices and are not rebuilt.
 using System;
 
 namespace Libs.PraxisCAN

@@ -176,6 +176,15 @@ namespace ZalleLor.Tests
             AddSample(52800, c => IOServerAppCollection.Setting(c, 1001).Report = 4);
             for (int i = 0; i < 2; i++)
             {
+                // A warning channel without alarms, once the checks of earlier entries are done.
+                BusPeer.WaitUntil(() =>
+                {
+                    Thread.Sleep(200);
+                    App.AcknowledgeChannel(1001, CodeAcknowledge, false, false, false, ref Select(0, 0));
+                    App.GetChannel(1001).WarningChannelIsWarningChannel(true);
+                    return Channels(0).Length == 0 && Channels(3).Length == 0;
+                });
+
                 App.SetChannelValue(1001, 10);
                 Assert.Equal(new uint[] { 1001 }, Channels(3));
                 App.SetChannelValue(1001, 2);
@@ -185,8 +194,6 @@ namespace ZalleLor.Tests
                 Assert.Equal(new ushort[] { 2, 2 }, List(0).Records.Select(r => r.usAlarmReportType));
                 Assert.Equal(new uint[] { 1001, 1001 }, Channels(2));
                 App.SetChannelValue(1001, 50);
-                App.AcknowledgeChannel(1001, CodeAcknowledge, false, false, false, ref Select(0, 0));
-                App.GetChannel(1001).WarningChannelIsWarningChannel(true);
             }
         }
 

@@ -31,11 +31,13 @@ namespace ZalleLor.Tests
 
         /// <summary>
         /// Every test that adds processors runs on a bus of its own (256 ports from the base), so
-        /// processors of earlier tests (they live on, as IOServerApp does) hear nothing of it.
+        /// processors of earlier tests (they live on, as IOServerApp does) hear nothing of it. Its
+        /// CAN buses lie 36000 ports below.
         /// </summary>
         public static void UseBus(int portBase)
         {
             Environment.SetEnvironmentVariable("PRAXIS_UDP_PORT_BASE", portBase.ToString());
+            Environment.SetEnvironmentVariable("PRAXIS_CAN_PORT_BASE", (portBase - 36000).ToString());
         }
 
         public void Clear()

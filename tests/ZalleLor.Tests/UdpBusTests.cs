@@ -40,9 +40,10 @@ namespace ZalleLor.Tests
             AddProcessor("XP01.json", 46300);
             using var peer = new BusPeer(MGAddress.XP03);
 
-            // Priority 1: channels 1, 2 and 5; priority 2: channels 3 and 4; TX item: channel 1.
-            Assert.NotNull(peer.WaitFor(MGAddress.XP01, d => IsRecord(d, 3, 5)));
-            Assert.NotNull(peer.WaitFor(MGAddress.XP01, d => IsRecord(d, 2, 3)));
+            // Priority 1: channels 1, 2, 5 and 101; priority 2: channels 3, 4 and 102; TX item:
+            // channel 1.
+            Assert.NotNull(peer.WaitFor(MGAddress.XP01, d => IsRecord(d, 4, 5)));
+            Assert.NotNull(peer.WaitFor(MGAddress.XP01, d => IsRecord(d, 3, 3)));
             Assert.NotNull(peer.WaitFor(MGAddress.XP01, d => IsRecord(d, 1, 1)));
         }
 
@@ -67,15 +68,15 @@ namespace ZalleLor.Tests
             lifeChecks.Start();
 
             Assert.NotNull(listener.WaitFor(MGAddress.XP02, d => d.OfType<XPLifeCheckMessage>().Any()));
-            Assert.Null(listener.WaitFor(MGAddress.XP02, d => IsRecord(d, 3, 1), 2500));
+            Assert.Null(listener.WaitFor(MGAddress.XP02, d => IsRecord(d, 4, 1), 2500));
 
             mainAlive = false;
-            Assert.NotNull(listener.WaitFor(MGAddress.XP02, d => IsRecord(d, 3, 1), 4000));
+            Assert.NotNull(listener.WaitFor(MGAddress.XP02, d => IsRecord(d, 4, 1), 4000));
 
             mainAlive = true;
             Thread.Sleep(1500);
             listener.Clear();
-            Assert.Null(listener.WaitFor(MGAddress.XP02, d => IsRecord(d, 3, 1), 2000));
+            Assert.Null(listener.WaitFor(MGAddress.XP02, d => IsRecord(d, 4, 1), 2000));
             lifeChecks.Join();
         }
 

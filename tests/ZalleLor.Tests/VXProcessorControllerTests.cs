@@ -41,7 +41,7 @@ namespace ZalleLor.Tests
             Assert.Equal(MGAddress.XP01, processor.XPNumber);
             Assert.Equal(MGAddress.XP02, IOServerApp.Instance.GetProcessor(1).GetVXPConfig().Address);
             Assert.Equal("FIRE_DOOR1", IOServerApp.Instance.GetChannel(1003).m_structChConfig.szTag);
-            Assert.Equal(3, IOServerApp.Instance.ChannelRecordMessages(1, 1).Count());
+            Assert.Equal(4, IOServerApp.Instance.ChannelRecordMessages(1, 1).Count());
         }
     }
 }

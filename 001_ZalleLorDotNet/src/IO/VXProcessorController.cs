@@ -89,7 +89,7 @@ namespace ZalleLor.DotNet.IO
         /// </summary>
         public void AddProcessor(VxpConfiguration config,IControllerDataAccessor dataAccessor ,bool isLocalXP = false)
         {
-            IPraxisCANChannel praxisCANChannel = null;
+            IPraxisCANChannel praxisCANChannel = new PraxisCANChannel((byte)config.Address);
             IXPUdpClient xpUdpClient = new XPUdpClient((byte)config.Address, 502);
             IICEService iceService = null;
             IIOServerApp ioServer = IOServerApp.Instance;

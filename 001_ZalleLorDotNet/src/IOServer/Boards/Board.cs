@@ -297,7 +297,8 @@ namespace ZalleLor.DotNet.IOServer.Boards
 
         /// <summary>
         /// Ignored while board handling is skipped. Only a failure with the report flag set zeroes
-        /// the values and reports the active channels as unavailable.
+        /// the values and reports the active channels as unavailable; a board that is OK again
+        /// makes its channels available.
         /// </summary>
         protected virtual void SetBoardFailStatus(bool i_bFail, bool i_bReportChannelsNotAvailable, bool i_bSetValueToZeroOnFail)
         {
@@ -310,6 +311,13 @@ namespace ZalleLor.DotNet.IOServer.Boards
                     {
                         ForceZeroValues(i_bSetValueToZeroOnFail);
                         UpdateUnavailableList();
+                    }
+                }
+                else
+                {
+                    foreach (Channel l_cChannel in ChannelCollection)
+                    {
+                        l_cChannel?.RetChannelStatus((uint)ENUM_GENERAL_STATUS.GENERAL_STATUS_CHANNEL_UNAVAILABLE);
                     }
                 }
             }
@@ -621,6 +629,12 @@ namespace ZalleLor.DotNet.IOServer.Boards
                 // If the board goes Down while this loop runs, OnBoardDown writes DOWNLOAD_START
                 // into the same field, and the next step restarts from the firmware version check.
                 DownloadInfo.State = downloadStep();
+
+                // The version check waits for the board: one try per 100 ms.
+                if (DownloadInfo.State == BoardDownloadState.DOWNLOAD_CHECK_IOM_APPVERSION)
+                {
+                    Thread.Sleep(100);
+                }
             } while (DownloadInfo.State != BoardDownloadState.DOWNLOAD_FINISHED);
 
             // One more call with the state at DOWNLOAD_FINISHED routes through DownloadIOModule,
@@ -850,13 +864,14 @@ namespace ZalleLor.DotNet.IOServer.Boards
         #region BoardState Handlers
 
         /// <summary>
-        /// Setting Down resets the download to its start and cancels outstanding requests for this
-        /// board position. With resetUptimeCounter set, the stored keep-alive is also cleared, so
+        /// Setting Down marks the board failed, so its channels show unavailable, resets the
+        /// download to its start and cancels outstanding requests for this board position. With resetUptimeCounter set, the stored keep-alive is also cleared, so
         /// the next one counts as a first contact.
         /// </summary>
         void OnBoardDown(bool resetUptimeCounter)
         {
             BoardState = BoardState.Down;
+            SetBoardFailStatus(true, true, true);
 
             DownloadInfo.State = BoardDownloadState.DOWNLOAD_START;
 
@@ -871,6 +886,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
 
         void OnBoardGood()
         {
+            SetBoardFailStatus(false, true, true);
             BoardState = BoardState.Good;
         }
         #endregion
@@ -910,7 +926,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
                     }
 
                     // When the board is not Good, the state stays in the version check without
-                    // counting a try, so the loop in ConfigureBoard keeps spinning until the board
+                    // counting a try, so the loop in ConfigureBoard keeps waiting until the board
                     // comes back.
                     return BoardDownloadState.DOWNLOAD_CHECK_IOM_APPVERSION;
 
@@ -948,15 +964,18 @@ namespace ZalleLor.DotNet.IOServer.Boards
         /// <summary>
         /// Sends the configuration for every point from firstPoint to lastPoint inclusive. A point
         /// is configured fully only when its channel type's bit is set in channelTypeMask;
-        /// otherwise it is sent as uninstalled. Every point in the range must have a Channel: an
-        /// empty slot gives a NullReferenceException, because GetLocationChannel returns null and
-        /// the code reads from it without a check.
+        /// otherwise, and for an empty slot, it is sent as uninstalled.
         /// </summary>
         private void ConfigureBoardChannelRange(int firstPoint, int lastPoint, int channelTypeMask)
         {
             for (int i = firstPoint; i <= lastPoint; i++)
             {
                 Channel channel = GetLocationChannel((uint)i);
+                if (channel == null)
+                {
+                    SendUninstalledProperties(i);
+                    continue;
+                }
                 switch ((ENUM_CHANNEL_TYPES)channel.m_structChConfig.csConfig.nUtype)
                 {
                     case ENUM_CHANNEL_TYPES.CHAN_DIGITALIN:
@@ -1327,10 +1346,8 @@ namespace ZalleLor.DotNet.IOServer.Boards
                         SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_STOP_COUNT_SOURCE, (uint)ConvertCHANREFToIOModuleRef(BoardConfig.uiBoardNr - 1, channelConfig.u.anpoidef.AnOrPulse.Pulse.adddata.PulseRevCnt.crStopChannel, nNumberOfIOPoints));
                         SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_RESET_COUNT_SOURCE, (uint)ConvertCHANREFToIOModuleRef(BoardConfig.uiBoardNr - 1, channelConfig.u.anpoidef.AnOrPulse.Pulse.adddata.PulseRevCnt.crResetChannel, nNumberOfIOPoints));
                         SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_LIMIT_HIGH, (uint)channel.GetValueFromItem(ref channelConfig.u.anpoidef.ivLimitHig));
-                        // The cast binds to the value before the multiplication. So 2.7 becomes 2
-                        // and is then sent as 2000, unlike OnChannelPropertyChanged, which scales
-                        // first and sends 2700.
-                        SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_HARDWARE_CHANNEL_VALUE, (uint)channel.m_structChConfig.cvrChannelValue.dblValue * 1000);
+                        // Scaled first, as in OnChannelPropertyChanged: 2.7 is sent as 2700.
+                        SendPropertyToIOPoint(uiChannelNr, ParameterID.PARAMETER_ID_HARDWARE_CHANNEL_VALUE, (uint)(channel.m_structChConfig.cvrChannelValue.dblValue * 1000));
                     }
                     break;
 
@@ -1469,14 +1486,19 @@ namespace ZalleLor.DotNet.IOServer.Boards
         /// <summary>
         /// Sends the fail-safe output value only for output and logic-status channels whose type
         /// bit is in channelTypeMask and whose fail-safe flag is set. This runs after all points
-        /// have their type, so the modules already know the points are outputs. As in the range
-        /// configuration, an empty slot throws.
+        /// have their type, so the modules already know the points are outputs. An empty slot has
+        /// no fail-safe value.
         /// </summary>
         private void SendAllLogicalOutputs(int firstPoint, int lastPoint, uint channelTypeMask)
         {
             for (int i = firstPoint; i <= lastPoint; i++)
             {
-                CHANNEL_SET channelConfig = GetLocationChannel((uint)i).m_structChConfig.csConfig;
+                Channel channel = GetLocationChannel((uint)i);
+                if (channel == null)
+                {
+                    continue;
+                }
+                CHANNEL_SET channelConfig = channel.m_structChConfig.csConfig;
 
                 // nUtype is a byte, so the shift is at most 255. In C# an int shift uses only the
                 // low five bits of the count: a type of 32 or more wraps, for example 33 acts like
@@ -1489,6 +1511,15 @@ namespace ZalleLor.DotNet.IOServer.Boards
                         case ENUM_CHANNEL_TYPES.CHAN_ANALOGIN:
                             continue;
                         case ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT:
+                            {
+                                // The analog output keeps its fail-safe value in its own member.
+                                if (channelConfig.u.anoutpoidef.bSetOutputFailSafe > 0)
+                                {
+                                    SendPropertyToIOPoint((uint)i, ParameterID.PARAMETER_ID_HARDWARE_CHANNEL_VALUE, (uint)channelConfig.u.anoutpoidef.lOutputFailSafeValue);
+                                }
+
+                                break;
+                            }
                         case ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT:
                             {
                                 if (channelConfig.u.digoutdef.bSetOutputFailSafe > 0)    //Only if the Failsafe state is set in the BSP

@@ -101,7 +101,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
             {
                 if (m_xpcConfig.uiXProcessor == uiXProcessor || uiXProcessor == 0)
                 {
-                    if (uiBoard < Boards.Count)
+                    if (Boards.ContainsKey((int)uiBoard))
                     {
                         // Channel numbers must stay below 100 per board, or the index would run
                         // into the next board's range. The result must fit a ushort.
@@ -348,7 +348,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                     // here. Such an item is searched in the receive pool instead.
                     if(io_pivItem.uItem.ctItemNr.nXProcNumber == m_xpcConfig.uiXProcessor)
                     {
-                        if (io_pivItem.uItem.ctItemNr.nBoardNumber < Boards.Count)
+                        if (Boards.ContainsKey(io_pivItem.uItem.ctItemNr.nBoardNumber))
                         {
                             io_pivItem.uItem.ulItemNr = (uint)(io_pivItem.uItem.ctItemNr.nBoardNumber * 100 + io_pivItem.uItem.ctItemNr.nChannelNumber);
                             bIsIndexSet = true;
@@ -979,7 +979,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                 {
                     io_cuChannel.ctChannel.nXProcNumber = 0xff;
                 }
-                if (io_cuChannel.ctChannel.nBoardNumber < Boards.Count)
+                if (Boards.ContainsKey(io_cuChannel.ctChannel.nBoardNumber))
                 {
                     io_cuChannel.ceChannel.usExtIndex = (ushort)(io_cuChannel.ctChannel.nBoardNumber * 100 + io_cuChannel.ctChannel.nChannelNumber);
                     bIsIndexSet = true;
@@ -1119,7 +1119,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
 
         public bool IsNumberOfBoardValid(uint i_uiBoardPos)
         {
-            if (i_uiBoardPos < Boards.Count && Boards[(int)i_uiBoardPos] != null)
+            if (Boards.ContainsKey((int)i_uiBoardPos) && Boards[(int)i_uiBoardPos] != null)
             {
                 return true;
             }
@@ -1134,15 +1134,16 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
         }
 
         /// <summary>
-        /// Runs forever and sends a keep-alive to the boards every 500 ms.
+        /// Runs forever and sends a keep-alive to the boards every 500 ms; board number 0 has no
+        /// CAN module.
         /// </summary>
         void SendKeepAlive()
         {
             while (true)
             {
-                for (int i = 1; i < this.Boards.Count; ++i)
+                foreach (var pair in this.Boards.Where(b => b.Key != 0))
                 {
-                    Boards.ElementAt(i).Value.SendKeepAlive();
+                    pair.Value.SendKeepAlive();
                 }
                Thread.Sleep(500);
             }
