@@ -117,6 +117,19 @@ namespace ZalleLor.Tests
         }
 
         [Fact]
+        public void DigitalInputFrom1131TakesItsAlarmFromTheStatusUnlessInhibitedBy1131()
+        {
+            IOServerAppCollection.AddSample(54900, c => (IOServerAppCollection.Setting(c, 1003).Sensor, IOServerAppCollection.Setting(c, 1003).NormClosed) = (6, true));
+            var door = App.GetChannel(1003);
+
+            // As the bus's status command sets it: alarm bit 0x01, 1131 inhibit 0x20.
+            door.SetChannelStatus(0x01);
+            Assert.Equal((1.0, 0x02), (Value(1003), Status(1003) & 0x02));
+            door.SetChannelStatus(0x20);
+            Assert.Equal((0.0, 0), (Value(1003), Status(1003) & 0x02));
+        }
+
+        [Fact]
         public void PooledHornSoundsWhileAPoolSourceIsInAlarm()
         {
             IOServerAppCollection.AddSample(54600);
