@@ -104,6 +104,7 @@ namespace ZalleLor.Tests
             (IOServerAppCollection.Setting(config, 1003).Sensor, IOServerAppCollection.Setting(config, 1003).NormClosed) = (4, true);
             var controller = new VXProcessorController();
             controller.AddProcessor(config, null, true);
+            IOServerAppCollection.DropChannelListsOfSetup();
             using var peer = new BusPeer(MGAddress.LOCALHOST);
             Assert.Equal(0.0, Value(1003));
 

@@ -1,9 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 using ZalleLor.DotNet.IO;
+using ZalleLor.DotNet.IOServer;
+using ZalleLor.DotNet.IOServer.XProcessors;
 using ZalleLor.DotNet.XPSetup;
 
 namespace ZalleLor.Tests
@@ -53,7 +56,22 @@ namespace ZalleLor.Tests
             config.XProcessor.m_BackupProc = 0;
             change?.Invoke(config);
             new VXProcessorController().AddProcessor(config, null, true);
+            DropChannelListsOfSetup();
             return config;
+        }
+
+        /// <summary>
+        /// Processors of earlier tests live on, and those that send ask for the channels of
+        /// processor 1 too. One that asks while the new processor 1 is being set up leaves it an
+        /// empty channel list, which it keeps; the lists are dropped once the setup is done.
+        /// </summary>
+        public static void DropChannelListsOfSetup()
+        {
+            var processor = IOServerApp.Instance.GetProcessor(1);
+            foreach (var name in new[] { "activeSetuppedChannels", "retainActiveSetuppedChannels" })
+            {
+                typeof(XProcessor).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(processor, null);
+            }
         }
 
         public static ChannelSetting Setting(VxpConfiguration config, int number)

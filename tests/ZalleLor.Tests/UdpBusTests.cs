@@ -26,6 +26,7 @@ namespace ZalleLor.Tests
             }
             var controller = new VXProcessorController();
             controller.AddProcessor(config, memory);
+            IOServerAppCollection.DropChannelListsOfSetup();
             return controller.Processors[config.Address];
         }
 

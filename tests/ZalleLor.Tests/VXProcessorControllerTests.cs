@@ -17,6 +17,7 @@ namespace ZalleLor.Tests
             BusPeer.UseBus(46000);
             var controller = new VXProcessorController();
             controller.AddProcessor(IOServerAppCollection.SampleConfig("XP01.json"), null, true);
+            IOServerAppCollection.DropChannelListsOfSetup();
 
             var processor = controller.Processors[MGAddress.XP01];
             Assert.IsType<MainVXProcessor>(processor);
@@ -35,6 +36,7 @@ namespace ZalleLor.Tests
             BusPeer.UseBus(46000);
             var controller = new VXProcessorController();
             controller.AddProcessor(IOServerAppCollection.SampleConfig("XP02.json"), null);
+            IOServerAppCollection.DropChannelListsOfSetup();
 
             var processor = controller.Processors[MGAddress.XP02];
             Assert.IsType<RedundantVXProcessor>(processor);
