@@ -11,6 +11,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Libs.PraxisCAN.Messages;
+using Libs.PraxisUDP;
 using Newtonsoft.Json;
 
 namespace Libs.PraxisCAN
@@ -82,29 +83,11 @@ namespace Libs.PraxisCAN
 
         private void Receive()
         {
-            var remote = new IPEndPoint(IPAddress.Any, 0);
-            while (true)
+            LoopbackReceiver.Run(udpClient, (bytes, remote) =>
             {
-                byte[] bytes;
-                try
-                {
-                    bytes = udpClient.Receive(ref remote);
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (SocketException ex) when (ex.SocketErrorCode == SocketError.Interrupted || ex.SocketErrorCode == SocketError.OperationAborted)
-                {
-                    return;
-                }
-                catch (SocketException)
-                {
-                    continue;
-                }
                 if (remote.Port != boards.Port)
                 {
-                    continue;
+                    return;
                 }
 
                 try
@@ -130,7 +113,7 @@ namespace Libs.PraxisCAN
                 {
                     PraxisLogger.PraxisLogger.Instance.Error($"PraxisCANChannel: {ex}");
                 }
-            }
+            });
         }
 
         private class Request

@@ -156,27 +156,8 @@ namespace Libs.PraxisUDP
 
         private void Receive()
         {
-            var remote = new IPEndPoint(IPAddress.Any, 0);
-            while (true)
+            LoopbackReceiver.Run(udpClient, (bytes, remote) =>
             {
-                byte[] bytes;
-                try
-                {
-                    bytes = udpClient.Receive(ref remote);
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (SocketException ex) when (ex.SocketErrorCode == SocketError.Interrupted || ex.SocketErrorCode == SocketError.OperationAborted)
-                {
-                    return;
-                }
-                catch (SocketException)
-                {
-                    continue;
-                }
-
                 try
                 {
                     var datagram = JsonConvert.DeserializeObject<Datagram>(Encoding.UTF8.GetString(bytes), serializerSettings);
@@ -189,7 +170,7 @@ namespace Libs.PraxisUDP
                 {
                     PraxisLogger.PraxisLogger.Instance.Error($"XPUdpClient {address}: {ex}");
                 }
-            }
+            });
         }
 
         private class Datagram
