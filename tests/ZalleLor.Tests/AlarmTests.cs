@@ -176,14 +176,17 @@ namespace ZalleLor.Tests
             AddSample(52800, c => IOServerAppCollection.Setting(c, 1001).Report = 4);
             for (int i = 0; i < 2; i++)
             {
-                // A warning channel without alarms, once the checks of earlier entries are done.
+                // A warning channel without alarms, once the checks of earlier entries are done
+                // (the lists stay empty for three looks in a row).
+                int emptyLooks = 0;
                 BusPeer.WaitUntil(() =>
                 {
                     Thread.Sleep(200);
                     App.AcknowledgeChannel(1001, CodeAcknowledge, false, false, false, ref Select(0, 0));
                     App.GetChannel(1001).WarningChannelIsWarningChannel(true);
-                    return Channels(0).Length == 0 && Channels(3).Length == 0;
-                });
+                    emptyLooks = Channels(0).Length == 0 && Channels(3).Length == 0 ? emptyLooks + 1 : 0;
+                    return emptyLooks >= 3;
+                }, 6000);
 
                 App.SetChannelValue(1001, 10);
                 Assert.Equal(new uint[] { 1001 }, Channels(3));

@@ -79,6 +79,10 @@ namespace ZalleLor.Tests
             // The after-inhibit delay counts in minutes.
             Thread.Sleep(1500);
             Assert.Equal(0x200, Status(1001) & 0x200);
+
+            // Channels live on in the process: this one would wait out its minute in the handler
+            // and then enter the alarm lists of later tests.
+            App.m_pDataServer.RemoveFromProcessChannelHandler(App.GetChannel(1001));
         }
 
         [Fact]
