@@ -8,7 +8,7 @@ using ZalleLor.Global;
 namespace ZalleLor.Tests
 {
     /// <summary>
-    /// The life of IO board 1 of the sample (a 36 DI module: input BILGE1_HIGH on point 1, output
+    /// The life of IO board 1 of the sample (a 24 mixed module: input BILGE1_HIGH on point 1, output
     /// BILGE1_PUMP on point 2) with a peer that plays the board on the CAN loopback.
     /// </summary>
     [Collection(IOServerAppCollection.Name)]
@@ -37,13 +37,14 @@ namespace ZalleLor.Tests
 
             Assert.Equal((BoardState.Good, BoardDownloadState.DOWNLOAD_FINISHED), (Board1.BoardState, Board1.DownloadInfo.State));
             Assert.Equal(2400u, Board1.FirmwareVersion);
-            // The input with its converted sensor type; the output and the empty points as not
-            // installed on this module.
+            // The input with its converted sensor type, the output, and the empty points as not
+            // installed.
             Assert.Equal((uint)ENUM_CHANNEL_TYPES.CHAN_DIGITALIN, board.LastValue(1, ParameterID.PARAMETER_ID_CHANNEL_TYPE));
             Assert.Equal((uint)ENUM_IOBOARD_DITYPE.DIN_24V, board.LastValue(1, ParameterID.PARAMETER_ID_SENSOR_TYPE));
             Assert.NotNull(board.LastValue(1, ParameterID.PARAMETER_ID_SCAN_RATE));
             Assert.NotNull(board.LastValue(1, ParameterID.PARAMETER_ID_DI_SET_NC));
-            Assert.All(new ushort[] { 2, 3, 36 }, p => Assert.Equal(255u, board.LastValue(p, ParameterID.PARAMETER_ID_CHANNEL_TYPE)));
+            Assert.Equal(((uint?)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT, (uint?)1), (board.LastValue(2, ParameterID.PARAMETER_ID_CHANNEL_TYPE), board.LastValue(2, ParameterID.PARAMETER_ID_SENSOR_TYPE)));
+            Assert.All(new ushort[] { 3, 28 }, p => Assert.Equal(255u, board.LastValue(p, ParameterID.PARAMETER_ID_CHANNEL_TYPE)));
         }
 
         [Fact]

@@ -147,6 +147,33 @@ namespace ZalleLor.Tests
         }
 
         [Fact]
+        public void ValueCommandSwitchesADigitalInputByItsLastInput()
+        {
+            AddProcessor("XP01.json", 56500, backup: 0);
+            using var peer = new BusPeer(MGAddress.LOCALHOST);
+            var door = IOServerApp.Instance.GetChannel(1003);
+            var config = door.m_structChConfig;
+            // FIRE_DOOR1 (3 decimals) starts with input 0: in alarm, value 1.
+            BusPeer.WaitUntil(() => (config.cvrChannelValue.usStatus & 0x0F) == 0x02);
+            Assert.Equal((1.0, 0x02), (config.cvrChannelValue.dblValue, config.cvrChannelValue.usStatus & 0x0F));
+
+            peer.Client.Send(MGAddress.XP01, BusPeer.Command(1003, 1, value: 1000), 502);
+            BusPeer.WaitUntil(() => (config.cvrChannelValue.usStatus & 0x0F) == 0);
+            Assert.Equal((0.0, 0), (config.cvrChannelValue.dblValue, config.cvrChannelValue.usStatus & 0x0F));
+
+            peer.Client.Send(MGAddress.XP01, BusPeer.Command(1003, 1, value: 0), 502);
+            BusPeer.WaitUntil(() => (config.cvrChannelValue.usStatus & 0x0F) != 0);
+            Assert.Equal((1.0, 0x02), (config.cvrChannelValue.dblValue, config.cvrChannelValue.usStatus & 0x0F));
+
+            // The same command again is not applied.
+            int changes = 0;
+            door.PropertyChanged += (sender, e) => changes++;
+            peer.Client.Send(MGAddress.XP01, BusPeer.Command(1003, 1, value: 0), 502);
+            Thread.Sleep(500);
+            Assert.Equal(0, changes);
+        }
+
+        [Fact]
         public void ChannelDataUpdatesLocalChannelsAndMirrorsRemoteOnes()
         {
             AddProcessor("XP01.json", 47800, backup: 0);

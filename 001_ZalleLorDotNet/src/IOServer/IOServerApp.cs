@@ -376,8 +376,14 @@ namespace ZalleLor.DotNet.IOServer
 
                         var nValue = casm.Value;
                         // The value is reprocessed only on a change, so repeated identical values
-                        // do not trigger virtual channel processing.
-                        if (channel.IsChannelValueChanged(ref nValue))
+                        // do not trigger virtual channel processing. Inputs compare with their last
+                        // input, not their processed value (for a DI, its alarm state).
+                        double dblPrevValue = channel.GetConfigChannel().cvrChannelValue.dblValue;
+                        if (channel.GetChannelItems() is VIRTUAL_CHANN_ITEMS vciItems)
+                        {
+                            dblPrevValue = vciItems.dblValueIn;
+                        }
+                        if (channel.IsChannelValueChanged(ref nValue, dblPrevValue))
                         {
                             channel.SetChannelValue(casm.Value);
                             channel.ProcessVirtualChannel(true);

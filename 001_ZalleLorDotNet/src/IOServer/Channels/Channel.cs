@@ -2522,7 +2522,15 @@ namespace ZalleLor.DotNet.IOServer.Channels
         /// </summary>
         public virtual bool IsChannelValueChanged(ref int io_lNewChannelValue)
         {
-            long lOldValue = IOServer_cpp.Round_Value_MplBy_N(m_structChConfig.cvrChannelValue.dblValue, m_structChConfig.nNrDecs);
+            return IsChannelValueChanged(ref io_lNewChannelValue, m_structChConfig.cvrChannelValue.dblValue);
+        }
+
+        /// <summary>
+        /// The same comparison against i_dblPrevValue, such as an input's last value.
+        /// </summary>
+        public bool IsChannelValueChanged(ref int io_lNewChannelValue, double i_dblPrevValue)
+        {
+            long lOldValue = IOServer_cpp.Round_Value_MplBy_N(i_dblPrevValue, m_structChConfig.nNrDecs);
 
             if (Math.Abs((double)io_lNewChannelValue - lOldValue) >= m_structChConfig.csConfig.usShowThreshold)
             {
