@@ -376,14 +376,8 @@ namespace ZalleLor.DotNet.IOServer
 
                         var nValue = casm.Value;
                         // The value is reprocessed only on a change, so repeated identical values
-                        // do not trigger virtual channel processing. Inputs compare with their last
-                        // input, not their processed value (for a DI, its alarm state).
-                        double dblPrevValue = channel.GetConfigChannel().cvrChannelValue.dblValue;
-                        if (channel.GetChannelItems() is VIRTUAL_CHANN_ITEMS vciItems)
-                        {
-                            dblPrevValue = vciItems.dblValueIn;
-                        }
-                        if (channel.IsChannelValueChanged(ref nValue, dblPrevValue))
+                        // do not trigger virtual channel processing.
+                        if (channel.IsChannelValueChanged(ref nValue, GetLastInputValue(channel)))
                         {
                             channel.SetChannelValue(casm.Value);
                             channel.ProcessVirtualChannel(true);
@@ -729,21 +723,30 @@ namespace ZalleLor.DotNet.IOServer
             Channel chChannel = m_pDataServer.GetLocationChannel(i_uiChannelNr);
             if (chChannel != null)
             {
-                double tempValue = 0;
-                chChannel.GetChannelValue(ref tempValue);
                 // A value equal to the last input is not reapplied, which avoids needless virtual
-                // channel processing. Inputs keep their last input apart from their processed
-                // value (for a DI, its alarm state).
-                if (chChannel.GetChannelItems() is VIRTUAL_CHANN_ITEMS vciItems)
-                {
-                    tempValue = vciItems.dblValueIn;
-                }
+                // channel processing.
+                double tempValue = GetLastInputValue(chChannel);
                 if (tempValue != value)
                 {
                     chChannel.SetChannelValue(value);
                     chChannel.ProcessVirtualChannel(true);
                 }
             }
+        }
+
+        /// <summary>
+        /// The channel's last input where it keeps one apart from its processed value (for a DI,
+        /// its alarm state), else its value. Value commands compare with this.
+        /// </summary>
+        private static double GetLastInputValue(Channel i_pChannel)
+        {
+            double dblValue = 0;
+            i_pChannel.GetChannelValue(ref dblValue);
+            if (i_pChannel.GetChannelItems() is VIRTUAL_CHANN_ITEMS vciItems)
+            {
+                dblValue = vciItems.dblValueIn;
+            }
+            return dblValue;
         }
 
         public IEnumerable<ChannelDataMessage> PALL1131ChannelRecordMessages()
