@@ -165,12 +165,19 @@ namespace ZalleLor.Tests
             BusPeer.WaitUntil(() => (config.cvrChannelValue.usStatus & 0x0F) != 0);
             Assert.Equal((1.0, 0x02), (config.cvrChannelValue.dblValue, config.cvrChannelValue.usStatus & 0x0F));
 
-            // The same command again is not applied.
+            // The same command again is not applied. Commands are handled one after the other, so
+            // a value command to TANK1_LEVEL marks the end of the ones sent before it.
+            void Handled(int marker)
+            {
+                peer.Client.Send(MGAddress.XP01, BusPeer.Command(1001, 1, value: marker), 502);
+                BusPeer.WaitUntil(() => IOServerApp.Instance.GetChannel(1001).m_structChConfig.cvrChannelValue.dblValue == marker / 1000.0);
+            }
+            Handled(50000);
             int changes = 0;
             door.PropertyChanged += (sender, e) => changes++;
             peer.Client.Send(MGAddress.XP01, BusPeer.Command(1003, 1, value: 0), 502);
-            Thread.Sleep(500);
-            Assert.Equal(0, changes);
+            Handled(60000);
+            Assert.Equal((60.0, 0), (IOServerApp.Instance.GetChannel(1001).m_structChConfig.cvrChannelValue.dblValue, changes));
         }
 
         [Fact]
