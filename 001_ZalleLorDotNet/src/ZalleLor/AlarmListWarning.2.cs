@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZalleLor.DotNet.IOServer.Channels;
+using ZalleLor.Global;
 
 namespace ZalleLor
 {
@@ -38,7 +39,9 @@ namespace ZalleLor
                             pChannel.WarningChannelIsAlarmChannel();
 
                             // Its entries are alarms now: they enter the lists anew under their
-                            // new report type, and this list drops them as mismatched.
+                            // new report type, and this list drops them as mismatched. They carry
+                            // the channel's status and ack of now, as the channel may have
+                            // returned or been acknowledged since they were listed.
                             m_mxAlarm.WaitOne();
                             List<AlarmEntry> tpaEntries = m_tpaAlarm.Where(a => a != null && a.m_uiChannel == uiChannel)
                                                                     .Select(a => { AlarmEntry aeCopy = new AlarmEntry(); aeCopy.Copy(a); return aeCopy; })
@@ -46,6 +49,10 @@ namespace ZalleLor
                             m_mxAlarm.ReleaseMutex();
                             foreach (AlarmEntry aeAlarm in tpaEntries)
                             {
+                                CHANNELVALUERECORD cvrStatus = new CHANNELVALUERECORD();
+                                pChannel.GetChannelDisplayData(ref cvrStatus);
+                                aeAlarm.m_usAlarm = cvrStatus.usStatus;
+                                aeAlarm.m_usAck = cvrStatus.usAck;
                                 aeAlarm.m_usAlarmReportType = pChannel.GetAlarmReportType(aeAlarm.m_usAlarmType);
                                 m_pApp.m_pAlarmServer.UpdateAlarmList(aeAlarm);
                             }
