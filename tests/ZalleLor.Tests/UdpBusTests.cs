@@ -178,6 +178,10 @@ namespace ZalleLor.Tests
             peer.Client.Send(MGAddress.XP01, BusPeer.Command(1003, 1, value: 0), 502);
             Handled(60000);
             Assert.Equal((60.0, 0), (IOServerApp.Instance.GetChannel(1001).m_structChConfig.cvrChannelValue.dblValue, changes));
+
+            // Back to normal for later tests.
+            peer.Client.Send(MGAddress.XP01, BusPeer.Command(1003, 1, value: 1000), 502);
+            Handled(50000);
         }
 
         [Fact]
