@@ -106,9 +106,7 @@ namespace ZalleLor.Tests
             var config = IOServerAppCollection.SampleConfig("XP01.json");
             config.XProcessor.m_BackupProc = 0;
             (IOServerAppCollection.Setting(config, 1003).Sensor, IOServerAppCollection.Setting(config, 1003).NormClosed) = (4, true);
-            var controller = new VXProcessorController();
-            controller.AddProcessor(config, null, true);
-            IOServerAppCollection.DropChannelListsOfSetup();
+            var controller = IOServerAppCollection.AddProcessor(config, null, true);
             using var peer = new BusPeer(MGAddress.LOCALHOST);
             Assert.Equal(0.0, Value(1003));
 

@@ -1,12 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using WinController.Extension;
 using Xunit;
 using ZalleLor.DotNet.IO;
 using ZalleLor.DotNet.IOServer;
-using ZalleLor.DotNet.IOServer.XProcessors;
 using ZalleLor.DotNet.XPSetup;
 
 namespace ZalleLor.Tests
@@ -55,23 +56,28 @@ namespace ZalleLor.Tests
             VxpConfiguration config = SampleConfig("XP01.json");
             config.XProcessor.m_BackupProc = 0;
             change?.Invoke(config);
-            new VXProcessorController().AddProcessor(config, null, true);
-            DropChannelListsOfSetup();
+            AddProcessor(config, null, true);
             return config;
         }
 
+        private static readonly List<VXProcessorController> controllers = new List<VXProcessorController>();
+
         /// <summary>
-        /// Processors of earlier tests live on, and those that send ask for the channels of
-        /// processor 1 too. One that asks while the new processor 1 is being set up leaves it an
-        /// empty channel list, which it keeps; the lists are dropped once the setup is done.
+        /// Adds the processor on a controller of its own, as the host does. Controllers of earlier
+        /// tests live on, and their send loops ask for the channels of processor 1 too. One that
+        /// asks while the new processor 1 is being set up leaves it a list without the channels of
+        /// a transmit priority, and the new controller then never sends that priority; so those
+        /// loops wait until the setup is done.
         /// </summary>
-        public static void DropChannelListsOfSetup()
+        public static VXProcessorController AddProcessor(VxpConfiguration config, IControllerDataAccessor memory = null, bool isLocalXP = false)
         {
-            var processor = IOServerApp.Instance.GetProcessor(1);
-            foreach (var name in new[] { "activeSetuppedChannels", "retainActiveSetuppedChannels" })
-            {
-                typeof(XProcessor).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(processor, null);
-            }
+            var mutexes = controllers.Select(c => (Mutex)typeof(VXProcessorController).GetField("mutex", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c)).ToList();
+            mutexes.ForEach(m => m.WaitOne());
+            var controller = new VXProcessorController();
+            controller.AddProcessor(config, memory, isLocalXP);
+            mutexes.ForEach(m => m.ReleaseMutex());
+            controllers.Add(controller);
+            return controller;
         }
 
         public static ChannelSetting Setting(VxpConfiguration config, int number)

@@ -17,8 +17,7 @@ namespace ZalleLor.Tests
         public void RetainChannelStartsWithTheValueLastSetAfterARestart()
         {
             BusPeer.UseBus(48100);
-            new VXProcessorController().AddProcessor(IOServerAppCollection.SampleConfig("XP01.json"), null);
-            IOServerAppCollection.DropChannelListsOfSetup();
+            IOServerAppCollection.AddProcessor(IOServerAppCollection.SampleConfig("XP01.json"));
             using var peer = new BusPeer(MGAddress.XP03);
             int value = 20000 + (int)(DateTime.UtcNow.Ticks % 50000);
 
@@ -27,8 +26,7 @@ namespace ZalleLor.Tests
 
             // The restart: the processor is set up anew from the same configuration.
             BusPeer.UseBus(48400);
-            new VXProcessorController().AddProcessor(IOServerAppCollection.SampleConfig("XP01.json"), null);
-            IOServerAppCollection.DropChannelListsOfSetup();
+            IOServerAppCollection.AddProcessor(IOServerAppCollection.SampleConfig("XP01.json"));
 
             Assert.Equal(value / 1000.0, IOServerApp.Instance.GetChannel(1005).m_structChConfig.cvrChannelValue.dblValue);
             double stored = 0;
@@ -43,9 +41,7 @@ namespace ZalleLor.Tests
             memory.Add("XP01.RunHours", 16, 4, 1);
             memory.Add("XP01.Mode", 20, 2, 0);
             memory.Add("XP01.StartCount", 24, 4, 3);
-            var controller = new VXProcessorController();
-            controller.AddProcessor(IOServerAppCollection.SampleConfig("XP01.json"), memory);
-            IOServerAppCollection.DropChannelListsOfSetup();
+            var controller = IOServerAppCollection.AddProcessor(IOServerAppCollection.SampleConfig("XP01.json"), memory);
             var processor = controller.Processors[MGAddress.XP01];
             using var backup = new BusPeer(MGAddress.XP02);
 

@@ -24,9 +24,7 @@ namespace ZalleLor.Tests
             {
                 config.XProcessor.m_BackupProc = backup;
             }
-            var controller = new VXProcessorController();
-            controller.AddProcessor(config, memory);
-            IOServerAppCollection.DropChannelListsOfSetup();
+            var controller = IOServerAppCollection.AddProcessor(config, memory);
             return controller.Processors[config.Address];
         }
 

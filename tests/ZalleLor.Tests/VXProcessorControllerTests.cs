@@ -15,9 +15,7 @@ namespace ZalleLor.Tests
         public void MainProcessorOfTheSampleIsAddedWithItsChannels()
         {
             BusPeer.UseBus(46000);
-            var controller = new VXProcessorController();
-            controller.AddProcessor(IOServerAppCollection.SampleConfig("XP01.json"), null, true);
-            IOServerAppCollection.DropChannelListsOfSetup();
+            var controller = IOServerAppCollection.AddProcessor(IOServerAppCollection.SampleConfig("XP01.json"), null, true);
 
             var processor = controller.Processors[MGAddress.XP01];
             Assert.IsType<MainVXProcessor>(processor);
@@ -34,9 +32,7 @@ namespace ZalleLor.Tests
         public void StandbyRegistersItsProcessorUnderTheMainsNumber()
         {
             BusPeer.UseBus(46000);
-            var controller = new VXProcessorController();
-            controller.AddProcessor(IOServerAppCollection.SampleConfig("XP02.json"), null);
-            IOServerAppCollection.DropChannelListsOfSetup();
+            var controller = IOServerAppCollection.AddProcessor(IOServerAppCollection.SampleConfig("XP02.json"));
 
             var processor = controller.Processors[MGAddress.XP02];
             Assert.IsType<RedundantVXProcessor>(processor);
