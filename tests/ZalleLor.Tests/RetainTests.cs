@@ -21,15 +21,16 @@ namespace ZalleLor.Tests
             using var peer = new BusPeer(MGAddress.XP03);
             int value = 20000 + (int)(DateTime.UtcNow.Ticks % 50000);
 
+            // The channel takes the value before it is stored.
+            double stored = 0;
             peer.Client.Send(MGAddress.XP01, BusPeer.Command(1005, 1, value: value), 502);
-            BusPeer.WaitUntil(() => IOServerApp.Instance.GetChannel(1005).m_structChConfig.cvrChannelValue.dblValue == value / 1000.0);
+            BusPeer.WaitUntil(() => SqliteService.GetChannelValue(1005, ref stored) && stored == value / 1000.0);
 
             // The restart: the processor is set up anew from the same configuration.
             BusPeer.UseBus(48400);
             IOServerAppCollection.AddProcessor(IOServerAppCollection.SampleConfig("XP01.json"));
 
             Assert.Equal(value / 1000.0, IOServerApp.Instance.GetChannel(1005).m_structChConfig.cvrChannelValue.dblValue);
-            double stored = 0;
             Assert.False(SqliteService.GetChannelValue(9999, ref stored));
         }
 
