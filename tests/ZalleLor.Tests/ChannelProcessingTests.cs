@@ -3,7 +3,6 @@ using System.Net;
 using System.Threading;
 using Xunit;
 using ZalleLor.DotNet.Core;
-using ZalleLor.DotNet.IO;
 using ZalleLor.DotNet.IOServer;
 using ZalleLor.DotNet.IOServer.Channels;
 using ZalleLor.Global;

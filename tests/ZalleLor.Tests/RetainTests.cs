@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using Libs.PraxisUDP.Messages;
 using Xunit;
-using ZalleLor.DotNet.IO;
 using ZalleLor.DotNet.IOServer;
 using ZalleLor.DotNet.Services;
 using ZalleLor.Global;

@@ -6,7 +6,6 @@ using ProcDCP;
 using WinController.Extension;
 using Xunit;
 using ZalleLor.DotNet.Core;
-using ZalleLor.DotNet.IO;
 using ZalleLor.DotNet.IOServer;
 using ZalleLor.DotNet.XPSetup;
 using ZalleLor.Global;

@@ -1,7 +1,6 @@
 using System.Linq;
 using Xunit;
 using ZalleLor.DotNet.Core;
-using ZalleLor.DotNet.IO;
 using ZalleLor.DotNet.IOServer;
 using ZalleLor.DotNet.IOServer.Channels;
 using ZalleLor.Global;
