@@ -47,10 +47,10 @@ namespace ZalleLor
                                                                     .Select(a => { AlarmEntry aeCopy = new AlarmEntry(); aeCopy.Copy(a); return aeCopy; })
                                                                     .ToList();
                             m_mxAlarm.ReleaseMutex();
+                            CHANNELVALUERECORD cvrStatus = new CHANNELVALUERECORD();
+                            pChannel.GetChannelDisplayData(ref cvrStatus);
                             foreach (AlarmEntry aeAlarm in tpaEntries)
                             {
-                                CHANNELVALUERECORD cvrStatus = new CHANNELVALUERECORD();
-                                pChannel.GetChannelDisplayData(ref cvrStatus);
                                 aeAlarm.m_usAlarm = cvrStatus.usStatus;
                                 aeAlarm.m_usAck = cvrStatus.usAck;
                                 aeAlarm.m_usAlarmReportType = pChannel.GetAlarmReportType(aeAlarm.m_usAlarmType);
