@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.InteropServices;
 using Xunit;
 using ZalleLor.Global;
 
@@ -29,6 +31,17 @@ namespace ZalleLor.Tests
             Assert.Equal(1, set.bInhibitOn);
             Assert.False(set.bScanOn);
             Assert.Equal(1, set.bRetainValue);
+        }
+
+        [Fact]
+        public void ChannelSetTextIsMarshaledWithItsStatusIndex()
+        {
+            var text = new CHANNEL_SET_TXT { nStatIndex = 7, szEnginUnit = "bar" };
+            IntPtr memory = Marshal.AllocHGlobal(Marshal.SizeOf<CHANNEL_SET_TXT>());
+            Marshal.StructureToPtr(text, memory, false);
+            var read = Marshal.PtrToStructure<CHANNEL_SET_TXT>(memory);
+            Marshal.FreeHGlobal(memory);
+            Assert.Equal((7, "bar"), (read.nStatIndex, read.szEnginUnit));
         }
     }
 }

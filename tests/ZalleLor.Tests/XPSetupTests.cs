@@ -33,5 +33,14 @@ namespace ZalleLor.Tests
             Assert.Equal("Pump", reread.PAL1131Symbols.Single().Symbol);
             Assert.Equal(200, reread.MulticastTXPriority.Single().IntervalTime);
         }
+
+        [Fact]
+        public void SignedAndUnsignedBytesOfA1131VariableReadTheirOwnRange()
+        {
+            var binding = new PAL1131Binding { VariableType = VariableType.VT_I1 };
+            Assert.Equal(-1f, binding.GetValueFromBytes(new byte[] { 0xFF }));
+            binding.VariableType = VariableType.VT_UI1;
+            Assert.Equal(255f, binding.GetValueFromBytes(new byte[] { 0xFF }));
+        }
     }
 }

@@ -424,7 +424,7 @@ namespace ZalleLor.Global
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct CHANNEL_SET_TXT
     {
-        [MarshalAs(UnmanagedType.LPStr, SizeConst = 1)]
+        [MarshalAs(UnmanagedType.U1)]
         public byte nStatIndex;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 4)]
         public String szEnginUnit;

@@ -81,7 +81,7 @@ namespace ZalleLor.Global
         public const int ECR_CALLS_OUTPUT = 126;
         public const int BRG_CALLS_ALL_OUTPUT = 127;
         public const int ECR_CALLS_ALL_OUTPUT = 128;
-        public const int ECR_FUNCTION_OUTPUT = 129;
+        public const int ECR_FUNCTION_OUTPUT = 133;
         public const int CURRENT_LOCAL_TIME = 129;
         public const int CURRENT_LOCAL_DATE = 130;
         public const int CURRENT_GMT_DATE = 131;

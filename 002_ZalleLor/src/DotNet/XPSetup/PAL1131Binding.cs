@@ -102,7 +102,7 @@ namespace ZalleLor.DotNet.XPSetup
 					}
 				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_I1:
 					{
-					value = data[0];
+					value = (sbyte)data[0];
 					break;
 					}
 				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_UI1:
