@@ -132,6 +132,15 @@ namespace ZalleLor.Tests
         }
 
         [Fact]
+        public void DigitalInputWithTheNotAlarmNotAckedSensorFailModeFailsOnlyOnABoardFail()
+        {
+            IOServerAppCollection.AddSample(56800, c => IOServerAppCollection.Setting(c, 1003).FailDetect = 5);
+            App.SetChannelValue(1003, 1);
+            App.SetChannelValue(1003, 0);
+            Assert.Equal(0, Status(1003) & 0x40);
+        }
+
+        [Fact]
         public void PooledHornSoundsWhileAPoolSourceIsInAlarm()
         {
             IOServerAppCollection.AddSample(54600);

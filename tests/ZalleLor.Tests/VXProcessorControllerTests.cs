@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using System.Threading;
+using Libs.PraxisLogger;
 using Xunit;
 using ZalleLor.DotNet.Core;
 using ZalleLor.DotNet.IOServer;
@@ -39,6 +42,28 @@ namespace ZalleLor.Tests
             Assert.Equal(MGAddress.XP02, IOServerApp.Instance.GetProcessor(1).GetVXPConfig().Address);
             Assert.Equal("FIRE_DOOR1", IOServerApp.Instance.GetChannel(1003).m_structChConfig.szTag);
             Assert.Equal(4, IOServerApp.Instance.ChannelRecordMessages(1, 1).Count());
+        }
+
+        [Fact]
+        public void ProcessorIsConfiguredAgainAndAFailedSetupLeavesTheServerToTheNext()
+        {
+            BusPeer.UseBus(57100);
+            var config = IOServerAppCollection.SampleConfig("XP01.json");
+            IOServerAppCollection.AddProcessor(config, null, true);
+
+            // A second configuration of the processor replaces its boards.
+            var processor = IOServerApp.Instance.GetProcessor(1);
+            Assert.True(processor.SetConfigXProcessor(config));
+            Assert.Equal("BILGE1_HIGH", processor.GetLocationBoard(1).GetLocationChannel(1).m_structChConfig.szTag);
+
+            // A processor number that the configuration does not give fails, and a setup on
+            // another thread still goes through.
+            Assert.ThrowsAny<Exception>(() => IOServerApp.Instance.SetConfig(9, config, null, PraxisLogger.Instance));
+            BusPeer.UseBus(57400);
+            var setup = new Thread(() => IOServerAppCollection.AddProcessor(config, null, true)) { IsBackground = true };
+            setup.Start();
+            Assert.True(setup.Join(10000));
+            Assert.Equal("FIRE_DOOR1", IOServerApp.Instance.GetChannel(1003).m_structChConfig.szTag);
         }
     }
 }

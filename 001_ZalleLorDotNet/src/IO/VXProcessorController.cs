@@ -51,6 +51,8 @@ namespace ZalleLor.DotNet.IO
                     // Held for the whole pass so a processor or priority added mid-pass cannot
                     // change a dictionary being enumerated.
                     mutex.WaitOne();
+                    try
+                    {
                     foreach (KeyValuePair<int, TxPriorityTime> elem in multicastTXPriority)
                     {
 
@@ -73,7 +75,11 @@ namespace ZalleLor.DotNet.IO
                             vxp.Value.SynchPAL1131SymbolAlias();
                         }
                     }
+                    }
+                    finally
+                    {
                             mutex.ReleaseMutex();
+                    }
                     // Polling period of 50 ms, so an interval fires up to about 50 ms late;
                     // intervals shorter than that behave as 50 ms.
                     Thread.Sleep(50);
@@ -96,6 +102,8 @@ namespace ZalleLor.DotNet.IO
             IPraxisLogger praxisLogger = PraxisLogger.Instance;
 
             mutex.WaitOne();
+            try
+            {
             if (config.XProcessor.m_CopyOfNr != 0)
             {
                 Processors[config.Address] = new RedundantVXProcessor(config, xpUdpClient, praxisCANChannel, ioServer, iceService, praxisLogger);
@@ -117,7 +125,11 @@ namespace ZalleLor.DotNet.IO
                     multicastTXPriority.Add(i.Priority, new TxPriorityTime(i.IntervalTime));
                 }
             }
+            }
+            finally
+            {
             mutex.ReleaseMutex();
+            }
         }
     }
 

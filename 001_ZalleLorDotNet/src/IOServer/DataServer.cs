@@ -555,14 +555,15 @@ namespace ZalleLor.DotNet.IOServer
 				if (m_pApp.m_bInitialized)
 				{
 					// The count is read without the mutex; each entry is read under the mutex one
-					// at a time, so a channel may be added or removed partway through a pass.
+					// at a time, so a channel may be added or removed partway through a pass, and
+					// an index past a shortened list reads no channel.
 					if (m_tpaVirtualChannels.Count > 0)
 					{
 						for (uint i = 0; i < m_tpaVirtualChannels.Count; i++)
 						{
 							Channel channel;
 							m_mxAddChannelToChannelHandler.WaitOne();
-							channel = m_tpaVirtualChannels[(int)i];
+							channel = i < m_tpaVirtualChannels.Count ? m_tpaVirtualChannels[(int)i] : null;
 							m_mxAddChannelToChannelHandler.ReleaseMutex();
 
 							if (channel != null)
@@ -636,8 +637,14 @@ namespace ZalleLor.DotNet.IOServer
 		{
 			// Serializes the database writes that retained values make from different threads.
 			m_mxRetainValueChangesHandle.WaitOne();
-			SqliteService.SaveChannelValue(i_uiChannelNr, value);
-			m_mxRetainValueChangesHandle.ReleaseMutex();
+			try
+			{
+				SqliteService.SaveChannelValue(i_uiChannelNr, value);
+			}
+			finally
+			{
+				m_mxRetainValueChangesHandle.ReleaseMutex();
+			}
 		}
 	}
 }

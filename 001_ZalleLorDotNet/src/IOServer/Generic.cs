@@ -17,10 +17,9 @@ namespace ZalleLor.DotNet.IOServer
 		{
 			if (i_dwPrevTime > i_dwNewTime)
 			{
-				// On wrap the result is one short of the true difference. Example: prev
-				// 4294967290, new 5 gives 4294967295 - 4294967290 + 5 = 10, while the exact
-				// elapsed time is 11.
-				return (uint.MaxValue - i_dwPrevTime + i_dwNewTime);
+				// On wrap the counter passes 0 too. Example: prev 4294967290, new 5 gives
+				// 4294967295 - 4294967290 + 5 + 1 = 11.
+				return (uint.MaxValue - i_dwPrevTime + i_dwNewTime + 1);
 			}
 			else
 			{

@@ -307,18 +307,19 @@ namespace ZalleLor.DotNet.IOServer
         #endregion
 
         /// <summary>
-        /// Each channel that pulsed since the last cycle is set back to 0 and reprocessed. The set
-        /// is then cleared, so each pulse is seen for exactly one PAL1131 cycle.
+        /// Each channel that pulsed since the last cycle is taken out of the set, set back to 0
+        /// and reprocessed, so each pulse is seen for exactly one PAL1131 cycle. A channel queued
+        /// meanwhile stays in the set for the next cycle.
         /// </summary>
         public void OnPrePAL1131Task()
         {
             PraxisLogger.Instance.Debug("Begin IOServer.OnPrePAL1131Task");
             foreach (KeyValuePair<uint, Channel> entry in m_pal1131ProcessChannels)
             {
+                m_pal1131ProcessChannels.TryRemove(entry.Key, out _);
                 entry.Value.SetChannelValue(0);
                 entry.Value.ProcessVirtualChannel(true);
             }
-            m_pal1131ProcessChannels.Clear();
             PraxisLogger.Instance.Debug("End IOServer.OnPrePAL1131Task");
         }
 
@@ -485,6 +486,8 @@ namespace ZalleLor.DotNet.IOServer
         public void SetConfig(int xpNumber, VxpConfiguration vxpConfig, IPraxisCANChannel canChannel, IPraxisLogger logger)
         {
             mutex.WaitOne();
+            try
+            {
 
             if (m_pDataServer == null)
             {
@@ -511,8 +514,12 @@ namespace ZalleLor.DotNet.IOServer
             // The event is raised while the mutex is held. A handler that reads Instance from
             // another thread would block until SetConfig returns.
             OnProcessorAddedEvent?.Invoke(xpNumber);
+            }
+            finally
+            {
 
             mutex.ReleaseMutex();
+            }
         }
 
         public XProcessor GetProcessor(uint xpnumber)

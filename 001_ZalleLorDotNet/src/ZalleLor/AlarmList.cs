@@ -32,10 +32,11 @@ namespace ZalleLor
                     protected List<AlarmEntry> m_tpaAlarm;
                     protected IOServerApp m_pApp;
                     /// <summary>
-                    /// Channels whose entries RemoveChannelFromList removed; their warning state is
-                    /// updated once the walk over the list has ended (UpdateWarningChannels).
+                    /// Channels whose entries RemoveChannelFromList removed, each with whether the
+                    /// entry was still an active alarm; their warning state is updated once the
+                    /// walk over the list has ended (UpdateWarningChannels).
                     /// </summary>
-                    private List<Channel> m_tpcWarningChannels = new List<Channel>();
+                    private List<(Channel, bool)> m_tpcWarningChannels = new List<(Channel, bool)>();
 
                     public AlarmList()
                     {
@@ -512,8 +513,8 @@ namespace ZalleLor
                     }
 
                     /// <summary>
-                    /// Reads the entry's previous alarm state before marking its channel as a
-                    /// warning channel, then removes the entry and steps the index back.
+                    /// Reads the entry's previous alarm state, which forces its channel's warning
+                    /// update, then removes the entry and steps the index back.
                     /// </summary>
                     protected virtual void RemoveChannelFromList(ref int io_iAlarmIndex)
                     {
@@ -529,7 +530,6 @@ namespace ZalleLor
                                 bool bOldState;
                                 if (((paeAlarm.m_usAlarm & wMask) == wMask) && ((paeAlarm.m_usAlarm & 512) != 512))
                                 {
-                                    // bOldState is computed but not read afterward.
                                     bOldState = pcChannel.IsAlarmChannel(paeAlarm.m_usAlarmType);
                                 }
                                 else
@@ -537,7 +537,7 @@ namespace ZalleLor
                                     bOldState = false;
                                 }
 
-                                m_tpcWarningChannels.Add(pcChannel);
+                                m_tpcWarningChannels.Add((pcChannel, bOldState));
                             }
                         }
                         RemoveAlarmEntryFromList(ref io_iAlarmIndex);
@@ -549,11 +549,11 @@ namespace ZalleLor
                     /// </summary>
                     private void UpdateWarningChannels()
                     {
-                        List<Channel> tpcChannels = m_tpcWarningChannels;
-                        m_tpcWarningChannels = new List<Channel>();
-                        foreach (Channel pcChannel in tpcChannels)
+                        List<(Channel, bool)> tpcChannels = m_tpcWarningChannels;
+                        m_tpcWarningChannels = new List<(Channel, bool)>();
+                        foreach ((Channel pcChannel, bool bOldState) in tpcChannels)
                         {
-                            pcChannel.WarningChannelIsWarningChannel(true);
+                            pcChannel.WarningChannelIsWarningChannel(bOldState);
                         }
                     }
 

@@ -388,6 +388,7 @@ namespace ZalleLor.DotNet.IOServer.Alarms
                         /* Remove the entry, so that it will not be deleted */
                         this.m_tpaInhibit[i] = null;
                         this.m_tpaInhibit.RemoveAt(i);
+                        i--;
                     }
                     else
                     {
@@ -396,6 +397,7 @@ namespace ZalleLor.DotNet.IOServer.Alarms
                         /* Remove the element from the list 				*/
                         this.m_tpaInhibit[i] = null;
                         this.m_tpaInhibit.RemoveAt(i);
+                        i--;
                     }
                     bFound = true;
                 }
@@ -410,6 +412,7 @@ namespace ZalleLor.DotNet.IOServer.Alarms
                         this.m_tpaInhibit[i] = null;
                         this.m_tpaInhibit[i] = null;
                         this.m_tpaInhibit.RemoveAt(i);
+                        i--;
                     }
                 }
             }

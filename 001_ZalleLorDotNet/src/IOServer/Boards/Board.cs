@@ -523,6 +523,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
         private IOServerApp ioServerApp;
 
         private BoardState boardState;
+        private Task configureBoardTask;
         public BoardState BoardState
         {
             get
@@ -538,8 +539,9 @@ namespace ZalleLor.DotNet.IOServer.Boards
                 boardState = value;
 
                 // The task runs concurrently with the CAN handlers, which also change
-                // DownloadInfo.State.
-                if (boardState == BoardState.Good) Task.Run(() => ConfigureBoard());
+                // DownloadInfo.State. One that still runs is not started twice: the download
+                // start that OnBoardDown wrote makes it begin again.
+                if (boardState == BoardState.Good && (configureBoardTask == null || configureBoardTask.IsCompleted)) configureBoardTask = Task.Run(() => ConfigureBoard());
             }
         }
         public uint BoardVersion { get; set; }

@@ -15,7 +15,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
 				this.status = _POINTDATAFLAG_PULSEUPDATESTATES.PUS_ETHRECEIVE;
 				return;
 			}
-			if (this.status != _POINTDATAFLAG_PULSEUPDATESTATES.PUS_1131PROCESS)
+			if (this.status == _POINTDATAFLAG_PULSEUPDATESTATES.PUS_1131PROCESS)
 			{
 				if (this.status == _POINTDATAFLAG_PULSEUPDATESTATES.PUS_1131PROCESS)
 				{

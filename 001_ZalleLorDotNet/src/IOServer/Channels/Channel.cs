@@ -1782,9 +1782,9 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         m_structChConfig.csConfig.nUtype == 5)
                     {
                         // A format containing 'x' or 'X' is a digit pattern for GetSpecialValue.
-                        // Otherwise, when the application enables display conversion, the format
-                        // must be a decimal integer formula index, or int.Parse throws
-                        // FormatException.
+                        // Otherwise, when the application enables display conversion, a decimal
+                        // integer format is a formula index; any other format, such as a time
+                        // pattern, converts nothing.
                         if (i_prstSetup.DisplayFormat.IndexOf('x') >= 0 || i_prstSetup.DisplayFormat.IndexOf("X") >= 0)
                         {
                             m_structChConfig.bUseSpecialFormat = true;
@@ -1792,7 +1792,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         else if (theApp.m_bUseDisplayConversion == true)
                         {
                             /* If user wants special conversion */
-                            int lIndex = int.Parse(i_prstSetup.DisplayFormat);
+                            int.TryParse(i_prstSetup.DisplayFormat, out int lIndex);
                             if (lIndex > 0)
                             {
                                 /* special conversion with sm_pszDisplayUnits */
@@ -1813,7 +1813,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                                             // matches the engineering units is stored 1-based in
                                             // nRevDisplayConversion, for SetChannelData.
                                             if ((string.Compare(pszUnits.ToUpper(), DataServer.sm_pszDisplayUnit1.ElementAt(i).ToUpper()) == 0) &&
-                                                (string.Compare(i_prstSetup.EngUnits.ToUpper(), DataServer.sm_pszDisplayUnit2.ElementAt(i)) == 0))
+                                                (string.Compare(i_prstSetup.EngUnits.ToUpper(), DataServer.sm_pszDisplayUnit2.ElementAt(i).ToUpper()) == 0))
                                             {
                                                 m_structChConfig.nRevDisplayConversion = (byte)(i + 1);
                                                 break;
@@ -2430,7 +2430,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         refstrStatusText = i_pdscConfig.arstxrDigitalStatus[(int)i_uiStatusIndex];
                     }
                 }
-                if (i_bUseAltLang)
+                if (!i_bUseAltLang)
                 {
                     o_strStatText.szStatus[0] = refstrStatusText.szNormal;
                     o_strStatText.szStatus[1] = refstrStatusText.szLow;

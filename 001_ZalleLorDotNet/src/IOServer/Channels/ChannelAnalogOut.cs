@@ -75,7 +75,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         // reading from a bad source.
                         if (!Channel.MakeChannelType((uint)i_prstSetup.FromChannel, ref m_structChConfig.csConfig.CjcOrPt100.cuCjcOtherChannel.ctChannel, i_bUseLocalNrs))
                         {
-                            string.Format("Channel: {0} illegal From Channel: {1}.", i_prstSetup.Number, i_prstSetup.FromChannel);
+                            Libs.PraxisLogger.PraxisLogger.Instance.Error(string.Format("Channel: {0} illegal From Channel: {1}.", i_prstSetup.Number, i_prstSetup.FromChannel));
                             m_structChConfig.csConfig.nPointType = (byte)ENUM_AO_POINTTYPE.AOUT_OUTPUT_INVALID;
                         }
                         break;
@@ -135,9 +135,9 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         pszAverage = pszFormat;
                         pszAverage.ToCharArray();
 
-                        // The average is sent with fixed formatting, four integer digits and two
-                        // decimals, so 12.5 becomes "0012.50".
-                        pszAverage = string.Format("{0:0000.00}", pChannel.GetConfigChannel().cvrChannelValue.dblValue);
+                        // The average is sent with four integer digits and the average channel's
+                        // display scale as decimals, so 12.5 with two decimals becomes "0012.50".
+                        pszAverage = pChannel.GetConfigChannel().cvrChannelValue.dblValue.ToString("0000." + new string('0', pChannel.GetValueFromItemToUShort(ref pChannel.GetConfigChannel().csConfig.ivDispScale)), System.Globalization.CultureInfo.InvariantCulture);
                         o_pRecord.szAvValue = pszAverage;
                     }
                 }

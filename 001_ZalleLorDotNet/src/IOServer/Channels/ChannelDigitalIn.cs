@@ -304,9 +304,8 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     m_structVirtualChannelItems.usVCAlarmStatusIn &= 0xFFF0;
                     if (m_structVirtualChannelItems.dblValueIn != 0)
                     {
-                        // This replaces the whole status rather than OR-ing into it, so the upper
-                        // flags kept on the line above are lost when the value is not zero.
-                        m_structVirtualChannelItems.usVCAlarmStatusIn = (ushort)eALARM_CH_ALARM;
+                        // The upper flags kept on the line above stay set.
+                        m_structVirtualChannelItems.usVCAlarmStatusIn |= (ushort)eALARM_CH_ALARM;
                     }
                 }          
         }
@@ -412,6 +411,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         }
                         break;
                     case ENUM_SENSORFAIL.SENSORFAIL_NOT_OUTSIDE:
+                    case ENUM_SENSORFAIL.SENSORFAIL_NOT_ALARM_NOTACK:
                         if ((m_structVirtualChannelItems.usVCAlarmStatusIn & (ushort)eALARM_CH_BOARD_FAIL) == 0)
                         {
                             m_dwSensorFailDetTimer = 0;

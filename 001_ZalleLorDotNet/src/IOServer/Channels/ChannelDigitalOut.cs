@@ -119,6 +119,15 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     case ENUM_DO_POINTTYPE.DOUT_REVERSE_DIRECTION:
                         m_structChConfig.csConfig.bRetainValue = (byte)(i_prstSetup.RetainValue ? 1 : 0);
                         break;
+                    case ENUM_DO_POINTTYPE.DOUT_FROM_MIMIC:
+                    case ENUM_DO_POINTTYPE.DOUT_FROM_MIMIC_PULSE:
+                    case ENUM_DO_POINTTYPE.DOUT_FROM_REMOTEDATA:
+                    case ENUM_DO_POINTTYPE.DOUT_FROM_1131:
+                    case ENUM_DO_POINTTYPE.DOUT_IOB_DRIVEN:
+                    case ENUM_DO_POINTTYPE.DOUT_FCM_INITIALIZED_OK:
+                    case ENUM_DO_POINTTYPE.DOUT_GAS_MODULE_TRIGGERED:
+                        // Driven from outside, from 1131 or as an FCM output: the point type stays.
+                        break;
                     default:
                         //Everything else
                         m_structChConfig.csConfig.nPointType = 0;

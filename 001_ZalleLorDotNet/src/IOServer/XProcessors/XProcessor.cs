@@ -30,6 +30,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
         private Dictionary<int, Board>          Boards;
         private Dictionary<int, List<Channel>>  activeSetuppedChannels = null;
         private List<Channel>                   retainActiveSetuppedChannels = null;
+        private System.Threading.Tasks.Task     keepAliveTask = null;
 
         public  XPROCCONFIG     m_xpcConfig;
         private VxpConfiguration vxpConfiguration = null;
@@ -166,11 +167,15 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
         /// <summary>
         /// Builds all boards and their channels first. Then it copies the unit settings into
         /// m_xpcConfig. Boards are added by BoardNumber, so a duplicate board number in the
-        /// configuration makes Dictionary.Add throw.
+        /// configuration makes Dictionary.Add throw. A second call replaces the boards.
         /// </summary>
         public bool          SetConfigXProcessor(VxpConfiguration xpConfig)
         {
             vxpConfiguration = xpConfig;
+
+            // The boards are built in a new dictionary, which the keep-alive loop sees only once
+            // it is complete; channel lists of earlier boards are dropped.
+            var newBoards = new Dictionary<int, Board>();
 
             // Create all boards of the XP
             for (int i = 0; i < xpConfig.Boards.Count(); ++i)
@@ -180,8 +185,11 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                 var board = new Board(boardCfg, xpConfig.Channels.Where(x => x.BoardNumber == boardCfg.BoardNumber), canChannel); 
 
                     
-                Boards.Add(boardCfg.BoardNumber, board);
+                newBoards.Add(boardCfg.BoardNumber, board);
             }
+            Boards = newBoards;
+            activeSetuppedChannels = null;
+            retainActiveSetuppedChannels = null;
 
             // Process/Convert XP channel data for all boards
             foreach (var pair in Boards)
@@ -301,9 +309,10 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
             m_strLT4Alt = xpSetting.m_LabelText4_Alt;
 
             // The keep-alive loop never returns, so it runs on a thread pool task and
-            // SetConfigXProcessor can return. Each call that gets this far starts another such
-            // task.
-            System.Threading.Tasks.Task.Run(() =>
+            // SetConfigXProcessor can return. Only the first call that gets this far starts it;
+            // it reads the boards anew on each pass.
+            if (keepAliveTask == null)
+            keepAliveTask = System.Threading.Tasks.Task.Run(() =>
             {
 
                 SendKeepAlive();
@@ -695,7 +704,8 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                                 if (!SetChannelIndex(cscCurChannel.CjcOrPt100.cuCjcOtherChannel,
                                                      ref strOriginalChannelNr))
                                 {
-                                    strMessage = string.Format("{0}: {1}From Channel: %s Channel is SKipped!",
+                                    strMessage = string.Format("{0}: {1}From Channel: {2} Channel is SKipped!",
+                                                               strFunction,
                                                                strMessage,
                                                                strOriginalChannelNr);
                                     logger.Error(strMessage);
@@ -720,7 +730,8 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                                 if (!SetItemIndex(ref cscCurChannel.CjcOrPt100.ivPotmeterValue,
                                                   ref strOriginalChannelNr))
                                 {
-                                    strMessage = string.Format("{0}: {1}Potmeter Channel: %s Channel is SKipped!",
+                                    strMessage = string.Format("{0}: {1}Potmeter Channel: {2} Channel is SKipped!",
+                                                               strFunction,
                                                                strMessage,
                                                                strOriginalChannelNr);
                                     logger.Error(strMessage);
@@ -812,7 +823,8 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                                     if (!SetChannelIndex(cscCurChannel.CjcOrPt100.cuCjcOtherChannel,
                                                          ref strOriginalChannelNr))
                                     {
-                                        strMessage = string.Format("{0}: {1}From Channel: %s Channel is SKipped!",
+                                        strMessage = string.Format("{0}: {1}From Channel: {2} Channel is SKipped!",
+                                                                   strFunction,
                                                                    strMessage,
                                                                    strOriginalChannelNr);
                                         logger.Error(strMessage);
@@ -898,7 +910,8 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                                     if (!SetChannelIndex(cscCurChannel.CjcOrPt100.cuCjcOtherChannel,
                                                          ref strOriginalChannelNr))
                                     {
-                                        strMessage = string.Format("{0}: {1}From Channel: %s Channel is SKipped!",
+                                        strMessage = string.Format("{0}: {1}From Channel: {2} Channel is SKipped!",
+                                                                   strFunction,
                                                                    strMessage,
                                                                    strOriginalChannelNr);
                                         logger.Error(strMessage);
