@@ -141,6 +141,13 @@ namespace ZalleLor.Tests
         }
 
         [Fact]
+        public void DigitalOutputFromAMimicPulseIsTakenAsAPulse()
+        {
+            IOServerAppCollection.AddSample(57700, c => IOServerAppCollection.Setting(c, 1102).ActCond = 4);
+            Assert.True(App.GetChannel(1102).IsMimicPulseChannel());
+        }
+
+        [Fact]
         public void PooledHornSoundsWhileAPoolSourceIsInAlarm()
         {
             IOServerAppCollection.AddSample(54600);
