@@ -1,5 +1,0 @@
-using ZalleLor.DotNet.IOServer.Global;
-
-namespace ZalleLor.DotNet.IOServer.Channels
-{
-}
