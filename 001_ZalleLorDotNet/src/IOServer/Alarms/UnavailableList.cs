@@ -33,40 +33,40 @@ namespace ZalleLor.DotNet.IOServer.Alarms
 		{
 			// Bit 128 of m_usAlarm decides the action: set means the channel becomes unavailable
 			// and is added, clear means it is removed.
-			bool flag = (i_aeNewUnavailable.m_usAlarm & 128) == 128;
+			bool bEnable = (i_aeNewUnavailable.m_usAlarm & 128) == 128;
 			m_mxUnavailable.WaitOne();
-			int num;
-			for (num = 0; num < m_tpaUnavailable.Count; num++)
+			int i;
+			for (i = 0; i < m_tpaUnavailable.Count; i++)
 			{
 				// Only one entry per channel is kept. A set request for a channel that is already
 				// listed changes nothing, and a clear request removes that entry.
-				if (m_tpaUnavailable[num].m_uiChannel == i_aeNewUnavailable.m_uiChannel)
+				if (m_tpaUnavailable[i].m_uiChannel == i_aeNewUnavailable.m_uiChannel)
 				{
-					if (!flag)
+					if (!bEnable)
 					{
-						RemoveEntryFromList(ref num);
+						RemoveEntryFromList(ref i);
 					}
 					m_mxUnavailable.ReleaseMutex();
 					return;
 				}
 			}
 			// The list is kept sorted by ascending channel number, so the new entry goes before
-			// the first entry with a higher number. With channels 3, 7, 9 and new channel 8, num2
-			// is 2 and 8 is inserted before 9.
-			int num2 = -1;
-			if (flag)
+			// the first entry with a higher number. With channels 3, 7, 9 and new channel 8,
+			// iPosInsert is 2 and 8 is inserted before 9.
+			int iPosInsert = -1;
+			if (bEnable)
 			{
-				for (num = 0; num < m_tpaUnavailable.Count; num++)
+				for (i = 0; i < m_tpaUnavailable.Count; i++)
 				{
-					if (m_tpaUnavailable[num].m_uiChannel > i_aeNewUnavailable.m_uiChannel)
+					if (m_tpaUnavailable[i].m_uiChannel > i_aeNewUnavailable.m_uiChannel)
 					{
-						num2 = num;
+						iPosInsert = i;
 						break;
 					}
 				}
 				// No higher channel was found, so the new entry belongs at the end. This also
 				// covers an empty list.
-				if (num2 < 0)
+				if (iPosInsert < 0)
 				{
 					// A new AlarmEntry is stored and filled by Copy, so the list holds its own
 					// entry and not the caller's instance.
@@ -75,10 +75,10 @@ namespace ZalleLor.DotNet.IOServer.Alarms
 				}
 				else
 				{
-					// num equals num2 here because the search loop breaks without incrementing
-					// num.
-					m_tpaUnavailable.Insert(num, new AlarmEntry());
-					m_tpaUnavailable[num].Copy(i_aeNewUnavailable);
+					// i equals iPosInsert here because the search loop breaks without incrementing
+					// i.
+					m_tpaUnavailable.Insert(i, new AlarmEntry());
+					m_tpaUnavailable[i].Copy(i_aeNewUnavailable);
 				}
 			}
 			m_mxUnavailable.ReleaseMutex();
@@ -121,35 +121,36 @@ namespace ZalleLor.DotNet.IOServer.Alarms
 			m_mxUnavailable.WaitOne();
 			// uint.MaxValue means the start index was not reached. In that case the second loop
 			// never runs and only dwMaxItemsInUse is reported.
-			uint num = uint.MaxValue;
-			uint num2 = 0;
-			while (num2 < (uint)m_tpaUnavailable.Count)
+			uint uiFirstIndex = uint.MaxValue;
+			uint uiIndex = 0;
+			while (uiIndex < (uint)m_tpaUnavailable.Count)
 			{
-				if (IsChannelInGroup(ref i_pgiGroups, m_tpaUnavailable[(int)num2]))
+				if (IsChannelInGroup(ref i_pgiGroups, m_tpaUnavailable[(int)uiIndex]))
 				{
 					// The first pass counts every matching entry into dwMaxItemsInUse. It also
 					// records the list index where the i_uiStart-th match sits. With matches at
-					// list indices 1, 4 and 6 and i_uiStart 1, num becomes 4 and the total is 3.
-					if (i_uiStart == (ulong)result.dwMaxItemsInUse)
+					// list indices 1, 4 and 6 and i_uiStart 1, uiFirstIndex becomes 4 and the total
+					// is 3.
+					if (i_uiStart == result.dwMaxItemsInUse)
 					{
-						num = num2;
+						uiFirstIndex = uiIndex;
 					}
 					result.dwMaxItemsInUse++;
 				}
-				num2++;
+				uiIndex++;
 			}
-			num2 = num;
+			uiIndex = uiFirstIndex;
 			// Copying stops at i_uiNumber records or at the end of the list. o_aradrAlarm must
 			// have at least i_uiNumber elements.
-			while (num2 < (uint)m_tpaUnavailable.Count && result.dwValidRecords < i_uiNumber)
+			while (uiIndex < (uint)m_tpaUnavailable.Count && result.dwValidRecords < i_uiNumber)
 			{
-				AlarmEntry alarmEntry = m_tpaUnavailable[(int)num2];
+				AlarmEntry alarmEntry = m_tpaUnavailable[(int)uiIndex];
 				if (IsChannelInGroup(ref i_pgiGroups, alarmEntry))
 				{
 					alarmEntry.GetAlarmDetails(ref o_aradrAlarm[result.dwValidRecords]);
 					result.dwValidRecords++;
 				}
-				num2++;
+				uiIndex++;
 			}
 			o_paclrListCount = result;
 			m_mxUnavailable.ReleaseMutex();

@@ -941,7 +941,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     break;
                 case ENUM_DATASOURCE.FROM_VALUE:
                     /* Literal of integer values are to be multiplied by 1000 */
-                    return ((double)i_ivItem.uItem.lValue / 1000.0);
+                    return (i_ivItem.uItem.lValue / 1000.0);
             }
             return 0;
         }
@@ -2755,7 +2755,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
         /// </summary>
         protected virtual void RecalcWithFormula(int i_iIndex, ref int io_rlUnitValue)
         {
-            double dblValue = (double)io_rlUnitValue / 1000.0;
+            double dblValue = io_rlUnitValue / 1000.0;
             RecalcWithFormula(i_iIndex, ref dblValue);
             io_rlUnitValue = IOServer_cpp.Round_Value_MplBy_N(dblValue, 3);
         }

@@ -39,14 +39,14 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
         public uint GetAlarmDelay()
         {
-            uint num = (uint)IOServer_cpp.Round_Value_MplBy_N(base.GetValueFromItem(ref base.m_structChConfig.csConfig.ivAlarmDelay), 3);
+            uint uiAlarmDelay = (uint)IOServer_cpp.Round_Value_MplBy_N(base.GetValueFromItem(ref base.m_structChConfig.csConfig.ivAlarmDelay), 3);
             // The minute conversion multiplies only a non-zero delay, so a delay of 0 still means
             // no delay.
-            if ((num != 0) && this.IsChannelDelayInMinutes())
+            if ((uiAlarmDelay != 0) && this.IsChannelDelayInMinutes())
             {
-                num *= 60;
+                uiAlarmDelay *= 60;
             }
-            return num;
+            return uiAlarmDelay;
         }
 
         public override object GetChannelItems()
@@ -60,8 +60,8 @@ namespace ZalleLor.DotNet.IOServer.Channels
         /// handler so it keeps being re-evaluated until the delay ends.
         /// </summary>
         public uint GetChannelLimit(ref double i_dblInputValue) {
-            uint num3;
-            uint num4 = base.m_structChConfig.cvrChannelValue.usStatus & 15u;
+            uint uiNewLimitState;
+            uint uiOldLimitState = base.m_structChConfig.cvrChannelValue.usStatus & 15u;
             if (base.m_structChConfig.csConfig.nSortLimits == 0) {
                 this.m_dwTimeToAlarm = 0;
                 return 0;
@@ -69,70 +69,70 @@ namespace ZalleLor.DotNet.IOServer.Channels
             // Sort 6 takes no limits of its own. It follows bits 2 and 4 of the input alarm
             // status, with the same alarm delay and unacknowledge rules.
             if (base.m_structChConfig.csConfig.nSortLimits == 6) {
-                num3 = base.m_structVirtualChannelItems.usVCAlarmStatusIn & 6u;
-                if (num3 == 0) {
+                uiNewLimitState = base.m_structVirtualChannelItems.usVCAlarmStatusIn & 6u;
+                if (uiNewLimitState == 0) {
                     this.m_dwTimeToAlarm = 0;
-                } else if (num4 != num3) {
-                    bool flag = false;
-                    uint num5 = this.GetAlarmDelay();
-                    if (num5 != 0) {
+                } else if (uiOldLimitState != uiNewLimitState) {
+                    bool bAlarmDelayElapsed = false;
+                    uint uiAlarmDelay = this.GetAlarmDelay();
+                    if (uiAlarmDelay != 0) {
                         if (this.m_dwTimeToAlarm == 0) {
                             this.m_dwTimeToAlarm = Generic.GetTickCount();
                             theApp.m_pDataServer.AddToProcessChannelHandler(this);
                         }
-                        if (Generic.IsTimerInmSecElapsed(ref this.m_dwTimeToAlarm, num5)) {
+                        if (Generic.IsTimerInmSecElapsed(ref this.m_dwTimeToAlarm, uiAlarmDelay)) {
                             this.m_dwTimeToAlarm = 0;
-                            flag = true;
+                            bAlarmDelayElapsed = true;
                         }
                     } else {
-                        flag = true;
+                        bAlarmDelayElapsed = true;
                     }
-                    if (flag) {
+                    if (bAlarmDelayElapsed) {
                         this.m_dwTimeToAlarm = 0;
                         // Only bits that are newly set in both the previous limit state and the
                         // current status have their acknowledge bits cleared.
-                        if (this.IsChannelToBeUnAckedWhenAlarmBecomesActive() && !this.IsChannelStatusInhibitActive() && ((long) ((num3 & ~num4) & ~base.m_structChConfig.cvrChannelValue.usStatus)) != 0L) {
-                            base.m_structChConfig.cvrChannelValue.usAck = (ushort) (base.m_structChConfig.cvrChannelValue.usAck & ((ushort) (~num3 | num4)));
+                        if (this.IsChannelToBeUnAckedWhenAlarmBecomesActive() && !this.IsChannelStatusInhibitActive() && ((uiNewLimitState & ~uiOldLimitState) & ~base.m_structChConfig.cvrChannelValue.usStatus) != 0) {
+                            base.m_structChConfig.cvrChannelValue.usAck = (ushort) (base.m_structChConfig.cvrChannelValue.usAck & ((ushort) (~uiNewLimitState | uiOldLimitState)));
                         }
                     } else {
-                        num3 = num4;
+                        uiNewLimitState = uiOldLimitState;
                     }
                 }
             } else {
-                double num6;
-                double num7;
-                double itemInfo = num7 = this.GetValueFromItemI(ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitLow);
-                double num1 = num6 = this.GetValueFromItemI(ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitHig);
-                num3 = num4;
+                double dblLimitHighDeadBand;
+                double dblLimitLowDeadBand;
+                double dblLimitLow = dblLimitLowDeadBand = this.GetValueFromItemI(ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitLow);
+                double dblLimitHigh = dblLimitHighDeadBand = this.GetValueFromItemI(ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitHig);
+                uiNewLimitState = uiOldLimitState;
                 // The deadband moves each threshold toward the quiet side of its limit. Example:
                 // limits 10 and 90 with a deadband of 2 under sort 2 give release points 12 and
                 // 88.
                 switch (base.m_structChConfig.csConfig.nSortLimits) {
                     case 1:
-                        num7 = itemInfo + this.m_dblDeadBand;
-                        num6 = num1 + this.m_dblDeadBand;
+                        dblLimitLowDeadBand = dblLimitLow + this.m_dblDeadBand;
+                        dblLimitHighDeadBand = dblLimitHigh + this.m_dblDeadBand;
                         break;
 
                     case 2:
                     case 4:
                     case 5:
-                        num7 = itemInfo + this.m_dblDeadBand;
-                        num6 = num1 - this.m_dblDeadBand;
+                        dblLimitLowDeadBand = dblLimitLow + this.m_dblDeadBand;
+                        dblLimitHighDeadBand = dblLimitHigh - this.m_dblDeadBand;
                         break;
 
                     case 3:
-                        num7 = itemInfo - this.m_dblDeadBand;
-                        num6 = num1 - this.m_dblDeadBand;
+                        dblLimitLowDeadBand = dblLimitLow - this.m_dblDeadBand;
+                        dblLimitHighDeadBand = dblLimitHigh - this.m_dblDeadBand;
                         break;
                 }
                 // This condition picks the region where no new alarm is raised for the limit sort.
                 // Sort 1 is quiet above the high limit, sort 2 strictly between the limits, sort 3
                 // below the low limit, sort 4 above the low limit and sort 5 below the high limit.
                 // From here an active state is either kept inside the deadband or dropped to 0.
-                if ((((((base.m_structChConfig.csConfig.nSortLimits == 1) && (i_dblInputValue > num1)) || ((base.m_structChConfig.csConfig.nSortLimits == 4) && (i_dblInputValue > itemInfo))) || ((base.m_structChConfig.csConfig.nSortLimits == 5) && (i_dblInputValue < num1))) || ((((base.m_structChConfig.csConfig.nSortLimits == 2) && (i_dblInputValue < num1)) && (i_dblInputValue > itemInfo)) || ((base.m_structChConfig.csConfig.nSortLimits == 3) && (i_dblInputValue < itemInfo))))) {
-                    if (num4 == 0) {
+                if ((((((base.m_structChConfig.csConfig.nSortLimits == 1) && (i_dblInputValue > dblLimitHigh)) || ((base.m_structChConfig.csConfig.nSortLimits == 4) && (i_dblInputValue > dblLimitLow))) || ((base.m_structChConfig.csConfig.nSortLimits == 5) && (i_dblInputValue < dblLimitHigh))) || ((((base.m_structChConfig.csConfig.nSortLimits == 2) && (i_dblInputValue < dblLimitHigh)) && (i_dblInputValue > dblLimitLow)) || ((base.m_structChConfig.csConfig.nSortLimits == 3) && (i_dblInputValue < dblLimitLow))))) {
+                    if (uiOldLimitState == 0) {
                         this.m_dwTimeToAlarm = 0;
-                        return num3;
+                        return uiNewLimitState;
                     }
                     switch (base.m_structChConfig.csConfig.nSortLimits) {
                         case 1:
@@ -140,108 +140,108 @@ namespace ZalleLor.DotNet.IOServer.Channels
                             // low limit. Back in the quiet region, the channel holds level 2 until
                             // the value rises above high limit plus deadband, so it does not flap
                             // around the limit.
-                            if (((num4 == 3) || (num4 == 2)) && (i_dblInputValue <= num6)) {
-                                num3 = 2;
+                            if (((uiOldLimitState == 3) || (uiOldLimitState == 2)) && (i_dblInputValue <= dblLimitHighDeadBand)) {
+                                uiNewLimitState = 2;
                             } else {
                                 this.m_dwTimeToAlarm = 0;
-                                num3 = 0;
+                                uiNewLimitState = 0;
                             }
-                            return num3;
+                            return uiNewLimitState;
 
                         case 3:
                             // Sort 3 mirrors sort 1 upward: 4 above the low limit and 12 at or
                             // above the high limit. It holds 4 until the value falls below low
                             // limit minus deadband.
-                            if (((num4 == 12) || (num4 == 4)) && (i_dblInputValue >= num7)) {
-                                num3 = 4;
+                            if (((uiOldLimitState == 12) || (uiOldLimitState == 4)) && (i_dblInputValue >= dblLimitLowDeadBand)) {
+                                uiNewLimitState = 4;
                             } else {
                                 this.m_dwTimeToAlarm = 0;
-                                num3 = 0;
+                                uiNewLimitState = 0;
                             }
-                            return num3;
+                            return uiNewLimitState;
                     }
                     // Sorts 2, 4 and 5 clear an active state only after the value has moved the
                     // deadband past the limit that raised it. Otherwise the previous state stays.
-                    if (((num4 == 2) && (i_dblInputValue >= num7)) || ((num4 == 4) && (i_dblInputValue <= num6))) {
+                    if (((uiOldLimitState == 2) && (i_dblInputValue >= dblLimitLowDeadBand)) || ((uiOldLimitState == 4) && (i_dblInputValue <= dblLimitHighDeadBand))) {
                         this.m_dwTimeToAlarm = 0;
-                        num3 = 0;
+                        uiNewLimitState = 0;
                     }
                 } else {
-                    bool flag2 = false;
-                    uint num8 = this.GetAlarmDelay();
+                    bool bAlarmDelayElapsed = false;
+                    uint uiAlarmDelay = this.GetAlarmDelay();
                     switch (base.m_structChConfig.csConfig.nSortLimits) {
                         case 1:
                             // While already at level 3, the value must rise above low limit plus
                             // deadband before the level can change.
-                            if ((num4 != 3) || (i_dblInputValue > num7)) {
-                                if (i_dblInputValue <= itemInfo) {
-                                    num3 = 3;
+                            if ((uiOldLimitState != 3) || (i_dblInputValue > dblLimitLowDeadBand)) {
+                                if (i_dblInputValue <= dblLimitLow) {
+                                    uiNewLimitState = 3;
                                     break;
                                 }
-                                num3 = 2;
+                                uiNewLimitState = 2;
                             }
                             break;
 
                         case 2:
-                            if (i_dblInputValue <= itemInfo) {
-                                num3 = 2;
+                            if (i_dblInputValue <= dblLimitLow) {
+                                uiNewLimitState = 2;
                                 break;
                             }
-                            num3 = 4;
+                            uiNewLimitState = 4;
                             break;
 
                         case 3:
                             // While already at level 12, the value must fall below high limit
                             // minus deadband before the level can change.
-                            if ((num4 != 12) || (i_dblInputValue < num6)) {
-                                if (i_dblInputValue >= num1) {
-                                    num3 = 12;
+                            if ((uiOldLimitState != 12) || (i_dblInputValue < dblLimitHighDeadBand)) {
+                                if (i_dblInputValue >= dblLimitHigh) {
+                                    uiNewLimitState = 12;
                                     break;
                                 }
-                                num3 = 4;
+                                uiNewLimitState = 4;
                             }
                             break;
 
                         case 4:
-                            num3 = 2;
+                            uiNewLimitState = 2;
                             break;
 
                         case 5:
-                            num3 = 4;
+                            uiNewLimitState = 4;
                             break;
                     }
                     // The alarm delay applies only when the new state keeps every bit of the
                     // current one, that is, on an escalation such as 0 to 2 or 2 to 3. Falling
                     // back to a lower level or to normal takes effect at once. While the delay
                     // runs, the current state is reported unchanged.
-                    if (((num8 != 0) && (num3 != num4)) && ((num4 & num3) == num4)) {
+                    if (((uiAlarmDelay != 0) && (uiNewLimitState != uiOldLimitState)) && ((uiOldLimitState & uiNewLimitState) == uiOldLimitState)) {
                         if (this.m_dwTimeToAlarm == 0) {
                             this.m_dwTimeToAlarm = Generic.GetTickCount();
                             theApp.m_pDataServer.AddToProcessChannelHandler(this);
                         }
-                        if (Generic.IsTimerInmSecElapsed(ref this.m_dwTimeToAlarm, num8)) {
+                        if (Generic.IsTimerInmSecElapsed(ref this.m_dwTimeToAlarm, uiAlarmDelay)) {
                             this.m_dwTimeToAlarm = 0;
-                            flag2 = true;
+                            bAlarmDelayElapsed = true;
                         } else {
-                            num3 = num4;
+                            uiNewLimitState = uiOldLimitState;
                         }
                     } else {
-                        flag2 = true;
+                        bAlarmDelayElapsed = true;
                     }
                     // Only newly raised bits, when the channel is set to unacknowledge on alarm
                     // and is not inhibited, clear matching bits in usAck so the operator must
                     // acknowledge them. Going from 2 to 3 clears only bit 0, since bit 1 was
                     // cleared when 2 was raised; a jump straight to 3 clears bits 0 and 1 (mask
                     // 0xfffc). Level 12 is handled the same way with bits 3 and 2.
-                    if ((flag2 && ((((long) num3) & ~base.m_structChConfig.cvrChannelValue.usStatus) != 0L)) && (this.IsChannelToBeUnAckedWhenAlarmBecomesActive() && !this.IsChannelStatusInhibitActive())) {
-                        switch (num3) {
+                    if ((bAlarmDelayElapsed && ((uiNewLimitState & ~base.m_structChConfig.cvrChannelValue.usStatus) != 0)) && (this.IsChannelToBeUnAckedWhenAlarmBecomesActive() && !this.IsChannelStatusInhibitActive())) {
+                        switch (uiNewLimitState) {
                             case 2:
-                                base.m_structChConfig.cvrChannelValue.usAck = (ushort) (base.m_structChConfig.cvrChannelValue.usAck & ((ushort) ~num3));
+                                base.m_structChConfig.cvrChannelValue.usAck = (ushort) (base.m_structChConfig.cvrChannelValue.usAck & ((ushort) ~uiNewLimitState));
                                 break;
 
                             case 3:
-                                if ((int) (base.m_structChConfig.cvrChannelValue.usAck & 1) > 0) {
-                                    if (num4 == 2) {
+                                if ((base.m_structChConfig.cvrChannelValue.usAck & 1) > 0) {
+                                    if (uiOldLimitState == 2) {
                                         base.m_structChConfig.cvrChannelValue.usAck = (ushort) (base.m_structChConfig.cvrChannelValue.usAck & 0xfffe);
                                     } else {
                                         base.m_structChConfig.cvrChannelValue.usAck = (ushort) (base.m_structChConfig.cvrChannelValue.usAck & 0xfffc);
@@ -250,12 +250,12 @@ namespace ZalleLor.DotNet.IOServer.Channels
                                 break;
 
                             case 4:
-                                base.m_structChConfig.cvrChannelValue.usAck = (ushort) (base.m_structChConfig.cvrChannelValue.usAck & ((ushort) ~num3));
+                                base.m_structChConfig.cvrChannelValue.usAck = (ushort) (base.m_structChConfig.cvrChannelValue.usAck & ((ushort) ~uiNewLimitState));
                                 break;
 
                             case 12:
-                                if ((int) (base.m_structChConfig.cvrChannelValue.usAck & 8) > 0) {
-                                    if (num4 == 4) {
+                                if ((base.m_structChConfig.cvrChannelValue.usAck & 8) > 0) {
+                                    if (uiOldLimitState == 4) {
                                         base.m_structChConfig.cvrChannelValue.usAck = (ushort) (base.m_structChConfig.cvrChannelValue.usAck & 0xfff7);
                                     } else {
                                         base.m_structChConfig.cvrChannelValue.usAck = (ushort) (base.m_structChConfig.cvrChannelValue.usAck & 0xfff3);
@@ -266,11 +266,11 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     }
                 }
             }
-            return num3;
+            return uiNewLimitState;
         }
 
         public bool GetChannelValueInEngineeringUnits(ref double o_dblValueInEngUnits, ref double o_dblValueInEngUnitsClamped) {
-            bool flag = false;
+            bool bValueChanged = false;
             if (base.m_structChConfig.csConfig.u.anpoidef.AnOrPulse.Analog.bUseFormula > 0) {
                 o_dblValueInEngUnits = (base.m_structVirtualChannelItems.dblValueIn * this.m_dblFormulaAValue) + this.m_dblFormulaBValue;
             } else {
@@ -279,7 +279,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
             // An insignificant change keeps the stored value, so small input noise does not count
             // as a change. The returned flag tells the caller to republish.
             if (this.IsChannelValueChanged(ref o_dblValueInEngUnits, ref base.m_structChConfig.cvrChannelValue.dblValue)) {
-                flag = true;
+                bValueChanged = true;
             } else {
                 o_dblValueInEngUnits = base.m_structChConfig.cvrChannelValue.dblValue;
             }
@@ -292,7 +292,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
             } else {
                 o_dblValueInEngUnitsClamped = o_dblValueInEngUnits;
             }
-            return flag;
+            return bValueChanged;
         }
 
         public void GetOtherChannelValue() {
@@ -344,16 +344,16 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     return true;
                 }
                 if (this.IsChannelStatusInhibitActive()) {
-                    uint num = (uint)IOServer_cpp.Round_Value_MplBy_N(base.GetValueFromItem(ref base.m_structChConfig.csConfig.ivAfterInhDelay), 3);
+                    uint uiAfterInhDelay = (uint)IOServer_cpp.Round_Value_MplBy_N(base.GetValueFromItem(ref base.m_structChConfig.csConfig.ivAfterInhDelay), 3);
                     if (base.IsChannelDelayAfterInhibInMinutes()) {
-                        num *= 60;
+                        uiAfterInhDelay *= 60;
                     }
-                    if (num > 0) {
+                    if (uiAfterInhDelay > 0) {
                         if (this.m_dwInHibitionTimer == 0) {
                             this.m_dwInHibitionTimer = Generic.GetTickCount();
                             theApp.m_pDataServer.AddToProcessChannelHandler(this);
                         }
-                        if (!Generic.IsTimerInmSecElapsed(ref this.m_dwInHibitionTimer, num)) {
+                        if (!Generic.IsTimerInmSecElapsed(ref this.m_dwInHibitionTimer, uiAfterInhDelay)) {
                             return true;
                         }
                         // Elapsed: the timer is idle again, so the channel leaves the handler.
@@ -403,8 +403,8 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
                     case 5:
                         if (this.m_uiSensFailChannelNr != base.m_structChConfig.uiChannelNr) {
-                            Channel channel2 = base.theApp.m_pDataServer.GetLocationChannel(this.m_uiSensFailChannelNr);
-                            if ((channel2 != null) && !channel2.IsChannelStatusLimitActiveAndNotInhibited()) {
+                            Channel pSensFailChannel = base.theApp.m_pDataServer.GetLocationChannel(this.m_uiSensFailChannelNr);
+                            if ((pSensFailChannel != null) && !pSensFailChannel.IsChannelStatusLimitActiveAndNotInhibited()) {
                                 this.m_dwSensorFailDetTimer = 0;
                                 return false;
                             }
@@ -417,13 +417,13 @@ namespace ZalleLor.DotNet.IOServer.Channels
                 // An already active fail is kept without waiting for the delay again. The delay
                 // reuses the alarm delay setting.
                 if (!this.IsChannelStatusSensorFailActive()) {
-                    uint num = this.GetAlarmDelay();
-                    if (num > 0) {
+                    uint uiAlarmDelay = this.GetAlarmDelay();
+                    if (uiAlarmDelay > 0) {
                         if (this.m_dwSensorFailDetTimer == 0) {
                             this.m_dwSensorFailDetTimer = Generic.GetTickCount();
                             base.theApp.m_pDataServer.AddToProcessChannelHandler(this);
                         }
-                        if (Generic.IsTimerInmSecElapsed(ref this.m_dwSensorFailDetTimer, num)) {
+                        if (Generic.IsTimerInmSecElapsed(ref this.m_dwSensorFailDetTimer, uiAlarmDelay)) {
                             this.m_dwSensorFailDetTimer = 0;
                             return true;
                         }
@@ -450,8 +450,8 @@ namespace ZalleLor.DotNet.IOServer.Channels
         }
 
         protected override bool IsChannelFCMChannel() {
-            byte num = base.m_structChConfig.csConfig.nPointType;
-            if ((num != 14) && (num != 15)) {
+            byte nPointType = base.m_structChConfig.csConfig.nPointType;
+            if ((nPointType != 14) && (nPointType != 15)) {
                 return false;
             }
             return true;
@@ -475,10 +475,10 @@ namespace ZalleLor.DotNet.IOServer.Channels
             } else {
                 ushort usStatus = base.m_structChConfig.cvrChannelValue.usStatus;
                 uint usAck = base.m_structChConfig.cvrChannelValue.usAck;
-                double o_dblValueInEngUnits = 0.0;
-                double o_dblValueInEngUnitsClamped = 0.0;
+                double dblValueInEngUnits = 0.0;
+                double dblValueInEngUnitsClamped = 0.0;
                 this.GetOtherChannelValue();
-                bool flag = this.GetChannelValueInEngineeringUnits(ref o_dblValueInEngUnits, ref o_dblValueInEngUnitsClamped);
+                bool bValueChanged = this.GetChannelValueInEngineeringUnits(ref dblValueInEngUnits, ref dblValueInEngUnitsClamped);
                 // Bit 0x100 is cleared once the channel is active. Bit 0x80 mirrors the input
                 // status, and bit 0x200 mirrors the inhibit result.
                 base.m_structChConfig.cvrChannelValue.usStatus = (ushort) (base.m_structChConfig.cvrChannelValue.usStatus & 0xfeff);
@@ -495,12 +495,12 @@ namespace ZalleLor.DotNet.IOServer.Channels
                 // On sensor fail, the value is stored only if display flags allow updates during a
                 // fail. The limit bits are cleared and bit 0x40 is set only on the first
                 // detection. An alarm channel of type 6 also clears acknowledge bit 0x40.
-                if (this.IsChannelInSensorFail(ref o_dblValueInEngUnits)) {
+                if (this.IsChannelInSensorFail(ref dblValueInEngUnits)) {
                     if (this.m_pDisplayFlags.IsValueUpdateWithSensorFailOn()) {
                         if (this.IsChannelFCMorRetainChannel()) {
-                            this.SetChannelFCMorRetainValueVirtual(ref o_dblValueInEngUnitsClamped);
+                            this.SetChannelFCMorRetainValueVirtual(ref dblValueInEngUnitsClamped);
                         } else {
-                            base.m_structChConfig.cvrChannelValue.dblValue = o_dblValueInEngUnitsClamped;
+                            base.m_structChConfig.cvrChannelValue.dblValue = dblValueInEngUnitsClamped;
                         }
                     }
                     if (!this.IsChannelStatusSensorFailActive()) {
@@ -515,19 +515,19 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     // While the sensor fail delay is running, the value and limit state are frozen
                     // unless updates during a fail are allowed.
                     if ((this.m_dwSensorFailDetTimer == 0) || this.m_pDisplayFlags.IsValueUpdateWithSensorFailOn()) {
-                        uint channelLimit = this.GetChannelLimit(ref o_dblValueInEngUnitsClamped);
+                        uint channelLimit = this.GetChannelLimit(ref dblValueInEngUnitsClamped);
                         base.m_structChConfig.cvrChannelValue.usStatus = (ushort) (base.m_structChConfig.cvrChannelValue.usStatus & 0xfff0);
                         base.m_structChConfig.cvrChannelValue.usStatus = (ushort) (base.m_structChConfig.cvrChannelValue.usStatus | channelLimit);
                         if (this.IsChannelFCMorRetainChannel()) {
-                            this.SetChannelFCMorRetainValueVirtual(ref o_dblValueInEngUnitsClamped);
+                            this.SetChannelFCMorRetainValueVirtual(ref dblValueInEngUnitsClamped);
                         } else {
-                            base.m_structChConfig.cvrChannelValue.dblValue = o_dblValueInEngUnitsClamped;
+                            base.m_structChConfig.cvrChannelValue.dblValue = dblValueInEngUnitsClamped;
                         }
                     }
                 }
                 // Clients are updated when status, ack or value changed, or when forced. Property
                 // events are raised on every active pass.
-                if (((((usStatus != base.m_structChConfig.cvrChannelValue.usStatus) || (usAck != base.m_structChConfig.cvrChannelValue.usAck)) || i_bForceSendChannelValue) || flag)) {
+                if (((((usStatus != base.m_structChConfig.cvrChannelValue.usStatus) || (usAck != base.m_structChConfig.cvrChannelValue.usAck)) || i_bForceSendChannelValue) || bValueChanged)) {
                     base.UpdateChannelValue(true);
                 }
                 this.OnPropertyChanged("ChannelUpdated");
@@ -545,16 +545,16 @@ namespace ZalleLor.DotNet.IOServer.Channels
         /// The flag is set around the save call.
         /// </summary>
         public void SetChannelFCMorRetainValueVirtual(ref double i_cdblNewRetainValue) {
-            bool flag = false;
+            bool bRetainValueChanged = false;
             if (this.IsChannelValueChanged(ref base.m_structChConfig.dblRetainValue, ref i_cdblNewRetainValue)) {
                 base.m_structChConfig.dblRetainValue = i_cdblNewRetainValue;
-                flag = true;
+                bRetainValueChanged = true;
             }
             if (this.IsChannelValueChanged(ref base.m_structChConfig.cvrChannelValue.dblValue, ref i_cdblNewRetainValue)) {
                 base.m_structChConfig.bRetainValueModifiedClient = true;
                 base.m_structChConfig.cvrChannelValue.dblValue = i_cdblNewRetainValue;
             }
-            if (this.IsChannelRetainChannel() && (flag && !this.IsChannelRetainValueUpdatePending())) {
+            if (this.IsChannelRetainChannel() && (bRetainValueChanged && !this.IsChannelRetainValueUpdatePending())) {
                 base.m_structChConfig.bRetainValueUpdatePending = true;
                 theApp.SaveRetainValueChange(base.m_structChConfig.uiChannelNr, i_cdblNewRetainValue);
                 base.m_structChConfig.bRetainValueUpdatePending = false;
@@ -566,7 +566,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                 if (i_prstSetup.ChannelType == 1) {
                     this.GetConfigChannelLinkedItems(i_prstSetup, i_bUseLocalNrs, i_bUseIOServerChannels);
                     try {
-                        base.m_structChConfig.csConfig.u.anpoidef.usScanRate = (ushort)IOServer_cpp.Round_Value_MplBy_N((double)i_prstSetup.ScanRate, 1);
+                        base.m_structChConfig.csConfig.u.anpoidef.usScanRate = (ushort)IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.ScanRate, 1);
                     } catch(OverflowException ex) {
                         PraxisLogger.EventLog.WriteEntry(ex.StackTrace + ":\r\nChannel " + i_prstSetup.ToString(), EventLogEntryType.Information);
                     }
@@ -672,10 +672,10 @@ namespace ZalleLor.DotNet.IOServer.Channels
             if (i_prstSetup != null) {
                 base.SetConfigChannelLinkedItems(i_prstSetup, i_peslcSetupLinked, i_bUseLocalNrs, i_bUseIOServerChannels);
                 if (i_peslcSetupLinked != null) {
-                    this.SetItemInfo(ref i_peslcSetupLinked.m_ivConLimitLow, (long)IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.LimitLow, base.m_structChConfig.nNrDecs), ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitLow, i_bUseLocalNrs, i_bUseIOServerChannels);
-                    this.SetItemInfo(ref i_peslcSetupLinked.m_ivConLimitHigh, (long)IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.LimitHig, base.m_structChConfig.nNrDecs), ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitHig, i_bUseLocalNrs, i_bUseIOServerChannels);
+                    this.SetItemInfo(ref i_peslcSetupLinked.m_ivConLimitLow, IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.LimitLow, base.m_structChConfig.nNrDecs), ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitLow, i_bUseLocalNrs, i_bUseIOServerChannels);
+                    this.SetItemInfo(ref i_peslcSetupLinked.m_ivConLimitHigh, IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.LimitHig, base.m_structChConfig.nNrDecs), ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitHig, i_bUseLocalNrs, i_bUseIOServerChannels);
                     if (base.m_structChConfig.csConfig.nPointType == 0xff) {
-                        this.SetItemInfo(ref i_peslcSetupLinked.m_ivConPotMeter, (long)IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.PotMeter, 3), ref base.m_structChConfig.csConfig.CjcOrPt100.ivPotmeterValue, i_bUseLocalNrs, i_bUseIOServerChannels);
+                        this.SetItemInfo(ref i_peslcSetupLinked.m_ivConPotMeter, IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.PotMeter, 3), ref base.m_structChConfig.csConfig.CjcOrPt100.ivPotmeterValue, i_bUseLocalNrs, i_bUseIOServerChannels);
                     }
                 } else {
                     this.SetItemInfoLocal(IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.LimitLow, base.m_structChConfig.nNrDecs), ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitLow);
@@ -689,8 +689,8 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
         public override bool UpdateChannelData(ref CHANUPDATERECORD o_pRecord) {
             string szSpecialValue = string.Empty;
-            Channel channel = null;
-            double num = 0.0;
+            Channel pAvChannel = null;
+            double dblAvValue = 0.0;
             string szAvValue = string.Empty;
             if (!base.UpdateChannelData(ref o_pRecord)) {
                 return false;
@@ -699,9 +699,9 @@ namespace ZalleLor.DotNet.IOServer.Channels
             o_pRecord.dblLimitLow = this.GetValueFromItemI(ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitLow);
             base.GetChannelDisplayData(ref o_pRecord.cvrChannelValue);
             if (base.m_structChConfig.uiAvChannel > 0) {
-                channel = theApp.m_pDataServer.GetLocationChannel(base.m_structChConfig.uiAvChannel);
-                if (channel != null) {
-                    num = channel.GetConfigChannel().cvrChannelValue.dblValue;
+                pAvChannel = theApp.m_pDataServer.GetLocationChannel(base.m_structChConfig.uiAvChannel);
+                if (pAvChannel != null) {
+                    dblAvValue = pAvChannel.GetConfigChannel().cvrChannelValue.dblValue;
                 }
             }
             if (base.IsChannelUseDisplayConversion()) {
@@ -712,17 +712,17 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     this.RecalcWithFormula(idNr, ref o_pRecord.dblLimitHigh);
                     this.RecalcWithFormula(idNr, ref o_pRecord.dblLimitLow);
                     this.RecalcWithFormula(idNr, ref o_pRecord.cvrChannelValue.dblValue);
-                    if (channel != null) {
-                        this.RecalcWithFormula(idNr, ref num);
+                    if (pAvChannel != null) {
+                        this.RecalcWithFormula(idNr, ref dblAvValue);
                     }
                 }
             } else if (base.IsChannelUseSpecialFormat()) {
                 szSpecialValue = this.GetSpecialValue(ref base.m_structChConfig.szValueFormat, ref base.m_structChConfig.cvrChannelValue.dblValue);
             }
-            if (channel != null) {
+            if (pAvChannel != null) {
                 // The average channel value uses that channel's display scale as its number of
                 // decimals.
-                szAvValue = num.ToString($"F{base.GetValueFromItemToUShort(ref channel.GetConfigChannel().csConfig.ivDispScale)}");
+                szAvValue = dblAvValue.ToString($"F{base.GetValueFromItemToUShort(ref pAvChannel.GetConfigChannel().csConfig.ivDispScale)}");
                 o_pRecord.szAvValue = szAvValue;
             }
             o_pRecord.szSpecialValue = szSpecialValue;
