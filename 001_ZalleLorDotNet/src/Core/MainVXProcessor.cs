@@ -89,8 +89,6 @@ namespace ZalleLor.DotNet.Core
                     // Alive messages are consumed here and never passed to the IO server.
                     if (praxisMsg.MessageID == (uint)MessageCommands.ALIVE)
                     {
-                        int xpNumberintValue = 0;
-                        MGAddressHelpers.GetXPNumberFromAddress(sender, ref xpNumberintValue);
                         continue;
                     }
 

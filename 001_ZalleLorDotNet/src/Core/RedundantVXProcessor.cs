@@ -23,11 +23,11 @@ namespace ZalleLor.DotNet.Core
 
         public RedundantVXProcessor(VxpConfiguration config,
                                     IXPUdpClient xpUdpClient,
-                                    IPraxisCANChannel praixCANChannel,
+                                    IPraxisCANChannel praxisCANChannel,
                                     IIOServerApp ioServer,
                                     IICEService iceService,
                                     IPraxisLogger praxisLogger) :
-                                        base(config, xpUdpClient,praixCANChannel, ioServer, iceService, praxisLogger)
+                                        base(config, xpUdpClient,praxisCANChannel, ioServer, iceService, praxisLogger)
         {
             praxisLogger.Info("RedundantVXProcessor is created");
             mainXPLifeCheckEvent = new AutoResetEvent(false);
@@ -39,7 +39,7 @@ namespace ZalleLor.DotNet.Core
             // main processor's number.
             XPNumber = (MGAddress)config.XProcessor.m_CopyOfNr;
 
-            ioServer.SetConfig((int)XPNumber, Config, praixCANChannel, praxisLogger);
+            ioServer.SetConfig((int)XPNumber, Config, praxisCANChannel, praxisLogger);
            
             xpUdpClient.OnMessageReceived += PraxisUDPClient_OnMessageReceived;
 
@@ -116,8 +116,6 @@ namespace ZalleLor.DotNet.Core
                 {
                     if(praxisMsg.MessageID == (uint)MessageCommands.ALIVE)
                     {
-                        int xpNumberintValue = 0;
-                        MGAddressHelpers.GetXPNumberFromAddress(sender, ref xpNumberintValue);
                         continue;
                     }
 

@@ -164,16 +164,16 @@ namespace ZalleLor.DotNet.Core
         public void InitTXTimer()
         {
             // One timer per priority entry, first firing at once and then at the entry's interval.
-            foreach (var i in Config.MulticastTXPriority)
+            foreach (var txPriority in Config.MulticastTXPriority)
             {
                 // Flag list index follows configuration order, as TickTimer looks it up; the flag
                 // is there before the timer first fires.
                 TXTimerPassed.Add(false);
                 Timer timer = new Timer(
                     new TimerCallback(TickTimer),
-                    new TXTimerStruct { vxprocessor = this, TXGrp = i },
+                    new TXTimerStruct { vxprocessor = this, TXGrp = txPriority },
                     0,
-                    i.IntervalTime);
+                    txPriority.IntervalTime);
                 TXTimer.Add(timer);
             }
         }
@@ -244,9 +244,9 @@ namespace ZalleLor.DotNet.Core
                 // Variables are looked up by a name such as "XP03.Symbol" for processor number 3.
                 List<Variable> variableList = mDataAccessor.GetVariableInfo("XP" + xpNumberintValue.ToString("D2") + "." + symbol.Symbol);
                 
-                foreach (var var in variableList)
+                foreach (var variable in variableList)
                 {
-                    int reamingVarSize = var.Size;
+                    int reamingVarSize = variable.Size;
                     int currentByteCopy = 0;
                     while (reamingVarSize > 0)
                     {
@@ -255,7 +255,7 @@ namespace ZalleLor.DotNet.Core
                         currentByteCopy = (reamingVarSize > MAX_PAYLOAD_SYMBOL_ALIAS_SIZE) ?
                                                             MAX_PAYLOAD_SYMBOL_ALIAS_SIZE : reamingVarSize;
                         PAL1131SymbolAliasMessage msg = new PAL1131SymbolAliasMessage();
-                        msg.Address = (uint)(var.Address + var.Size - reamingVarSize);
+                        msg.Address = (uint)(variable.Address + variable.Size - reamingVarSize);
                         msg.Size = (ushort)currentByteCopy;
                         msg.Payload = mDataAccessor.GetData(msg.Address, msg.Size);
                         reamingVarSize -= currentByteCopy;
@@ -365,11 +365,11 @@ namespace ZalleLor.DotNet.Core
             foreach (MGAddress group in groups)
             {
                 //get the TX items that are part of this group
-                var rxItems = Config.TxItems.Where(t => t.GetMulticastGroup() == group);
+                var txItems = Config.TxItems.Where(t => t.GetMulticastGroup() == group);
 
                 List<ChannelDataMessage> msgList = new List<ChannelDataMessage>();
 
-                foreach (var item in rxItems)
+                foreach (var item in txItems)
                 {
                     // A null record means the channel is not at this priority and is left out.
                     ChannelDataMessage msg = ioServer.ChannelRecordMessage((uint)item.GetLocalChannel(), txPriority);
@@ -462,7 +462,7 @@ namespace ZalleLor.DotNet.Core
 
             // Broadcast needs no join, and Distinct stops a group shared by several items being
             // joined twice.
-            foreach (var group in groups.Where(g=>g!=(MGAddress)MGAddress.BROADCAST).Distinct())
+            foreach (var group in groups.Where(g=>g!=MGAddress.BROADCAST).Distinct())
             {
                 xpUdpClient.JoinMulticastGroup(MGAddressHelpers.MgAddressToIp(group), 502);
             }
@@ -476,7 +476,7 @@ namespace ZalleLor.DotNet.Core
 
             // Builds the same group list as SubscribeMulticastGroups so every joined group is
             // left.
-            foreach (var group in groups.Where(g => g != (MGAddress)MGAddress.BROADCAST).Distinct())
+            foreach (var group in groups.Where(g => g != MGAddress.BROADCAST).Distinct())
             {
                 xpUdpClient.LeaveMulticastGroup(MGAddressHelpers.MgAddressToIp(group), 502);
             }

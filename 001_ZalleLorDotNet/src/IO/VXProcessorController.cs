@@ -37,7 +37,7 @@ namespace ZalleLor.DotNet.IO
         /// Interval in milliseconds between symbol alias broadcasts, independent of the priority
         /// timers.
         /// </summary>
-        private const int PAL1131_SYMBOL_TIME_STAMP = 500;
+        private const int PAL1131_SYMBOL_INTERVAL = 500;
         public VXProcessorController()
         {
             Processors = new Dictionary<MGAddress, VXProcessor>();
@@ -45,7 +45,7 @@ namespace ZalleLor.DotNet.IO
 
             Task.Run(() =>
             {
-                TxPriorityTime pal1131SymbolTimer = new TxPriorityTime(PAL1131_SYMBOL_TIME_STAMP);
+                TxPriorityTime pal1131SymbolTimer = new TxPriorityTime(PAL1131_SYMBOL_INTERVAL);
                 while (true)
                 {
                     // Held for the whole pass so a processor or priority added mid-pass cannot
@@ -116,13 +116,13 @@ namespace ZalleLor.DotNet.IO
             }
             Processors[config.Address].IsLocalXP = isLocalXP;
                        
-            foreach(var i in config.MulticastTXPriority)
+            foreach(var txPriority in config.MulticastTXPriority)
             {
                 // Priorities with no channel records for this address get no timer, so nothing is
                 // scanned for them in the send loop.
-                if(ioServer.ChannelRecordMessages((uint)Processors[config.Address].XPNumber, i.Priority).Count()>0 && !multicastTXPriority.ContainsKey(i.Priority))
+                if(ioServer.ChannelRecordMessages((uint)Processors[config.Address].XPNumber, txPriority.Priority).Count()>0 && !multicastTXPriority.ContainsKey(txPriority.Priority))
                 {
-                    multicastTXPriority.Add(i.Priority, new TxPriorityTime(i.IntervalTime));
+                    multicastTXPriority.Add(txPriority.Priority, new TxPriorityTime(txPriority.IntervalTime));
                 }
             }
             }
