@@ -256,7 +256,7 @@ namespace ZalleLor.DotNet.IOServer
                             }
                         }
 
-                        if (chCurrentChConfig.csConfig.nUtype == 3)
+                        if (chCurrentChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT)
                         {
                             m_pDataServer.HandleDigChannelAck(aeAlarm.m_uiChannel);
                         }
@@ -282,7 +282,7 @@ namespace ZalleLor.DotNet.IOServer
                             chCurrentChConfig.unAlarmType = (byte)i; // Change of Alarmtype, also needed for setting the colors
                         }
 
-                        if (chCurrentChConfig.csConfig.nUtype == 3)
+                        if (chCurrentChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT)
                         {
                             m_pDataServer.HandleDigChannelAck(aeAlarm.m_uiChannel);
                         }

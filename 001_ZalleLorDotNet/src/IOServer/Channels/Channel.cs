@@ -128,7 +128,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
         {
             m_structChConfig = new CHANNELCONFIG();
             theApp = IOServerApp.Instance;
-            m_structChConfig.nChannelType = 0xff;
+            m_structChConfig.nChannelType = (byte)ENUM_CHANNEL_TYPES.CHAN_NONE;
             m_structChConfig.usAckStatus = 0x73; /* 01110011 */
             m_structChConfig.usAlarmStatus = 0x480;
             // Status starts with 0x80 and 0x100 set, the bits fStatusTranslate uses for board
@@ -473,10 +473,10 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
                     byte unChannelType = m_structChConfig.csConfig.nUtype;
 
-                    // Channel types 2 and 5 take their engineering range as limits. Other analog
-                    // types read their limit items, which may refer to another channel's live
-                    // value.
-                    if (unChannelType == 2 || unChannelType == 5)
+                    // Analog outputs and averages take their engineering range as limits. Other
+                    // analog types read their limit items, which may refer to another channel's
+                    // live value.
+                    if (unChannelType == (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT || unChannelType == (byte)ENUM_CHANNEL_TYPES.CHAN_AVERAGE)
                     {
                         dLimitHigh = m_structChConfig.dblEnginHigh;
                         dLimitLow = m_structChConfig.dblEnginLow;
@@ -730,7 +730,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                                         ref string o_strChannelLimit)
         {
 
-            if ((IsChannelAnalog(i_pcrctrData)) && (i_pcrctrData.unChannelType != 5) ||
+            if ((IsChannelAnalog(i_pcrctrData)) && (i_pcrctrData.unChannelType != (byte)ENUM_CHANNEL_TYPES.CHAN_AVERAGE) ||
                             (i_pcrcurData.unAlarmType == 6))
             {
                 if (i_pcrcurData.unAlarmType != 5)
@@ -1125,9 +1125,9 @@ namespace ZalleLor.DotNet.IOServer.Channels
         }
         public virtual bool IsChannelSystemDiagnostic()
         {
-            // Type 9 is the marker that SetChannelSystemDiagnostic sets and
+            // CHAN_DIAGNOSTIC is the marker that SetChannelSystemDiagnostic sets and
             // ResetChannelSystemDiagnostic replaces with the configured type.
-            return m_structChConfig.nChannelType == 9;
+            return m_structChConfig.nChannelType == (byte)ENUM_CHANNEL_TYPES.CHAN_DIAGNOSTIC;
         }
         /// <summary>
         /// Caution and disabled channels are not reset to unacknowledged when an alarm starts;
@@ -1536,12 +1536,12 @@ namespace ZalleLor.DotNet.IOServer.Channels
                 m_structChConfig.uiChannelNr = CombineChannel(m_structChConfig.uiXProcessor, m_structChConfig.uiBoard, m_structChConfig.uiChannel);
             }
 
-            // Setup channel type 7 is stored as type 2 in both type fields, so every type test
-            // here and in fIsChannelAnalog treats it as type 2.
-            if (i_prstSetup.ChannelType == 7)
+            // A PWM output is stored as an analog output in both type fields, so every type test
+            // here and in fIsChannelAnalog treats it as one.
+            if (i_prstSetup.ChannelType == (int)ENUM_CHANNEL_TYPES.CHAN_PWMOUT)
             {
-                m_structChConfig.csConfig.nUtype = 2;
-                m_structChConfig.nChannelType = 2;
+                m_structChConfig.csConfig.nUtype = (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT;
+                m_structChConfig.nChannelType = (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT;
             }
             else
             {
@@ -1615,7 +1615,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                 }
                 else
                 {
-                    if (m_structChConfig.csConfig.nUtype == 4 && m_structChConfig.csConfig.nPointType == (byte)ENUM_HIGH_SPEED_COUNTER_MODES.HSCM_RPM)
+                    if (m_structChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_PULSEIN && m_structChConfig.csConfig.nPointType == (byte)ENUM_HIGH_SPEED_COUNTER_MODES.HSCM_RPM)
                     {
                         m_structChConfig.nNrDecs = 0;
                     }
@@ -1628,7 +1628,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                         // decimals, giving a raw 500000000.
                         if ((m_structChConfig.uiChannelNr >= 100000 &&
                             m_structChConfig.uiChannelNr <= 108999) &&
-                            (m_structChConfig.csConfig.nUtype == 1) &&
+                            (m_structChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGIN) &&
                             i_prstSetup.EnginHig > 2147483.0)
                         {
                             if (i_prstSetup.EnginHig > 21474836.0)
@@ -1670,11 +1670,11 @@ namespace ZalleLor.DotNet.IOServer.Channels
             // Alarm setup applies to configured channels and to types 2, 3 and 5 even without a
             // point type. Excluded are type 3 with BLINK_ON_ACTIVATE and type 2 used as
             // DI_FIRE_ALARM; those keep the report type, scheme and groups they had before.
-            if ((IsChannelSettuped() || m_structChConfig.csConfig.nUtype == 5 ||
-                m_structChConfig.csConfig.nUtype == 2 ||
-                m_structChConfig.csConfig.nUtype == 3) &&
-                !(m_structChConfig.csConfig.nUtype == 3 && i_prstSetup.ActCond == (int)ENUM_BLINK_COND.BLINK_ON_ACTIVATE) &&
-                !(m_structChConfig.csConfig.nUtype == 2 && i_prstSetup.InputType == (int)ENUM_DI_INPUT_TYPE.DI_FIRE_ALARM))
+            if ((IsChannelSettuped() || m_structChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_AVERAGE ||
+                m_structChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT ||
+                m_structChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT) &&
+                !(m_structChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT && i_prstSetup.ActCond == (int)ENUM_BLINK_COND.BLINK_ON_ACTIVATE) &&
+                !(m_structChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT && i_prstSetup.InputType == (int)ENUM_DI_INPUT_TYPE.DI_FIRE_ALARM))
             {
                 // Clears 0x80 and 0x100, the not-available and skip bits the constructor set, so
                 // the channel can show its value and status text.
@@ -1777,9 +1777,9 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
                 if (string.IsNullOrEmpty(i_prstSetup.DisplayFormat) == false)
                 {
-                    if (m_structChConfig.csConfig.nUtype == 1 ||
-                        m_structChConfig.csConfig.nUtype == 2 ||
-                        m_structChConfig.csConfig.nUtype == 5)
+                    if (m_structChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGIN ||
+                        m_structChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT ||
+                        m_structChConfig.csConfig.nUtype == (byte)ENUM_CHANNEL_TYPES.CHAN_AVERAGE)
                     {
                         // A format containing 'x' or 'X' is a digit pattern for GetSpecialValue.
                         // Otherwise, when the application enables display conversion, a decimal
@@ -2986,7 +2986,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
         public virtual void SetChannelSystemDiagnostic()
         {
-            m_structChConfig.nChannelType = 9;
+            m_structChConfig.nChannelType = (byte)ENUM_CHANNEL_TYPES.CHAN_DIAGNOSTIC;
         }
 
         protected void SetItemInfoLocal(int i_lOrigValue, ref ITEM_VALUE o_ivItem)

@@ -17,7 +17,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
     {
         public ChannelAnalogIn()
         {
-            this.m_structChConfig.nChannelType = 1;
+            this.m_structChConfig.nChannelType = (byte)ENUM_CHANNEL_TYPES.CHAN_ANALOGIN;
             this.m_uiInHibChannelNr = 0;
             this.m_uiSensFailChannelNr = 0;
             this.m_dwTimeToAlarm = 0;
@@ -563,7 +563,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
         public override bool SetConfigChannel(ChannelSetting i_prstSetup, bool i_bUseLocalNrs, bool i_bUseIOServerChannels, XProcessor i_pxprXProc = null, uint i_uiMaxChannelPool = 0) {
             if (base.SetConfigChannel(i_prstSetup, i_bUseLocalNrs, i_bUseIOServerChannels, i_pxprXProc, i_uiMaxChannelPool)) {
-                if (i_prstSetup.ChannelType == 1) {
+                if (i_prstSetup.ChannelType == (int)ENUM_CHANNEL_TYPES.CHAN_ANALOGIN) {
                     this.GetConfigChannelLinkedItems(i_prstSetup, i_bUseLocalNrs, i_bUseIOServerChannels);
                     try {
                         base.m_structChConfig.csConfig.u.anpoidef.usScanRate = (ushort)IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.ScanRate, 1);
