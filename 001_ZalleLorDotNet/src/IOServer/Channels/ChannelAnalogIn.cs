@@ -1,12 +1,12 @@
 namespace ZalleLor.DotNet.IOServer.Channels
 {
+    using ZalleLor.DotNet.IOServer.Boards;
     using ZalleLor.DotNet.IOServer.Global;
     using ZalleLor.DotNet.IOServer.XProcessors;
     using ZalleLor.Global;
     using Libs.PraxisLogger;
     using System;
     using System.Diagnostics;
-    using System.Runtime.CompilerServices;
     using XPSetup;
 
     /// <summary>
@@ -296,7 +296,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
         }
 
         public void GetOtherChannelValue() {
-            if (base.m_structChConfig.csConfig.nPointType == 13) {
+            if (base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_FROM_CHANNEL) {
                 Channel locationChannel = theApp.m_pDataServer?.GetLocationChannel(Channel.GetSystemChannelNumber(base.m_structChConfig.csConfig.CjcOrPt100.cuCjcOtherChannel.ctChannel));
                 if (locationChannel != null) {
                     if (locationChannel is ChannelRemote) {
@@ -306,21 +306,20 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     } else {
                         base.m_structVirtualChannelItems.dblValueIn = locationChannel.m_structChConfig.cvrChannelValue.dblValue;
                     }
-                    // Bit 0x80 (mask -129) is dropped when the status is copied into the input
-                    // alarm status.
-                    base.m_structVirtualChannelItems.usVCAlarmStatusIn = (ushort) (locationChannel.m_structChConfig.cvrChannelValue.usStatus & -129);
+                    // Bit 0x80 is dropped when the status is copied into the input alarm status.
+                    base.m_structVirtualChannelItems.usVCAlarmStatusIn = (ushort) (locationChannel.m_structChConfig.cvrChannelValue.usStatus & 0xff7f);
                 }
             } else {
-                base.m_structVirtualChannelItems.usVCAlarmStatusIn = (ushort) (base.m_structChConfig.cvrChannelValue.usStatus & -129);
+                base.m_structVirtualChannelItems.usVCAlarmStatusIn = (ushort) (base.m_structChConfig.cvrChannelValue.usStatus & 0xff7f);
             }
         }
 
         /// <summary>
-        /// Only parameter 0 carries the value. It is scaled and processed at once with a forced
-        /// send.
+        /// Only the hardware channel value parameter carries the value. It is scaled and processed
+        /// at once with a forced send.
         /// </summary>
         public override void HandleCANMessage(Libs.PraxisCAN.Messages.PraxisCANIOPointDataSafeMessage iopoint) {
-            if (iopoint.ParameterID == 0) {
+            if ((ParameterID)iopoint.ParameterID == ParameterID.PARAMETER_ID_HARDWARE_CHANNEL_VALUE) {
                 base.m_structVirtualChannelItems.dblValueIn = this.ScaleValue((int) iopoint.Value);
                 this.ProcessVirtualChannel(true);
             }
@@ -451,14 +450,14 @@ namespace ZalleLor.DotNet.IOServer.Channels
 
         protected override bool IsChannelFCMChannel() {
             byte nPointType = base.m_structChConfig.csConfig.nPointType;
-            if ((nPointType != 14) && (nPointType != 15)) {
+            if ((nPointType != (byte)ENUM_AI_POINTTYPE.AIN_FROM_MIMIC) && (nPointType != (byte)ENUM_AI_POINTTYPE.AIN_FROM_MIMIC_PULSE)) {
                 return false;
             }
             return true;
         }
 
         public override bool IsMimicPulseChannel() {
-            return (base.m_structChConfig.csConfig.nPointType == 15);
+            return (base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_FROM_MIMIC_PULSE);
         }
 
         /// <summary>
@@ -570,27 +569,27 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     } catch(OverflowException ex) {
                         PraxisLogger.EventLog.WriteEntry(ex.StackTrace + ":\r\nChannel " + i_prstSetup.ToString(), EventLogEntryType.Information);
                     }
-                    if ((base.m_structChConfig.csConfig.nPointType >= 1) && (base.m_structChConfig.csConfig.nPointType <= 6)) {
+                    if ((base.m_structChConfig.csConfig.nPointType >= (byte)ENUM_AI_POINTTYPE.AIN_TC_J_0_TO_355) && (base.m_structChConfig.csConfig.nPointType <= (byte)ENUM_AI_POINTTYPE.AIN_TC_K_0_TO_1230)) {
                         if (!Channel.MakeChannelType((uint)i_prstSetup.ColdJunction, ref base.m_structChConfig.csConfig.CjcOrPt100.cuCjcOtherChannel.ctChannel, i_bUseLocalNrs)) {
                             string.Format(string.Format("Channel {0} illegal CJC channelnumber : {1}.", i_prstSetup.Number, i_prstSetup.ColdJunction), new object[0]);
                         }
-                    } else if ((base.m_structChConfig.csConfig.nPointType == 7) || (base.m_structChConfig.csConfig.nPointType == 8)) {
+                    } else if ((base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_RTD_PT_100_M40_TO_145) || (base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_RTD_PT_100_M40_TO_750)) {
                         base.m_structChConfig.csConfig.CjcOrPt100.lPt100Offset = IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.OffsetTwoWire, 3);
-                    } else if (((base.m_structChConfig.csConfig.nPointType < 9) || (base.m_structChConfig.csConfig.nPointType > 11)) && (base.m_structChConfig.csConfig.nPointType != 0x12)) {
-                        if (base.m_structChConfig.csConfig.nPointType == 13) {
+                    } else if (((base.m_structChConfig.csConfig.nPointType < (byte)ENUM_AI_POINTTYPE.AIN_MA_0_TO_20_MA) || (base.m_structChConfig.csConfig.nPointType > (byte)ENUM_AI_POINTTYPE.AIN_V_0_TO_1)) && (base.m_structChConfig.csConfig.nPointType != (byte)ENUM_AI_POINTTYPE.AIN_FROM_1131)) {
+                        if (base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_FROM_CHANNEL) {
                             if (!Channel.MakeChannelType((uint)i_prstSetup.FromChannel, ref base.m_structChConfig.csConfig.CjcOrPt100.cuCjcOtherChannel.ctChannel, i_bUseLocalNrs)) {
                                 string.Format("Channel {0} illegal channelnumber: {1}.", i_prstSetup.Number, i_prstSetup.FromChannel);
                                 // An invalid source channel turns the point type to 0 so the
                                 // channel no longer reads another channel.
-                                base.m_structChConfig.csConfig.nPointType = 0;
+                                base.m_structChConfig.csConfig.nPointType = (byte)ENUM_AI_POINTTYPE.AIN_NOT_INSTALLED;
                             }
                             this.SetConfigChannelFormula(i_prstSetup);
-                        } else if ((base.m_structChConfig.csConfig.nPointType == 14) || (base.m_structChConfig.csConfig.nPointType == 254)) {
+                        } else if ((base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_FROM_MIMIC) || (base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_MIN10V_10V)) {
                             this.SetConfigChannelFormula(i_prstSetup);
-                        } else if (base.m_structChConfig.csConfig.nPointType != 15) {
-                            if (base.m_structChConfig.csConfig.nPointType == 17) {
+                        } else if (base.m_structChConfig.csConfig.nPointType != (byte)ENUM_AI_POINTTYPE.AIN_FROM_MIMIC_PULSE) {
+                            if (base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_FROM_REMOTEDATA) {
                                 this.SetConfigChannelFormula(i_prstSetup);
-                            } else if ((base.m_structChConfig.csConfig.nPointType == 18) || (base.m_structChConfig.csConfig.nPointType == 19)) {
+                            } else if ((base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_FROM_1131) || (base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_IOB_DRIVEN)) {
                                 base.m_structChConfig.csConfig.bRetainValue = i_prstSetup.RetainValue ? ((byte)1) : ((byte)0);
                             }
                         } else {
@@ -608,7 +607,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     base.m_structChConfig.csConfig.lEnginLow = IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.EnginLow, 3);
                     base.m_structChConfig.csConfig.lEnginHig = IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.EnginHig, 3);
                 }
-                if ((base.m_structChConfig.csConfig.nPointType == 255) || (base.m_structChConfig.csConfig.nPointType == 9) || (base.m_structChConfig.csConfig.nPointType == 10)) {
+                if ((base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_POTMETER) || (base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_MA_0_TO_20_MA) || (base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_MA_4_TO_20_MA)) {
                     base.m_structChConfig.csConfig.u.anpoidef.AnOrPulse.Analog.unROCChannel = (byte)(i_prstSetup.ROCChannel % 100);
                 }
                 base.m_structChConfig.csConfig.u.anpoidef.AnOrPulse.Analog.unDeadBand = (byte)IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.DeadBand, 1);
@@ -674,13 +673,13 @@ namespace ZalleLor.DotNet.IOServer.Channels
                 if (i_peslcSetupLinked != null) {
                     this.SetItemInfo(ref i_peslcSetupLinked.m_ivConLimitLow, IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.LimitLow, base.m_structChConfig.nNrDecs), ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitLow, i_bUseLocalNrs, i_bUseIOServerChannels);
                     this.SetItemInfo(ref i_peslcSetupLinked.m_ivConLimitHigh, IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.LimitHig, base.m_structChConfig.nNrDecs), ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitHig, i_bUseLocalNrs, i_bUseIOServerChannels);
-                    if (base.m_structChConfig.csConfig.nPointType == 0xff) {
+                    if (base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_POTMETER) {
                         this.SetItemInfo(ref i_peslcSetupLinked.m_ivConPotMeter, IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.PotMeter, 3), ref base.m_structChConfig.csConfig.CjcOrPt100.ivPotmeterValue, i_bUseLocalNrs, i_bUseIOServerChannels);
                     }
                 } else {
                     this.SetItemInfoLocal(IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.LimitLow, base.m_structChConfig.nNrDecs), ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitLow);
                     this.SetItemInfoLocal(IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.LimitHig, base.m_structChConfig.nNrDecs), ref base.m_structChConfig.csConfig.u.anpoidef.ivLimitHig);
-                    if (base.m_structChConfig.csConfig.nPointType == 0xff) {
+                    if (base.m_structChConfig.csConfig.nPointType == (byte)ENUM_AI_POINTTYPE.AIN_POTMETER) {
                         this.SetItemInfoLocal(IOServer_cpp.Round_Value_MplBy_N(i_prstSetup.PotMeter, 3), ref base.m_structChConfig.csConfig.CjcOrPt100.ivPotmeterValue);
                     }
                 }

@@ -51,7 +51,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
     {
         private Dictionary<int, ChannelRemote>      remoteChannels;
         private Mutex                               channelDataMutex = new Mutex();
-        private Task                                channelDataHandleThead;
+        private Task                                channelDataHandleThread;
         private List<MG_ES_CHANNEL_RECORD>          messageList;
         private ManualResetEvent                    haveReceivedMessageEvent;
         private IOServerApp                         m_theApp;
@@ -67,7 +67,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
 
             // The worker starts as soon as the server is built and loops forever. Messages queued
             // before Initialize are dropped, because remoteChannels is still empty.
-            this.channelDataHandleThead = Task.Run(() => { ChannelDataHandler(); });
+            this.channelDataHandleThread = Task.Run(() => { ChannelDataHandler(); });
         }
 
         /// <summary>
@@ -81,9 +81,9 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                 Channel channel = m_theApp.m_pDataServer.GetLocationChannel((uint)pool.m_ChannelNumber);
                 Channel sensorChannel = m_theApp.m_pDataServer.GetLocationChannel((uint)pool.m_Channel);
 
-                // Only pools whose target channel is here and has point type 13, as its board's
-                // converted setup gives it, are linked. All other pools are skipped.
-                if (channel == null || m_theApp.m_pDataServer.GetLocationXProcessor(channel.m_structChConfig.uiXProcessor)?.GetLocationBoard(channel.m_structChConfig.uiBoard)?.GetConvertedSetup(channel).nPointType != 13)
+                // Only pools whose target channel is here and has point type PTYPE_EXTERNAL, as
+                // its board's converted setup gives it, are linked. All other pools are skipped.
+                if (channel == null || m_theApp.m_pDataServer.GetLocationXProcessor(channel.m_structChConfig.uiXProcessor)?.GetLocationBoard(channel.m_structChConfig.uiBoard)?.GetConvertedSetup(channel).nPointType != XProcessor.PTYPE_EXTERNAL)
                     continue;
 
                 if (sensorChannel == null)
@@ -94,7 +94,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                         remoteChannels.Add(pool.m_Channel, new ChannelRemote(pool.m_Channel));
 
                     // A remote source always reports the fixed name "ChannelUpdated". A local
-                    // source forwards the real property name (line 87).
+                    // source forwards the real property name.
                     remoteChannels[pool.m_Channel].PropertyChanged += new PropertyChangedEventHandler((object sender, PropertyChangedEventArgs arg) => { channel.OnRemoteChannelChanged("ChannelUpdated"); });
                 }
                 else
@@ -106,8 +106,8 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
             // If channels are off local card we have to create Channel remote instance
             foreach (PAL1131Binding binding in xpConfig.Pal1131Bindings)
             {
-                uint xProc = 0, board = 0, channelPane = 0;
-                Channel.SplitXPChannelNr((uint)binding.Channel, ref xProc, ref board, ref channelPane);
+                uint xProc = 0, board = 0, channelNr = 0;
+                Channel.SplitXPChannelNr((uint)binding.Channel, ref xProc, ref board, ref channelNr);
                 // A ChannelRemote is created only when the bound channel's processor is not
                 // present locally. No subscription is added here.
                 if (m_theApp.GetProcessor(xProc) == null)
@@ -126,8 +126,9 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                 if (channel is ChannelDigitalOut)
                     continue;
 
-                // Point type 13 (from another channel) as the board's converted setup gives it.
-                if (card.GetLocationBoard(channel.m_structChConfig.uiBoard)?.GetConvertedSetup(channel).nPointType == 13)
+                // Point type PTYPE_EXTERNAL (from another channel) as the board's converted setup
+                // gives it.
+                if (card.GetLocationBoard(channel.m_structChConfig.uiBoard)?.GetConvertedSetup(channel).nPointType == XProcessor.PTYPE_EXTERNAL)
                 {
                     // A null result means the CJC channel is not local. A remote copy is then
                     // created or reused, keyed by the combined channel number.
@@ -222,20 +223,20 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
         {
             while (true)
             {
-                // The event is manual-reset and stays signalled until line 207. A wait therefore
-                // returns at once if data arrived after the last drain.
+                // The event is manual-reset and stays signalled until the Reset below. A wait
+                // therefore returns at once if data arrived after the last drain.
                 if (messageList.Count == 0)
                     this.haveReceivedMessageEvent.WaitOne();
 
                 channelDataMutex.WaitOne();
-                foreach (MG_ES_CHANNEL_RECORD i in messageList)
+                foreach (MG_ES_CHANNEL_RECORD channelRecord in messageList)
                 {
-                    int channelNumber = (int)Channel.CombineChannel(i.ctChannel.nXProcNumber, i.ctChannel.nBoardNumber, i.ctChannel.nChannelNumber);
+                    int channelNumber = (int)Channel.CombineChannel(channelRecord.ctChannel.nXProcNumber, channelRecord.ctChannel.nBoardNumber, channelRecord.ctChannel.nChannelNumber);
 
                     // Records for channels that no local channel depends on are silently
                     // discarded.
                     if (remoteChannels.ContainsKey(channelNumber))
-                        remoteChannels[channelNumber].UpdateChannelRecord(i);
+                        remoteChannels[channelNumber].UpdateChannelRecord(channelRecord);
                 }
 
                 this.messageList.Clear();

@@ -127,7 +127,7 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
                         {
                             // Bit 15 marks the index as a receive pool slot rather than a local
                             // board and channel, so pool indexes must stay below 32768.
-                            o_crChannel.Proc.usChannel = (ushort)(uiRxPool | CHANREF_EXT_REFERENCE);;
+                            o_crChannel.Proc.usChannel = (ushort)(uiRxPool | CHANREF_EXT_REFERENCE);
                             return true;
                         }
                     }
