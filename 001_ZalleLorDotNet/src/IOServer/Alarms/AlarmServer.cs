@@ -38,20 +38,19 @@ namespace ZalleLor.DotNet.IOServer.Alarms
             this.m_pulUnavailableList = new UnavailableList();
             // Report types 0 to 4 each get a list: 0 is the general list every alarm enters, 3
             // uses AlarmListWarning, and the rest use AlarmListAdd.
-            for (uint pnc = 0; pnc < 5; pnc++)
+            for (uint uiReportType = 0; uiReportType < 5; uiReportType++)
             {
-                if (pnc == 0)
+                if (uiReportType == 0)
                 {
-                    this.m_tpaAlarms.Add(pnc, new AlarmList());
+                    this.m_tpaAlarms.Add(uiReportType, new AlarmList());
                 }
-                else if(pnc == 3)
+                else if(uiReportType == 3)
                 {
-                    this.m_tpaAlarms.Add(pnc, new AlarmListWarning());
+                    this.m_tpaAlarms.Add(uiReportType, new AlarmListWarning());
                 }
                 else
                 {
-                    AlarmListAdd aaa = new AlarmListAdd();
-                    this.m_tpaAlarms.Add(pnc, aaa);
+                    this.m_tpaAlarms.Add(uiReportType, new AlarmListAdd());
                 }
             }           
         }
@@ -172,14 +171,14 @@ namespace ZalleLor.DotNet.IOServer.Alarms
         /// </summary>
         public bool UpdateAlarmList(AlarmEntry i_aeNewAlarm)
         {
-            bool nReturn = false;
+            bool bReturn = false;
             // A copy is passed on so that the lists never keep a reference to the caller's entry.
             AlarmEntry aeTempNewAlarm = new AlarmEntry();
 
             aeTempNewAlarm.Copy(i_aeNewAlarm);
             if (IsAlarmListValid(0))
             {
-                nReturn = this.m_tpaAlarms[0].UpdateAlarmList(aeTempNewAlarm);
+                bReturn = this.m_tpaAlarms[0].UpdateAlarmList(aeTempNewAlarm);
                 // Report type 0 passes this check as well, so an alarm of type 0 reaches list 0
                 // twice.
                 if (this.IsAlarmListValid((uint)aeTempNewAlarm.m_usAlarmReportType))
@@ -188,7 +187,7 @@ namespace ZalleLor.DotNet.IOServer.Alarms
                 }
             }
 
-            return nReturn;
+            return bReturn;
         }
 
         /// <summary>

@@ -13,53 +13,53 @@ namespace ZalleLor.DotNet.IOServer.Groups
 		/// </summary>
 		public void ProcessGroupAlarms(ZalleLor.DotNet.IOServer.Channels.Channel io_pchChannel, ushort i_usNewAck, ushort i_usNewAlarm, byte[] o_arbChannelStatusChanged, byte[] o_arbNewChannelStatus)
 		{
-			CHANNELCONFIG channelconfig = io_pchChannel.GetConfigChannel();
+			CHANNELCONFIG chChannelConfig = io_pchChannel.GetConfigChannel();
 			// When bit 9 is set, bits 0, 1 and 5 do not count as alarms, on both the old and the
 			// new side.
-			bool bOldAlarmBit9 = (int)(channelconfig.usAlarmStatus & 512) == 512;
-			bool bNewAlarmBit9 = (int)(i_usNewAlarm & 512) == 512;
+			bool bOldAlarmBit9 = (chChannelConfig.usAlarmStatus & 512) == 512;
+			bool bNewAlarmBit9 = (i_usNewAlarm & 512) == 512;
 			// Bit 8 is set in both the old and the new word. This suppresses the alarm count
 			// increment and some status change flags below.
-			bool bBothAlarmBit8 = ((int)(channelconfig.usAlarmStatus & 256) == 256) && ((int)(i_usNewAlarm & 256) == 256);
-			for (uint uiStatusBit = 0U; uiStatusBit < 7U; uiStatusBit += 1U)
+			bool bBothAlarmBit8 = ((chChannelConfig.usAlarmStatus & 256) == 256) && ((i_usNewAlarm & 256) == 256);
+			for (uint uiStatusBit = 0; uiStatusBit < 7; uiStatusBit++)
 			{
 				// Only status bits 0, 1, 5 and 6 are processed.
-				if ((uiStatusBit != 2U) && (uiStatusBit != 3U) && (uiStatusBit != 4U))
+				if ((uiStatusBit != 2) && (uiStatusBit != 3) && (uiStatusBit != 4))
 				{
 					// Bit 9 suppression does not apply to bit 6. Clearing both flags here also
 					// affects the later bit 9 checks for this bit.
-					if (uiStatusBit == 6U)
+					if (uiStatusBit == 6)
 					{
 						bOldAlarmBit9 = false;
 						bNewAlarmBit9 = false;
 					}
 					ushort usBitMask = (ushort)(1 << (int)uiStatusBit);
-					bool bOldAlarm = (((int)(channelconfig.usAlarmStatus & usBitMask) == (int)usBitMask) && (!bOldAlarmBit9));
-					bool bNewAlarm = (((int)(i_usNewAlarm & usBitMask) == (int)usBitMask) && (!bNewAlarmBit9));
-					bool bOldAck = (int)(channelconfig.usAckStatus & usBitMask) == (int)usBitMask;
-					bool bNewAck = (int)(i_usNewAck & usBitMask) == (int)usBitMask;
+					bool bOldAlarm = (((chChannelConfig.usAlarmStatus & usBitMask) == usBitMask) && (!bOldAlarmBit9));
+					bool bNewAlarm = (((i_usNewAlarm & usBitMask) == usBitMask) && (!bNewAlarmBit9));
+					bool bOldAck = (chChannelConfig.usAckStatus & usBitMask) == usBitMask;
+					bool bNewAck = (i_usNewAck & usBitMask) == usBitMask;
 					// Marks a status change even when the channel is not an alarm channel for this
 					// bit.
 					if ((bOldAlarm != bNewAlarm) || (bOldAck != bNewAck))
 					{
-						o_arbChannelStatusChanged[(int)uiStatusBit] = 1;
+						o_arbChannelStatusChanged[uiStatusBit] = 1;
 					}
 					if (io_pchChannel.IsAlarmChannel(uiStatusBit))
 					{
 						if ((bOldAck != bNewAck) || (bOldAlarm != bNewAlarm))
 						{
 							// Groups are stored as 8 quads of 32 bits, which gives 256 groups.
-							for (uint uiGroupQuad = 0U; uiGroupQuad < 8U; uiGroupQuad += 1U)
+							for (uint uiGroupQuad = 0; uiGroupQuad < 8; uiGroupQuad++)
 							{
-								if (this.IsGroupQuadSet(uiGroupQuad, ref channelconfig.giGroups))
+								if (this.IsGroupQuadSet(uiGroupQuad, ref chChannelConfig.giGroups))
 								{
-									for (uint uiQuadBit = 0U; uiQuadBit < 32U; uiQuadBit += 1U)
+									for (uint uiQuadBit = 0; uiQuadBit < 32; uiQuadBit++)
 									{
-										if (this.IsGroupQuadBitSet(uiGroupQuad, uiQuadBit, ref channelconfig.giGroups))
+										if (this.IsGroupQuadBitSet(uiGroupQuad, uiQuadBit, ref chChannelConfig.giGroups))
 										{
 											// Group number is quad * 32 + bit. For example, quad 1
 											// bit 5 is group 37.
-											ALARM_COUNT_RECORD acrGroupCount = IOServerApp.Instance.m_pAlarmServer.m_aagAlarmGroup.aragAlarmGroup[(int)uiGroupQuad * 32 + (int)uiQuadBit];
+											ALARM_COUNT_RECORD acrGroupCount = IOServerApp.Instance.m_pAlarmServer.m_aagAlarmGroup.aragAlarmGroup[uiGroupQuad * 32 + uiQuadBit];
 											if (bOldAck)
 											{
 												if (bOldAlarm)
@@ -68,33 +68,33 @@ namespace ZalleLor.DotNet.IOServer.Groups
 													{
 														// Decrements are guarded so that an unsigned count
 														// never wraps below zero.
-														if (acrGroupCount.uiNrOfAlarms > 0U)
+														if (acrGroupCount.uiNrOfAlarms > 0)
 														{
-															acrGroupCount.uiNrOfAlarms -= 1U;
+															acrGroupCount.uiNrOfAlarms--;
 														}
-														acrGroupCount.uiNrOfUnAckedAlarms += 1U;
-														o_arbNewChannelStatus[(int)uiStatusBit] = 1;
+														acrGroupCount.uiNrOfUnAckedAlarms++;
+														o_arbNewChannelStatus[uiStatusBit] = 1;
 													}
 													else if (!bNewAlarm)
 													{
-														if (acrGroupCount.uiNrOfAlarms > 0U)
+														if (acrGroupCount.uiNrOfAlarms > 0)
 														{
-															acrGroupCount.uiNrOfAlarms -= 1U;
+															acrGroupCount.uiNrOfAlarms--;
 														}
 														if ((!bBothAlarmBit8 && !bNewAlarmBit9))
 														{
-															o_arbNewChannelStatus[(int)uiStatusBit] = 1;
+															o_arbNewChannelStatus[uiStatusBit] = 1;
 														}
 													}
 												}
 												else if (!bNewAck)
 												{
-													acrGroupCount.uiNrOfUnAckedAlarms += 1U;
-													o_arbNewChannelStatus[(int)uiStatusBit] = 1;
+													acrGroupCount.uiNrOfUnAckedAlarms++;
+													o_arbNewChannelStatus[uiStatusBit] = 1;
 												}
 												else if (bNewAlarm)
 												{
-													acrGroupCount.uiNrOfAlarms += 1U;
+													acrGroupCount.uiNrOfAlarms++;
 												}
 											}
 											else if (bOldAlarm)
@@ -105,22 +105,22 @@ namespace ZalleLor.DotNet.IOServer.Groups
 													{
 														if (!bBothAlarmBit8)
 														{
-															acrGroupCount.uiNrOfAlarms += 1U;
+															acrGroupCount.uiNrOfAlarms++;
 														}
-														if (acrGroupCount.uiNrOfUnAckedAlarms > 0U)
+														if (acrGroupCount.uiNrOfUnAckedAlarms > 0)
 														{
-															acrGroupCount.uiNrOfUnAckedAlarms -= 1U;
+															acrGroupCount.uiNrOfUnAckedAlarms--;
 														}
 													}
 													else
 													{
-														if (acrGroupCount.uiNrOfUnAckedAlarms > 0U)
+														if (acrGroupCount.uiNrOfUnAckedAlarms > 0)
 														{
-															acrGroupCount.uiNrOfUnAckedAlarms -= 1U;
+															acrGroupCount.uiNrOfUnAckedAlarms--;
 														}
 														if ((!bBothAlarmBit8 && !bNewAlarmBit9))
 														{
-															o_arbNewChannelStatus[(int)uiStatusBit] = 1;
+															o_arbNewChannelStatus[uiStatusBit] = 1;
 														}
 													}
 												}
@@ -131,22 +131,22 @@ namespace ZalleLor.DotNet.IOServer.Groups
 												{
 													if (!bBothAlarmBit8)
 													{
-														acrGroupCount.uiNrOfAlarms += 1U;
+														acrGroupCount.uiNrOfAlarms++;
 													}
-													if (acrGroupCount.uiNrOfUnAckedAlarms > 0U)
+													if (acrGroupCount.uiNrOfUnAckedAlarms > 0)
 													{
-														acrGroupCount.uiNrOfUnAckedAlarms -= 1U;
+														acrGroupCount.uiNrOfUnAckedAlarms--;
 													}
 												}
 												else
 												{
-													if (acrGroupCount.uiNrOfUnAckedAlarms > 0U)
+													if (acrGroupCount.uiNrOfUnAckedAlarms > 0)
 													{
-														acrGroupCount.uiNrOfUnAckedAlarms -= 1U;
+														acrGroupCount.uiNrOfUnAckedAlarms--;
 													}
 													if ((!bBothAlarmBit8 && !bNewAlarmBit9))
 													{
-														o_arbNewChannelStatus[(int)uiStatusBit] = 1;
+														o_arbNewChannelStatus[uiStatusBit] = 1;
 													}
 												}
 											}
@@ -158,12 +158,12 @@ namespace ZalleLor.DotNet.IOServer.Groups
 					}
 					else if (bNewAlarm != bOldAlarm)
 					{
-						o_arbNewChannelStatus[(int)uiStatusBit] = 1;
+						o_arbNewChannelStatus[uiStatusBit] = 1;
 					}
 				}
 			}
-			channelconfig.usAckStatus = i_usNewAck;
-			channelconfig.usAlarmStatus = i_usNewAlarm;
+			chChannelConfig.usAckStatus = i_usNewAck;
+			chChannelConfig.usAlarmStatus = i_usNewAlarm;
 		}
 
 		/// <summary>
@@ -173,7 +173,7 @@ namespace ZalleLor.DotNet.IOServer.Groups
 		{
 			for (int iGroupQuad = 0; iGroupQuad < 8; iGroupQuad++)
 			{
-				if ((i_pgiGroups1.argiGroups[iGroupQuad] & i_pgiGroups2.argiGroups[iGroupQuad]) > 0U)
+				if ((i_pgiGroups1.argiGroups[iGroupQuad] & i_pgiGroups2.argiGroups[iGroupQuad]) > 0)
 				{
 					return true;
 				}
@@ -183,12 +183,12 @@ namespace ZalleLor.DotNet.IOServer.Groups
 
 		public bool IsGroupQuadBitSet(uint i_uiGroupQuad, uint i_uiQuadBit, ref GROUPS_INUSE i_pgiGroups)
 		{
-			return ((long)i_pgiGroups.argiGroups[(int)i_uiGroupQuad] & (1L << (int)i_uiQuadBit)) != 0L;
+			return (i_pgiGroups.argiGroups[i_uiGroupQuad] & (1U << (int)i_uiQuadBit)) != 0;
 		}
 
 		public bool IsGroupQuadSet(uint i_uiGroupQuad, ref GROUPS_INUSE i_pgiGroups)
 		{
-			return i_pgiGroups.argiGroups[(int)i_uiGroupQuad] != 0U;
+			return i_pgiGroups.argiGroups[i_uiGroupQuad] != 0;
 		}
 
 		/// <summary>
