@@ -138,93 +138,93 @@ namespace ZalleLor.DotNet.IOServer.Boards
             switch (i_prstBoardSetup.BoardType)
             {
                 case 255:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 255;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.IT_VIRT_BOARD;
                     break;
                 case BOARD6030800:
                 case BOARD6030801:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 0;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_24_SSDO;
                     BoardConfig.bcpBoardConfig.unSoftwareType = (byte)i_prstBoardSetup.SwID;
                     break;
                 case BOARD6030802:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 6;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_WIPER;
                     break;
                 case BOARD6030803:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 2;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_18_DI_18_DO;
                     break;
                 case BOARD6030804:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 11;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_24_SSDO_ID;
                     BoardConfig.bcpBoardConfig.unSoftwareType = (byte)i_prstBoardSetup.SwID;
                     break;
                 case BOARD6030805:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 13;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_BNWAS;
                     break;
                 case BOARD6032800:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 1;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_36_DI;
                     break;
                 case BOARD6034800:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 5;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_24_AI;
                     break;
                 case BOARD6034801:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 4;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_24_MIXED;
                     break;
                 case BOARD6034802:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 3;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_PMS;
                     break;
                 case BOARD6034804:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 10;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_AFAS;
                     break;
                 case BOARD6034805:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 12;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_CFAS;
                     break;
                 case BOARD6049800:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 129;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_XP_2E;
                     BoardConfig.bcpBoardConfig.unSoftwareType = (byte)i_prstBoardSetup.SwID;
                     break;
                 case BOARD930920:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 133;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_16_ALM_PANEL;
                     break;
                 case BOARD930930:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 131;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_NAVL_PANEL;
                     break;
                 case BOARD930940:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 134;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_FIREALM_PANEL;
                     break;
                 case BOARD930950:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 130;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_WINW_PANEL;
                     break;
                 case BOARD930960:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 132;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_LCDOP_PANEL;
                     BoardConfig.bcpBoardConfig.unSoftwareType = (byte)i_prstBoardSetup.SwID;
                     break;
                 case BOARD930970:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 135;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_BNWAS_PANEL;
                     break;
                 case BOARDTFT1PANEL:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 136;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_TFT1_PANEL;
                     BoardConfig.bcpBoardConfig.unSoftwareType = (byte)i_prstBoardSetup.SwID;
                     break;
                 case BOARDTFT2PANEL:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 137;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_TFT2_PANEL;
                     BoardConfig.bcpBoardConfig.unSoftwareType = (byte)i_prstBoardSetup.SwID;
                     break;
                 case BOARDTFT3PANEL:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 140;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_TFT3_PANEL;
                     BoardConfig.bcpBoardConfig.unSoftwareType = (byte)i_prstBoardSetup.SwID;
                     break;
                 case BOARDTFT4PANEL:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 142;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_TFT4_PANEL;
                     BoardConfig.bcpBoardConfig.unSoftwareType = (byte)i_prstBoardSetup.SwID;
                     break;
                 case BOARDXPTCP:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 138;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_XPTCP;
                     BoardConfig.bcpBoardConfig.unSoftwareType = (byte)i_prstBoardSetup.SwID;
                     break;
                 case BOARDXP_4E:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 139;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_XP_4E;
                     BoardConfig.bcpBoardConfig.unSoftwareType = (byte)i_prstBoardSetup.SwID;
                     break;
                 case BOARDLCD_4E:
-                    BoardConfig.bcpBoardConfig.unHardwareType = 141;
+                    BoardConfig.bcpBoardConfig.unHardwareType = (byte)ENUM_IOBOARD_IOTYPE.EN_IT_LCDOP_4E_PANEL;
                     BoardConfig.bcpBoardConfig.unSoftwareType = (byte)i_prstBoardSetup.SwID;
                     break;
                 default:
@@ -350,7 +350,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
         /// </summary>
         protected virtual bool SetConfigChannel(ChannelSetting i_prstChannelSetup, bool i_bUseLocalNrs, ZalleLor.DotNet.IOServer.XProcessors.XProcessor i_pxprXProc, uint i_uiMaxChannelPool)
         {
-            int i_uiLocationNr = (int)i_prstChannelSetup.ChannelNumber;
+            int iLocationNr = (int)i_prstChannelSetup.ChannelNumber;
             ushort unAlarmStatus = 0;
             ushort unAckStatus = 115;
             byte alarmType = 0;
@@ -358,9 +358,9 @@ namespace ZalleLor.DotNet.IOServer.Boards
             CHANNELVALUERECORD precStoreValues = new CHANNELVALUERECORD();
             CHANNELCONFIG l_structConfig;
 
-            if (IsNumberOfChannelValid((uint)i_uiLocationNr))
+            if (IsNumberOfChannelValid((uint)iLocationNr))
             {
-                Channel pChannel = ChannelCollection[i_uiLocationNr];
+                Channel pChannel = ChannelCollection[iLocationNr];
                 l_structConfig = pChannel.GetConfigChannel();
 
                 //If PALType has not changed, only update the channel with the new setup.
@@ -401,34 +401,34 @@ namespace ZalleLor.DotNet.IOServer.Boards
                 pChannel.GetChannelValue(ref precStoreValues);
                 // The lambda here is a new delegate instance, so this removal does not detach the
                 // handler added earlier. The slot is cleared in the next step in any case.
-                ChannelCollection[i_uiLocationNr].PropertyChanged -= (sender, e) => OnChannelPropertyChanged(sender as Channel, e.PropertyName); 
-                ChannelCollection[i_uiLocationNr] = null;
+                ChannelCollection[iLocationNr].PropertyChanged -= (sender, e) => OnChannelPropertyChanged(sender as Channel, e.PropertyName); 
+                ChannelCollection[iLocationNr] = null;
                 pChannel.Delete();
             }
 
             switch ((ENUM_CHANNEL_TYPES)i_prstChannelSetup.ChannelType)
             {
                 case ENUM_CHANNEL_TYPES.CHAN_DIGITALIN:
-                    ChannelCollection[i_uiLocationNr] = new ChannelDigitalIn();
+                    ChannelCollection[iLocationNr] = new ChannelDigitalIn();
                     break;
                 case ENUM_CHANNEL_TYPES.CHAN_ANALOGIN:
-                    ChannelCollection[i_uiLocationNr] = new ChannelAnalogIn();
+                    ChannelCollection[iLocationNr] = new ChannelAnalogIn();
                     break;
                 case ENUM_CHANNEL_TYPES.CHAN_ANALOGOUT:
                 case ENUM_CHANNEL_TYPES.IUC_MA:
-                    ChannelCollection[i_uiLocationNr] = new ChannelAnalogOut();
+                    ChannelCollection[iLocationNr] = new ChannelAnalogOut();
                     break;
                 case ENUM_CHANNEL_TYPES.CHAN_DIGITALOUT:
-                    ChannelCollection[i_uiLocationNr] = new ChannelDigitalOut();
+                    ChannelCollection[iLocationNr] = new ChannelDigitalOut();
                     break;
                 case ENUM_CHANNEL_TYPES.CHAN_PULSEIN:
-                    ChannelCollection[i_uiLocationNr] = new ChannelPulseIn();
+                    ChannelCollection[iLocationNr] = new ChannelPulseIn();
                     break;
                 case ENUM_CHANNEL_TYPES.CHAN_AVERAGE:
-                    ChannelCollection[i_uiLocationNr] = new ChannelAverage();
+                    ChannelCollection[iLocationNr] = new ChannelAverage();
                     break;
                 case ENUM_CHANNEL_TYPES.CHAN_AFASSENSOR:
-                    ChannelCollection[i_uiLocationNr] = new ChannelAFASSensor();
+                    ChannelCollection[iLocationNr] = new ChannelAFASSensor();
                     break;
                 default:
                     ioServerApp.m_pAlarmServer.RemoveChannelInList((uint)i_prstChannelSetup.Number);
@@ -436,7 +436,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
                     return false;
             }
 
-            Channel l_pChannel = ChannelCollection[i_uiLocationNr];
+            Channel l_pChannel = ChannelCollection[iLocationNr];
             if (l_pChannel == null || !l_pChannel.SetConfigChannel(i_prstChannelSetup, i_bUseLocalNrs, false, i_pxprXProc, i_uiMaxChannelPool))
             {
                 string err = string.Format("Can not configure channel: {0} at position {1}", i_prstChannelSetup.TagName, i_prstChannelSetup.Number);
@@ -495,8 +495,7 @@ namespace ZalleLor.DotNet.IOServer.Boards
                 AlarmEntry l_cAlarmEntry = new AlarmEntry();
                 CHANNELVALUERECORD l_cChannelValueRecord = default(CHANNELVALUERECORD);
                 l_cAlarmEntry.m_ullTimeStamp = Channel.GetDateTimeOfChange();
-                int zero = 0;
-                l_cAlarmEntry.m_usAlarmType = (ushort) zero;
+                l_cAlarmEntry.m_usAlarmType = 0;
                 for (int i = 0; i < ChannelCollection.Count(); i++)
                 {
                     Channel l_cChannel = ChannelCollection[i];
