@@ -8,7 +8,7 @@ namespace ZalleLor.DotNet.IOServer.Alarms
         private string m_strFileName;
         private uint m_uiHistoryFileItems;
 
-        public AlarmSummaryFile(string i_strFileName, uint i_uiHistoryItems) : base()
+        public AlarmSummaryFile(string i_strFileName, uint i_uiHistoryItems)
         {
             m_strFileName = i_strFileName;
             m_uiHistoryFileItems = i_uiHistoryItems;

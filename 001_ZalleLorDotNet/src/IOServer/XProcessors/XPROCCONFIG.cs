@@ -51,7 +51,6 @@ namespace ZalleLor.DotNet.IOServer.XProcessors
 		private uint[] arulFileRepeatCounter;
 
 		public XPROCCONFIG()
-			: base()
 		{
 			// Fixed sizes of 4 plugin slots and 10 repeat counters. Code that indexes these arrays
 			// must stay within these bounds.
