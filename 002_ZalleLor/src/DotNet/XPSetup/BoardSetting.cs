@@ -27,7 +27,7 @@ namespace ZalleLor.DotNet.XPSetup
 			this.BoardType			= boardNumber == 0 ? 6049800 : 255;
 			this.BoardName			= "X";
 			this.MapName			= "---";
-			this.HwID				= boardNumber == 0 ? 129 : 255;
+			this.HwID				= boardNumber == 0 ? (int)ENUM_IOBOARD_IOTYPE.EN_IT_XP_2E : (int)ENUM_IOBOARD_IOTYPE.IT_VIRT_BOARD;
 			this.SwID				= 0;
 			}
 		}

@@ -68,17 +68,17 @@ namespace ZalleLor.DotNet.XPSetup
 			{
 			switch (VariableType)
 				{
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_BOOL:
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_UI1:
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_I1:
+				case VariableType.VT_BOOL:
+				case VariableType.VT_UI1:
+				case VariableType.VT_I1:
 					return 1;
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_UI2:
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_I2:
+				case VariableType.VT_UI2:
+				case VariableType.VT_I2:
 					return 2;
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_I4:
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_UI4:
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_FENNOZA_FINT:
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_R4:
+				case VariableType.VT_I4:
+				case VariableType.VT_UI4:
+				case VariableType.VT_FENNOZA_FINT:
+				case VariableType.VT_R4:
 					return 4;
 				default:
 					return 1;
@@ -95,47 +95,47 @@ namespace ZalleLor.DotNet.XPSetup
 			switch (VariableType)
 				{
 				// Bits, Bytes, UInt16, Int32
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_BOOL:
+				case VariableType.VT_BOOL:
 					{
 					value = data[0];
 					break;
 					}
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_I1:
+				case VariableType.VT_I1:
 					{
 					value = (sbyte)data[0];
 					break;
 					}
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_UI1:
+				case VariableType.VT_UI1:
 					{
 					value = data[0];
 					break;
 					}
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_I2:
+				case VariableType.VT_I2:
 					{
 					value = BitConverter.ToInt16(data, 0);
 					break;
 					}
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_UI2:
+				case VariableType.VT_UI2:
 					{
 				    value = BitConverter.ToUInt16(data, 0);
 					break;
 					}
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_I4:
+				case VariableType.VT_I4:
 					{
 					value = BitConverter.ToInt32(data, 0);
 					break;
 					}
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_R4:
+				case VariableType.VT_R4:
 					{
 					value = BitConverter.ToSingle(data, 0);
 					break;
 					}
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_UI4:
+				case VariableType.VT_UI4:
 					{
-					value = (float)BitConverter.ToUInt32(data, 0);
+					value = BitConverter.ToUInt32(data, 0);
 					break;
 					}
-				case global::ZalleLor.DotNet.XPSetup.VariableType.VT_FENNOZA_FINT:
+				case VariableType.VT_FENNOZA_FINT:
 					{
 					value = ((float)BitConverter.ToInt32(data, 0)) / 1000;
 					break;

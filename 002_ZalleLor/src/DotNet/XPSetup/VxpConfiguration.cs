@@ -24,8 +24,7 @@ namespace ZalleLor.DotNet.XPSetup
 		public static VxpConfiguration GetVxpConfigurationFromJsonFile(string path)
 			{
 			var contents = File.ReadAllText(path);
-			var obj = JsonConvert.DeserializeObject<VxpConfiguration>(contents);
-			return obj;
+			return JsonConvert.DeserializeObject<VxpConfiguration>(contents);
 			}
 
 		public static void CreateJsonFile(VxpConfiguration config, string path)
