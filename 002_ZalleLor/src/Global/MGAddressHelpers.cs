@@ -31,24 +31,24 @@ namespace ZalleLor.Global
 				return IPAddress.Parse(LOCALHOST_ADDRESS);
 			}
 
-			var adressText = address.ToString();
+			var addressText = address.ToString();
 
-			if (adressText.StartsWith(XP_PREFIX))
+			if (addressText.StartsWith(XP_PREFIX))
 			{
 				var xpNr = (int)address;
 				return IPAddress.Parse($"{XP_IP_PREFIX}{xpNr}");
 			}
 
-			if (adressText.StartsWith(MC_PREFIX))
+			if (addressText.StartsWith(MC_PREFIX))
 			{
 				var grpNr = (int)address;
 				return IPAddress.Parse($"{MCG_IP_PREFIX}{grpNr}");
 			}
 
-			if (adressText.StartsWith("SERVER") || adressText.StartsWith("CLIENT"))
+			if (addressText.StartsWith("SERVER") || addressText.StartsWith("CLIENT"))
 			{
-				var adressEnu = 100 + (int)address;
-				return IPAddress.Parse($"{XP_IP_PREFIX}{adressEnu}");
+				var addressNr = 100 + (int)address;
+				return IPAddress.Parse($"{XP_IP_PREFIX}{addressNr}");
 			}
 
 			throw new NotImplementedException();
@@ -76,7 +76,7 @@ namespace ZalleLor.Global
 		{
 			var addressBytes = ipAddress.GetAddressBytes();
 
-			if (addressBytes[0] == MCG_IP_START && addressBytes[1] == 168 && addressBytes[2] == 1)
+			if (addressBytes[0] == 192 && addressBytes[1] == 168 && addressBytes[2] == 1)
 			{
 				if (addressBytes[3] < 100)
 				{
