@@ -1077,7 +1077,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
         }
         public virtual bool IsChannelSaveLastSensorFail()
         {
-            return IsAlarmChannel(6);
+            return IsAlarmChannel((uint)STATUS_BITNUMBERS.ST_SENSFA_BIT_NR);
         }
 
         public virtual bool IsChannelSensorFailEnabled()

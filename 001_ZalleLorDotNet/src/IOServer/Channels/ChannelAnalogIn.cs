@@ -493,7 +493,8 @@ namespace ZalleLor.DotNet.IOServer.Channels
                 }
                 // On sensor fail, the value is stored only if display flags allow updates during a
                 // fail. The limit bits are cleared and bit 0x40 is set only on the first
-                // detection. An alarm channel of type 6 also clears acknowledge bit 0x40.
+                // detection. A channel that alarms on its sensor fail bit also clears acknowledge
+                // bit 0x40.
                 if (this.IsChannelInSensorFail(ref dblValueInEngUnits)) {
                     if (this.m_pDisplayFlags.IsValueUpdateWithSensorFailOn()) {
                         if (this.IsChannelFCMorRetainChannel()) {
@@ -505,7 +506,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     if (!this.IsChannelStatusSensorFailActive()) {
                         base.m_structChConfig.cvrChannelValue.usStatus = (ushort) (base.m_structChConfig.cvrChannelValue.usStatus | 0x40);
                         base.m_structChConfig.cvrChannelValue.usStatus = (ushort) (base.m_structChConfig.cvrChannelValue.usStatus & 0xfff0);
-                        if (this.IsAlarmChannel(6)) {
+                        if (this.IsAlarmChannel((uint)STATUS_BITNUMBERS.ST_SENSFA_BIT_NR)) {
                             base.m_structChConfig.cvrChannelValue.usAck = (ushort) (base.m_structChConfig.cvrChannelValue.usAck & 0xffbf);
                         }
                     }

@@ -503,7 +503,7 @@ namespace ZalleLor.DotNet.IOServer.Channels
                     if (!IsChannelStatusSensorFailActive())
                     {
                         m_structChConfig.cvrChannelValue.usStatus |= (ushort)eALARM_CH_BOARD_FAIL;
-                        if (IsAlarmChannel(6)) // SensorFail.
+                        if (IsAlarmChannel((uint)STATUS_BITNUMBERS.ST_SENSFA_BIT_NR)) // SensorFail.
                         {
                             m_structChConfig.cvrChannelValue.usAck &= (ushort)~eALARM_CH_BOARD_FAIL;
                         }
