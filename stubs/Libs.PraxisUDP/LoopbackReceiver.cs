@@ -26,6 +26,11 @@ namespace Libs.PraxisUDP
                 {
                     return;
                 }
+                catch (NullReferenceException) when (udpClient.Client == null)
+                {
+                    // closed before the receive began: UdpClient has let go of its socket
+                    return;
+                }
                 catch (SocketException ex) when (ex.SocketErrorCode == SocketError.Interrupted || ex.SocketErrorCode == SocketError.OperationAborted)
                 {
                     return;
